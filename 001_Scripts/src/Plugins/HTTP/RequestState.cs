@@ -1,0 +1,12 @@
+namespace HTTP
+{
+    /// <summary>
+    /// The progress of a request.
+    /// </summary>
+    public enum RequestState
+    {
+        Waiting,
+        Reading,
+        Done
+    }
+}

@@ -1,0 +1,13 @@
+using System.Security.Cryptography;
+
+namespace UnityEditor.iOS.Xcode2.PBX
+{
+internal enum PBXFileType
+{
+    NotBuildable,
+    Framework,
+    Source,
+    Resource,
+    CopyFile
+}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// When during the day an evaluation takes place.
+/// </summary>
+public enum EvaluationTrigger
+{
+    StartDay,
+    EndDay
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The source of the voiceover.
+/// </summary>
+public enum VoiceOverCharacterSource
+{
+    MainCharacter,
+    SecondaryCharacter,
+    Narrator
+}

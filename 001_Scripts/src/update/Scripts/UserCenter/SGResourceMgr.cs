@@ -1,0 +1,59 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace RENNOTIA
+{
+    // Resource Loader
+    public class SGResourceMgr : UISingleton<SGResourceMgr>
+    {        
+        private const string PREFAB_PATH = "Prefabs/";
+
+        public Dictionary<string, GameObject> DUIPrefab = new Dictionary<string, GameObject>();
+
+        private Coroutine mTempCoroutine;
+
+        private void Awake()
+        {
+            DontDestroyOnLoad(this.gameObject);
+        }
+
+        public void LoadUI(string name, Action callback)
+        {
+            if (!DUIPrefab.ContainsKey(name))
+            {
+                // Lockup the UI name, when not exit create it
+                mTempCoroutine = StartCoroutine(asyncLoadUI(name, callback));
+            }
+            else
+            {
+                if (callback != null)
+                {
+                    callback();
+                }
+            }
+        }
+
+        public void StopLoadUI()
+        {
+            if (mTempCoroutine != null)
+            {
+                StopCoroutine(mTempCoroutine);
+            }
+        }
+
+        private IEnumerator asyncLoadUI(string name, Action callback)
+        {
+            ResourceRequest request = Resources.LoadAsync(PREFAB_PATH + name);
+            yield return request;
+            GameObject obj = request.asset as GameObject;
+            DUIPrefab.Add(name, obj);
+
+            if(callback != null)
+            {
+                callback();
+            }
+        }
+    }
+}

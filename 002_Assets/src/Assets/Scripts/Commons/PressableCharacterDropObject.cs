@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PressableCharacterDropObject : PressableObject
+{
+    public override void Clicked ()
+    {
+        base.Clicked ();
+
+        CharacterBehaviour.GetInstance().GetComponent<Holder>().Drop();
+    }
+}

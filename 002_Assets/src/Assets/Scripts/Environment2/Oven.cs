@@ -1,0 +1,72 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class Oven : PressableObject
+{
+    [SerializeField]
+    private Animator m_animator = null;
+    [SerializeField]
+    private new Renderer m_renderer = null;
+    [SerializeField]
+    public Color m_bakedColor;
+    private Color m_mixtureColor;
+    private bool m_pressed = false;
+    [SerializeField]
+    private GameObject m_tin = null;
+
+    public void SetIngredients( List<Ingredient> ingredients )
+    {
+        m_mixtureColor = Color.white;
+
+        for (int i = 0; i < ingredients.Count; i++) 
+        {
+            m_mixtureColor *= ingredients [i].mixingColor;
+        }
+
+        m_renderer.material.color = m_mixtureColor;
+        m_pressed = false;
+
+        EnableTin(true);
+    }
+
+    void Start()
+    {
+        if (m_animator == null) 
+        {
+            m_animator = GetComponent<Animator>();
+        }
+    }
+
+    public override void Pressed()
+    {
+        if (m_pressed == false)
+        {
+            m_animator.Play("OvenCakeRising");
+            StartCoroutine(ChangeColor());
+            base.Pressed();
+
+            m_pressed = true;
+        }
+    }
+
+    IEnumerator ChangeColor()
+    {
+        Color finalColor = m_bakedColor * m_mixtureColor;
+        m_renderer.material.color = m_mixtureColor;
+
+        while (m_renderer.material.color != finalColor)
+        {
+            m_renderer.material.color = Color.Lerp(m_renderer.material.color, finalColor, Time.deltaTime / 5.0f);
+            yield return 0;
+        }
+
+        FinishEvent();
+
+    }
+
+    public void EnableTin(bool enable)
+    {
+        m_tin.SetActive(enable);
+    }
+}

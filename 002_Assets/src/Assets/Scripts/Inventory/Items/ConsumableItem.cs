@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class ConsumableItem : InventoryItem 
+{
+	public ConsumableItem(ItemType type) : base(type, true) { }
+}

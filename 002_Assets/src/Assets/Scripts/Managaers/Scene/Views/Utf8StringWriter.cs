@@ -1,0 +1,7 @@
+using System.Text;
+using System.IO;
+
+public class Utf8StringWriter : StringWriter
+{
+    public override Encoding Encoding { get { return Encoding.UTF8; } }
+}

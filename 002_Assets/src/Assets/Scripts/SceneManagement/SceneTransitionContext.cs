@@ -1,0 +1,7 @@
+public abstract class SceneTransitionContext
+{
+    public virtual void Apply()
+    {
+        
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SelectableObject : PressableObject
+{
+	public override void Pressed()
+	{
+        base.Pressed();
+	}
+
+	public override void Released()
+	{
+	    base.Released();
+	}
+}

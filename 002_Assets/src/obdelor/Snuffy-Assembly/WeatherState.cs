@@ -1,0 +1,5 @@
+public enum WeatherState
+{
+    Sun,
+    Rain
+}
