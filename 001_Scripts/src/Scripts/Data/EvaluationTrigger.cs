@@ -4,5 +4,8 @@
 public enum EvaluationTrigger
 {
     StartDay,
-    EndDay
+    EndDay,
+    None,
+    Completion = StartDay,
+    Sleeping = EndDay
 }

@@ -1,5 +1,6 @@
 public enum WeatherState
 {
     Sun,
-    Rain
+    Rain,
+    None
 }

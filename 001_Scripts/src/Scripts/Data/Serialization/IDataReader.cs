@@ -13,27 +13,27 @@ public interface IDataReader
     /// <summary>
     /// Read a boolean property with the given key.
     /// </summary>
-    bool ReadProperty(string key, out bool result);
+    bool ReadProperty(string key, ref bool result);
 
     /// <summary>
     /// Read a single-point floating value with the given key.
     /// </summary>
-    bool ReadProperty(string key, out float result);
+    bool ReadProperty(string key, ref float result);
 
     /// <summary>
     /// Read an integer property with the given key.
     /// </summary>
-    bool ReadProperty(string key, out int result);
+    bool ReadProperty(string key, ref int result);
 
     /// <summary>
     /// Read a date and time property with the given key.
     /// </summary>
-    bool ReadProperty(string key, out DateTime result);
+    bool ReadProperty(string key, ref DateTime result);
 
     /// <summary>
     /// Read a string property with the given key.
     /// </summary>
-    bool ReadProperty(string key, out string result);
+    bool ReadProperty(string key, ref string result);
 
     /// <summary>
     /// Read a string property with the given key through a callback.

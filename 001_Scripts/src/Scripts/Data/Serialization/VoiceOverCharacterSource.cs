@@ -5,5 +5,9 @@ public enum VoiceOverCharacterSource
 {
     MainCharacter,
     SecondaryCharacter,
-    Narrator
+    Narrator,
+    Boris,
+    Mum,
+    MiffyFriends1,
+    Unknown
 }

@@ -184,12 +184,8 @@ public static class XmlExtensions
     {
         if(!reader.IsEmptyElement)
         {
-            switch(reader.ReadElement(name))
-            {
-                case "StartDay": return EvaluationTrigger.StartDay;
-                case "EndDay":
-                default: return EvaluationTrigger.EndDay;         
-            }
+            EvaluationTrigger value;
+            return Enum.TryParse(reader.ReadElement(name), out value) ? value : EvaluationTrigger.EndDay;
         }
         else
         {

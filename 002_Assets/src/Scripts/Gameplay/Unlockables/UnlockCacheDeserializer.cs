@@ -1,4 +1,3 @@
-using Commons.Xml;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
-using Commons.Xml;
 using System.Text;
 using System.IO;
 

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// A reference to a text entry of the localisation data.
+/// </summary>
+[Serializable]
+public class StringItemReference
+{
+    public string Reference;
+}

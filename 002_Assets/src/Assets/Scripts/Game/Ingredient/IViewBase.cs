@@ -1,0 +1,6 @@
+/// <summary>
+/// A view showing a model of type T.
+/// </summary>
+public interface IViewBase<T>
+{
+}

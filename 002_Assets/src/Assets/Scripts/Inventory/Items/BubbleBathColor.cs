@@ -1,0 +1,6 @@
+public enum BubbleBathColor
+{
+	White,
+	Red,
+	Green
+}

@@ -1,0 +1,8 @@
+public enum ClothingItemSlotType
+{
+	Back,
+	Hair,
+	Head,
+	Helmet,
+	Torso
+}

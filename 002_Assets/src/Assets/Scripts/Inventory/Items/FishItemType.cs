@@ -1,0 +1,6 @@
+public enum FishItemType
+{
+	Fish,
+	Bowl,
+	Tank
+}

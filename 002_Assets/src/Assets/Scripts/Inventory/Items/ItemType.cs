@@ -1,0 +1,11 @@
+public enum ItemType
+{
+	Unknown,
+	Clothing,
+	Bath,
+	SnuffyToy,
+	Fish,
+	Toy,
+	Edible,
+	Seed
+}

@@ -1,0 +1,79 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+// The store panel for locked content: shows the screenshot of what was tapped, with a buy and a close button.
+public class IAPView : MonoBehaviour
+{
+    public enum IAPScreenshots
+    {
+        Garden,
+        Kite,
+        BuildingBlocks,
+        Scooter,
+        Wardrobe
+    }
+
+    private static IAPView _instance;
+
+    public static IAPView GetInstance()
+    {
+        if (_instance == null)
+        {
+            _instance = FindObjectOfType<IAPView>();
+        }
+        return _instance;
+    }
+
+    [SerializeField]
+    private GameObject m_panel;
+    [SerializeField]
+    private Image m_screenshotImage;
+    // One sprite per IAPScreenshots value, in the enum's order.
+    [SerializeField]
+    private Sprite[] m_screenshots;
+    [SerializeField]
+    private Button m_buttonBuy;
+    [SerializeField]
+    private Button m_buttonClose;
+
+    private void Awake()
+    {
+        _instance = this;
+
+        if (m_buttonBuy != null)
+        {
+            m_buttonBuy.onClick.AddListener(Buy);
+        }
+        if (m_buttonClose != null)
+        {
+            m_buttonClose.onClick.AddListener(ClosePanel);
+        }
+    }
+
+    public void OpenPanel(IAPScreenshots screenshot)
+    {
+        int index = (int)screenshot;
+        if (m_screenshotImage != null && index < m_screenshots.Length)
+        {
+            m_screenshotImage.sprite = m_screenshots[index];
+        }
+
+        if (m_panel != null)
+        {
+            m_panel.SetActive(true);
+        }
+    }
+
+    private void ClosePanel()
+    {
+        if (m_panel != null)
+        {
+            m_panel.SetActive(false);
+        }
+    }
+
+    private void Buy()
+    {
+        Debug.Log("IAPView::Buy");
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Required on every Environment ([RequireComponent]); nothing calls into it.
+public class AudioAssetPlayer : MonoBehaviour
+{
+}

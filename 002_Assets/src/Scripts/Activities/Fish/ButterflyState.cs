@@ -1,0 +1,6 @@
+public enum ButterflyState
+{
+	Idle,
+	Flight,
+	Stopped
+}

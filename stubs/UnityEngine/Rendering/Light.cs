@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.Light: keeps its values (nothing is lit).
+namespace UnityEngine
+{
+    public sealed class Light : Behaviour
+    {
+        Color m_Color = Color.white;
+        float m_Intensity = 1f;
+
+        public Color color { get { return m_Color; } set { m_Color = value; } }
+        public float intensity { get { return m_Intensity; } set { m_Intensity = value; } }
+    }
+}
