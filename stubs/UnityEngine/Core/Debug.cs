@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Debug: logs to stdout (warnings and errors to stderr) and keeps them for tests.
+// Stand-in for UnityEngine.Debug and Gizmos (nothing is drawn): logs to stdout (warnings and errors to stderr) and keeps them for tests.
 using System;
 using System.Collections.Generic;
 
@@ -36,5 +36,10 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
+    }
+
+    public static class Gizmos
+    {
+        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 }

@@ -1181,7 +1181,7 @@ public class DreamSequenceManager : MonoBehaviour
         ScreenTransitionManager.Instance.Transition(0, 1, () =>
         {
             Invoke(nameof(BackToRealWorld), 0.1f);
-        }, colorName: ScreenTransitionManager.TransitionColors.Blue, worldDestination: "TransitionHouse");
+        }, transitionColor: ScreenTransitionManager.TransitionColors.Blue, transitionPrefab: "TransitionHouse");
     }
 
     public void BackToRealWorld()

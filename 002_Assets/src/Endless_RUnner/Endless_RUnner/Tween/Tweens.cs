@@ -19,7 +19,7 @@ public static class Tweens
 		return _coroutineMonobehaviour;
 	}
 
-	public static void StopTweens( Transform target )
+	public static void StopTweens( this Transform target )
 	{
 		if( m_runningCoroutines.ContainsKey(target) == true )
 		{
@@ -32,7 +32,7 @@ public static class Tweens
 		}
 	}
 	
-	public static void StopTweens( Transform target, int waitForFrames )
+	public static void StopTweens( this Transform target, int waitForFrames )
 	{
 		GetCouroutineMonobehaviour().StartCoroutine(StopTweensAfterFrames(target, waitForFrames));
 	}
@@ -80,22 +80,22 @@ public static class Tweens
 	}
 
 	// Position
-	public static Coroutine PlayTweenPosition( Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing )
+	public static Coroutine PlayTweenPosition( this Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing )
 	{
 		return PlayTweenPosition( target, tweenPosition, 0.0f, tweenDuration, easing, null );
 	}
 
-	public static Coroutine PlayTweenPosition( Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easing )
+	public static Coroutine PlayTweenPosition( this Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easing )
 	{
 		return PlayTweenPosition( target, tweenPosition, delay, tweenDuration, easing, null );
 	}
 
-	public static Coroutine PlayTweenPosition( Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenPosition( this Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
 	{
 		return PlayTweenPosition( target, tweenPosition, delay, tweenDuration, easing, easing, easing, finishedAction );
 	}
 	
-	public static Coroutine PlayTweenPosition( Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
+	public static Coroutine PlayTweenPosition( this Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction = null )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenPositionRoutine(target, tweenPosition, delay, tweenDuration, easingX, easingY, easingZ, finishedAction));
 		AddCoroutine( target, tween );
@@ -178,22 +178,22 @@ public static class Tweens
 		}
 	}
 	
-	public static Coroutine PlayTweenPosition( Transform target, Transform tweenPosition, float tweenDuration, EasingMode easing )
+	public static Coroutine PlayTweenPosition( this Transform target, Transform tweenPosition, float tweenDuration, EasingMode easing )
 	{
 		return PlayTweenPosition( target, tweenPosition, 0.0f, tweenDuration, easing, null );
 	}
 	
-	public static Coroutine PlayTweenPosition( Transform target, Transform tweenPosition, float delay, float tweenDuration, EasingMode easing )
+	public static Coroutine PlayTweenPosition( this Transform target, Transform tweenPosition, float delay, float tweenDuration, EasingMode easing )
 	{
 		return PlayTweenPosition( target, tweenPosition, delay, tweenDuration, easing, null );
 	}
 
-	public static Coroutine PlayTweenPosition( Transform target, Transform tweenPosition, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenPosition( this Transform target, Transform tweenPosition, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
 	{
 		return PlayTweenPosition( target, tweenPosition, delay, tweenDuration, easing, easing, easing, finishedAction );
 	}
 	
-	public static Coroutine PlayTweenPosition( Transform target, Transform tweenPosition, float delay, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
+	public static Coroutine PlayTweenPosition( this Transform target, Transform tweenPosition, float delay, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction = null )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenPositionRoutine(target, tweenPosition, delay, tweenDuration, easingX, easingY, easingZ, finishedAction));
 		AddCoroutine( target, tween );
@@ -278,22 +278,22 @@ public static class Tweens
 	}
 
 	// Local Position
-	public static Coroutine PlayTweenLocalPosition( Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing )
+	public static Coroutine PlayTweenLocalPosition( this Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing )
 	{
 		return PlayTweenLocalPosition( target, tweenPosition, tweenDuration, easing, null );
 	}
 
-	public static Coroutine PlayTweenLocalPosition( Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easing )
+	public static Coroutine PlayTweenLocalPosition( this Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easing )
 	{
 		return PlayTweenLocalPosition( target, tweenPosition, delay, tweenDuration, easing, easing, easing, null );
 	}
 	
-	public static Coroutine PlayTweenLocalPosition( Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenLocalPosition( this Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing, System.Action finishedAction )
 	{
 		return PlayTweenLocalPosition( target, tweenPosition, tweenDuration, easing, easing, easing, finishedAction );
 	}
 
-	public static Coroutine PlayTweenLocalPosition( Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
+	public static Coroutine PlayTweenLocalPosition( this Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction = null )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenLocalPositionRoutine(target, tweenPosition, 0.0f, tweenDuration, easingX, easingY, easingZ, finishedAction));
 		AddCoroutine( target, tween );
@@ -301,7 +301,7 @@ public static class Tweens
 		return tween;
 	}
 	
-	public static Coroutine PlayTweenLocalPosition( Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
+	public static Coroutine PlayTweenLocalPosition( this Transform target, Vector3 tweenPosition, float delay, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction = null )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenLocalPositionRoutine(target, tweenPosition, delay, tweenDuration, easingX, easingY, easingZ, finishedAction));
 		AddCoroutine( target, tween );
@@ -457,7 +457,7 @@ public static class Tweens
 		return PlayTweenLocalRotation( target, tweenEuler, 0.0f, tweenDuration, easing, null );
 	}
 
-	public static Coroutine PlayTweenLocalRotation( Transform target, Vector3 tweenEuler, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenLocalRotation( Transform target, Vector3 tweenEuler, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction = null )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenLocalRotationRoutine(target, tweenEuler, delay, tweenDuration, easing, finishedAction));
 		AddCoroutine( target, tween );
@@ -514,27 +514,27 @@ public static class Tweens
 	}
 
 	// Scale
-	public static Coroutine PlayTweenLocalScale( Transform target, Vector3 tweenScale, float tweenDuration, EasingMode easing )
+	public static Coroutine PlayTweenLocalScale( this Transform target, Vector3 tweenScale, float tweenDuration, EasingMode easing )
 	{
 		return PlayTweenLocalScale(target, tweenScale, tweenDuration, easing, null);
 	}
 
-	public static Coroutine PlayTweenLocalScale( Transform target, Vector3 tweenScale, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenLocalScale( this Transform target, Vector3 tweenScale, float tweenDuration, EasingMode easing, System.Action finishedAction )
 	{
 		return PlayTweenLocalScale(target, tweenScale, tweenDuration, easing, easing, easing, finishedAction);
 	}
 
-	public static Coroutine PlayTweenLocalScale( Transform target, Vector3 tweenScale, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenLocalScale( this Transform target, Vector3 tweenScale, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
 	{
 		return PlayTweenLocalScale(target, tweenScale, delay, tweenDuration, easing, easing, easing, finishedAction);
 	}
 	
-	public static Coroutine PlayTweenLocalScale( Transform target, Vector3 tweenScale, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
+	public static Coroutine PlayTweenLocalScale( this Transform target, Vector3 tweenScale, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
 	{
 		return PlayTweenLocalScale( target, tweenScale, 0.0f, tweenDuration, easingX, easingY, easingZ, finishedAction );
 	}
 
-	public static Coroutine PlayTweenLocalScale( Transform target, Vector3 tweenScale, float delay, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
+	public static Coroutine PlayTweenLocalScale( this Transform target, Vector3 tweenScale, float delay, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenLocalScaleRoutine(target, tweenScale, delay, tweenDuration, easingX, easingY, easingZ, finishedAction));
 		AddCoroutine( target, tween );
@@ -621,17 +621,17 @@ public static class Tweens
 	}
 	
 	// Position with Gravity
-	public static Coroutine PlayTweenPositionWithGravity( Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing )
+	public static Coroutine PlayTweenPositionWithGravity( this Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing )
 	{
 		return PlayTweenPositionWithGravity(target, tweenPosition, tweenDuration, easing, null);
 	}
 
-	public static Coroutine PlayTweenPositionWithGravity( Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenPositionWithGravity( this Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easing, System.Action finishedAction )
 	{
 		return PlayTweenPositionWithGravity( target, tweenPosition, tweenDuration, easing, easing, easing, finishedAction );
 	}
 	
-	public static Coroutine PlayTweenPositionWithGravity( Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
+	public static Coroutine PlayTweenPositionWithGravity( this Transform target, Vector3 tweenPosition, float tweenDuration, EasingMode easingX, EasingMode easingY, EasingMode easingZ, System.Action finishedAction )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenPositionRoutineWithGravity(target, tweenPosition, tweenDuration, easingX, easingY, easingZ, finishedAction));
 		AddCoroutine( target, tween );
@@ -711,7 +711,7 @@ public static class Tweens
 	}
 	
 	// Color
-	public static Coroutine PlayTweenColor( UnityEngine.Renderer target, Color tweenColor, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenColor( UnityEngine.Renderer target, Color tweenColor, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction = null )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenColor(target, tweenColor, delay, tweenDuration, easing, finishedAction));
 		AddCoroutine(target.transform, tween);
@@ -719,7 +719,7 @@ public static class Tweens
 		return tween;
 	}
 
-	public static Coroutine PlayTweenColor( Camera target, Color tweenColor, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenColor( Camera target, Color tweenColor, float tweenDuration, EasingMode easing, System.Action finishedAction = null )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenColor(target, tweenColor, tweenDuration, easing, finishedAction));
 		AddCoroutine(target.transform, tween );
@@ -727,7 +727,7 @@ public static class Tweens
 		return tween;
 	}
 	
-	public static Coroutine PlayTweenColor( UnityEngine.UI.MaskableGraphic target, Color tweenColor, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static Coroutine PlayTweenColor( UnityEngine.UI.MaskableGraphic target, Color tweenColor, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction = null )
 	{
 		Coroutine tween = GetCouroutineMonobehaviour().StartCoroutine(TweenColor(target, tweenColor, delay, tweenDuration, easing, finishedAction));
 		AddCoroutine(target.transform, tween);
@@ -946,12 +946,12 @@ public static class Tweens
 	}
 
 	// Volume
-	public static void PlayTweenVolume( AudioSource target, float targetVolume, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static void PlayTweenVolume( AudioSource target, float targetVolume, float tweenDuration, EasingMode easing, System.Action finishedAction = null )
 	{
 		GetCouroutineMonobehaviour().StartCoroutine( TweenVolume(target, targetVolume, 0.0f, tweenDuration, easing, finishedAction) );
 	}
 
-	public static void PlayTweenVolume( AudioSource target, float targetVolume, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction )
+	public static void PlayTweenVolume( AudioSource target, float targetVolume, float delay, float tweenDuration, EasingMode easing, System.Action finishedAction = null )
 	{
 		GetCouroutineMonobehaviour().StartCoroutine( TweenVolume(target, targetVolume, delay, tweenDuration, easing, finishedAction) );
 	}
@@ -998,7 +998,7 @@ public static class Tweens
 	}
 
 	// Value
-	public static void TweenValue( float initialValue, float targetValue, float delay, float tweenDuration, EasingMode easingMode, System.Action<float> updateAction, System.Action finishAction )
+	public static void TweenValue( float initialValue, float targetValue, float delay, float tweenDuration, EasingMode easingMode, System.Action<float> updateAction, System.Action finishAction = null )
 	{
 		GetCouroutineMonobehaviour().StartCoroutine(TweenValueRoutine(initialValue, targetValue, delay, tweenDuration, easingMode, updateAction, finishAction));
 	}

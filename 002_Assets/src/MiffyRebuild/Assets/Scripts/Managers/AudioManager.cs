@@ -258,7 +258,7 @@ public class AudioManager : MonoBehaviour
   /// <summary>
   /// Play a sound with source and audioclip
   /// </summary>
-  public void PlaySound(AudioSource source, AudioClip clip, bool loop)
+  public void PlaySound(AudioSource source, AudioClip clip, bool loop = false)
   {
     PlaySound(source, clip, loop, true);
   }
@@ -311,13 +311,17 @@ public class AudioManager : MonoBehaviour
   {
     switch (speaker)
     {
-      case VoiceOverCharacterSource.MIFFY:
+      case VoiceOverCharacterSource.MainCharacter:
+      case VoiceOverCharacterSource.Unknown:
         m_voiceAudioSource.Stop();
         break;
-      case VoiceOverCharacterSource.SECONDARY:
+      case VoiceOverCharacterSource.SecondaryCharacter:
+      case VoiceOverCharacterSource.Boris:
+      case VoiceOverCharacterSource.Mum:
+      case VoiceOverCharacterSource.MiffyFriends1:
         m_secondaryAudioSource.Stop();
         break;
-      case VoiceOverCharacterSource.NARRATOR:
+      case VoiceOverCharacterSource.Narrator:
         m_narratorAudioSource.Stop();
         break;
     }
@@ -334,13 +338,17 @@ public class AudioManager : MonoBehaviour
 
       switch (speaker)
       {
-        case VoiceOverCharacterSource.MIFFY:
+        case VoiceOverCharacterSource.MainCharacter:
+        case VoiceOverCharacterSource.Unknown:
           source = m_voiceAudioSource;
           break;
-        case VoiceOverCharacterSource.SECONDARY:
+        case VoiceOverCharacterSource.SecondaryCharacter:
+        case VoiceOverCharacterSource.Boris:
+        case VoiceOverCharacterSource.Mum:
+        case VoiceOverCharacterSource.MiffyFriends1:
           source = m_secondaryAudioSource;
           break;
-        case VoiceOverCharacterSource.NARRATOR:
+        case VoiceOverCharacterSource.Narrator:
           source = m_narratorAudioSource;
           break;
         default:
@@ -379,7 +387,7 @@ public class AudioManager : MonoBehaviour
   public float PlayVoice(VoiceOverItemReference iRef)
   {
     AudioClip clip = null;
-    VoiceOverCharacterSource speaker = VoiceOverCharacterSource.MIFFY;
+    VoiceOverCharacterSource speaker = VoiceOverCharacterSource.MainCharacter;
 
     if (Singleton<LocalisationManager>.Instance.TryLoadVoiceOverClip(iRef, ref clip, ref speaker))
     {
@@ -412,13 +420,17 @@ public class AudioManager : MonoBehaviour
 
     switch (speaker)
     {
-      case VoiceOverCharacterSource.MIFFY:
+      case VoiceOverCharacterSource.MainCharacter:
+      case VoiceOverCharacterSource.Unknown:
         source = m_voiceAudioSource;
         break;
-      case VoiceOverCharacterSource.SECONDARY:
+      case VoiceOverCharacterSource.SecondaryCharacter:
+      case VoiceOverCharacterSource.Boris:
+      case VoiceOverCharacterSource.Mum:
+      case VoiceOverCharacterSource.MiffyFriends1:
         source = m_secondaryAudioSource;
         break;
-      case VoiceOverCharacterSource.NARRATOR:
+      case VoiceOverCharacterSource.Narrator:
         source = m_narratorAudioSource;
         break;
     }

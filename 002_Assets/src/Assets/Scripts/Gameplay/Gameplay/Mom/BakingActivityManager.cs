@@ -405,7 +405,7 @@ public class BakingActivityManager : MonoBehaviour {
             }
         };
 
-        IEnumerable<EdibleItem> items = Singleton<InventoryManager>.Instance.All<EdibleItem>(null);
+        IEnumerable<EdibleItem> items = Singleton<InventoryManager>.Instance.All<EdibleItem>();
 
         foreach (EdibleItem item in items) {
             Ingredient ingredientFromInventoryItem = null;

@@ -68,7 +68,7 @@ public class NarratorManager : MonoBehaviour
     public void StopDialog()
     {
         m_dialogIndex++;
-        AudioManager.GetInstance().StopVoice(VoiceOverCharacterSource.Miffy);
+        AudioManager.GetInstance().StopVoice(VoiceOverCharacterSource.MainCharacter);
         AudioManager.GetInstance().StopVoice(VoiceOverCharacterSource.Boris);
         AudioManager.GetInstance().StopVoice(VoiceOverCharacterSource.Narrator);
     }

@@ -52,7 +52,7 @@ public class ScreenTransitionManager : MonoBehaviour{
 		StartCoroutine(ScreenFadeOutCoroutine(targetColor, duration, content));
 	}
 
-	public void ScreenFadeOut(float duration, string content){
+	public void ScreenFadeOut(float duration, string content = null){
 		StartCoroutine(ScreenFadeOutCoroutine(defaultFadeColor, duration, content));
 	}
 

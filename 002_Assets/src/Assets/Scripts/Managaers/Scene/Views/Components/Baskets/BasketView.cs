@@ -33,7 +33,7 @@ public class BasketView : Recipient
 				OpenBasket ();
 			} else {
 				character.HoldSide ();
-				PlayTweenPosition (transform, character.HandPivotRight, 0f, 0.5f, Tweens.EasingMode.outQuad, () => {
+				Tweens.PlayTweenPosition (transform, character.HandPivotRight, 0f, 0.5f, Tweens.EasingMode.outQuad, () => {
 					character.GetComponent<Holder> ().Hold (transform);
 				});
 			}
@@ -66,7 +66,7 @@ public class BasketView : Recipient
 			if (m_slots [i].childCount > 0) {
 				Transform child = m_slots [i].GetChild (0);
 				child.parent = null;
-				PlayTweenPosition(child, child.position + new Vector3(0f, 1f, 1f), 0f, 0.5f, EasingMode.inQuad, EasingMode.outQuad, EasingMode.inQuad, () => {
+				Tweens.PlayTweenPosition(child, child.position + new Vector3(0f, 1f, 1f), 0f, 0.5f, EasingMode.inQuad, EasingMode.outQuad, EasingMode.inQuad, () => {
 					var draggable = child.GetComponent<DraggableObject>();
 					if (draggable != null) {
 						draggable.Released();
@@ -93,7 +93,7 @@ public class BasketView : Recipient
 		var carriableItemView = draggable.GetComponent<CarriableItemView<Ingredient>> ();
 		if (carriableItemView != null) {
 			if (destroyAfterCloning) {
-				StopTweens (draggable.Target);
+				Tweens.StopTweens (draggable.Target);
 				Destroy (draggable.gameObject);
 			}
 			m_model.PutIn (carriableItemView.Model);
