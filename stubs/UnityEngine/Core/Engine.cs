@@ -324,6 +324,9 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>Host: the application goes to the background (true) or comes back (false).</summary>
+        public static void Pause(bool paused) { SendToAll("OnApplicationPause", paused); }
+
         internal static void SendToAll(string message, params object[] args)
         {
             foreach (MonoBehaviour mb in Behaviours()) if (!mb.m_Destroyed) Message(mb, message, args);
