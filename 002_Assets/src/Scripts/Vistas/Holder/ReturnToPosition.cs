@@ -1,13 +1,8 @@
 using UnityEngine;
 
-// Puts an object back where it started (world position and rotation): on Return(), and by itself while enabled
-// when it has fallen far below that place. A Holder disables it while the object is carried.
+// Puts an object back where it started (world position and rotation).
 public class ReturnToPosition : MonoBehaviour
 {
-    // How far below its start the object may fall before it is put back.
-    [SerializeField]
-    private float m_fallDistance = 20.0f;
-
     private Vector3 m_startPosition;
     private Quaternion m_startRotation;
     private bool m_started;
@@ -19,14 +14,6 @@ public class ReturnToPosition : MonoBehaviour
             m_startPosition = transform.position;
             m_startRotation = transform.rotation;
             m_started = true;
-        }
-    }
-
-    void Update()
-    {
-        if (transform.position.y < m_startPosition.y - m_fallDistance)
-        {
-            Return();
         }
     }
 
