@@ -1,12 +1,17 @@
 // The start, doing Unity's part: player folders and language from the settings, the build's scene list and the
 // boot scene (one GameObject holding GameLoader), then the frame loop in real time until Application.Quit or
 // --seconds N. Options: --seconds N, --data PATH (persistent folder), --language NAME (a SystemLanguage).
+// The SG stand-ins: the Android SDK answers the game's Java calls; the game servers listen on 127.0.0.1 at port
+// SG_SERVER_PORT (default: a free one) and the WWW host map sends the game's server hosts there (unless
+// UNITY_WWW_HOST_MAP already sends them elsewhere).
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using SGSdk;
+using SGServer;
 
 static class Program
 {
@@ -29,6 +34,13 @@ static class Program
         }
 
         Engine.Reset(data);
+        new AndroidSdk().Install();
+        int.TryParse(System.Environment.GetEnvironmentVariable("SG_SERVER_PORT"), out int port);
+        var server = new GameServer(port);
+        foreach (string host in GameServer.Hosts)
+        {
+            WWW.HostMap.TryAdd(host, server.Address);
+        }
         SceneManager.SetBuildScenes(Scenes);
         SceneManager.RegisterSceneBuilder(Scenes[0], () => new GameObject("GameLoader").AddComponent<GameLoader>());
         SceneManager.LoadScene(0);
@@ -43,6 +55,7 @@ static class Program
             Thread.Sleep(15);
         }
         Application.Quit();
+        server.Dispose();
         Console.WriteLine("Player: quit after " + Time.frameCount + " frames; PlayerPrefs in " + PlayerPrefs.FilePath);
         return 0;
     }

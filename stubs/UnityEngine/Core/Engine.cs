@@ -47,7 +47,8 @@ namespace UnityEngine
         static void ReloadGameStatics()
         {
             Assembly game = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == "Assembly-CSharp");
-            if (game == null) return;
+            // Not loaded yet at the first reset: load it now, so that the first values are taken before any game code runs.
+            if (game == null) try { game = Assembly.Load("Assembly-CSharp"); } catch (System.IO.IOException) { return; }
             if (s_Statics == null)
             {
                 s_Statics = new Dictionary<FieldInfo, object>();
@@ -148,7 +149,7 @@ namespace UnityEngine
         {
             MethodInfo m = FindMethod(mb.GetType(), name, args.Length);
             if (m == null) return false;
-            try { m.Invoke(mb, m.GetParameters().Length == 0 ? null : args); }
+            try { if (m.Invoke(mb, m.GetParameters().Length == 0 ? null : args) is IEnumerator routine) StartCoroutine(mb, routine, null); } // IEnumerator Start() runs as a coroutine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             return true;
         }

@@ -86,11 +86,11 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
         public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
-            return Walk(includeInactive).SelectMany(g => g.GetComponents(type)).FirstOrDefault();
+            return Walk(includeInactive, true).SelectMany(g => g.GetComponents(type)).FirstOrDefault();
         }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
-            return Walk(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+            return Walk(includeInactive, true).SelectMany(g => g.GetComponents<T>()).ToArray();
         }
         public T GetComponentInParent<T>()
         {
@@ -106,9 +106,10 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        internal IEnumerable<GameObject> Walk(bool includeInactive)
+        /// <summary>This object and its active (or all) descendants; Get*InChildren search the object itself even when inactive, as Unity does.</summary>
+        internal IEnumerable<GameObject> Walk(bool includeInactive, bool self = false)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!includeInactive && !self && !activeInHierarchy) yield break;
             yield return this;
             foreach (Transform child in m_Transform.m_Children.ToArray())
                 foreach (GameObject g in child.gameObject.Walk(includeInactive)) yield return g;

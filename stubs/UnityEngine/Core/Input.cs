@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.Input: the host queues touches, mouse and keys; they are the input of the next frame.
+// As in Unity (simulateMouseWithTouches), the mouse position follows the first touch.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -62,6 +63,7 @@ namespace UnityEngine
             s_Touches = s_QueuedTouches.ToArray();
             s_QueuedTouches.Clear();
             if (s_QueuedMouse.HasValue) { mousePosition = s_QueuedMouse.Value; s_QueuedMouse = null; }
+            else if (s_Touches.Length > 0) mousePosition = s_Touches[0].position; // simulateMouseWithTouches: the mouse follows the first touch
         }
 
         public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }

@@ -87,7 +87,9 @@ namespace UnityEngine
                 return copy;
             }
             if (depth > 8 || value is Delegate) return value;
-            object c = value.GetType().IsValueType ? value : Activator.CreateInstance(value.GetType(), true);
+            // a [Serializable] class without a parameterless constructor is copied without running one, as Unity does
+            object c = value.GetType().IsValueType ? value : value.GetType().GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(value.GetType(), true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(value.GetType());
             foreach (FieldInfo f in DataFields(value.GetType())) f.SetValue(c, Copy(f.GetValue(value), f.FieldType, map, depth + 1));
             return c;
         }

@@ -1,7 +1,8 @@
 // The stand-in's physics step (PhysX's part), run in Engine.BeforeUpdate: non-kinematic bodies move under gravity
 // and drag and stop on colliders (swept box, friction, no bounce), sleep at rest; trigger and collision
-// Enter/Stay/Exit messages go to both objects (and the bodies' objects) when shapes start or stop touching, only
-// where Unity sends them (a trigger with any Rigidbody, a collision with a non-kinematic one).
+// Enter/Stay/Exit messages go to both objects (and the bodies' objects) when shapes start or stop touching (a moving
+// body's shape taken as its swept box), only where Unity sends them (a trigger with any Rigidbody, a collision with a
+// non-kinematic one).
 using System;
 using System.Collections.Generic;
 
@@ -228,7 +229,7 @@ namespace UnityEngine
                     if (!ReferenceEquals(b.Body, null) && b.Collider.GetInstanceID() < a.Collider.GetInstanceID()) continue;
                     bool trigger = a.Collider.isTrigger || b.Collider.isTrigger;
                     if (!trigger && a.Body.m_IsKinematic && (ReferenceEquals(b.Body, null) || b.Body.m_IsKinematic)) continue;
-                    if (!Overlap(a.Box, b.Box, trigger ? 0f : ContactTolerance)) continue;
+                    if (!(trigger ? Overlap(a.Box, b.Box, 0f) : Overlap(Swept(a), Swept(b), ContactTolerance))) continue;
                     now[a.Collider.GetInstanceID() < b.Collider.GetInstanceID() ? (a.Collider, b.Collider) : (b.Collider, a.Collider)] = trigger;
                     if (!trigger)
                     {
@@ -248,6 +249,14 @@ namespace UnityEngine
                     Send(p.Key.Item1, p.Key.Item2, p.Value, "Exit");
             foreach (var p in now)
                 Send(p.Key.Item1, p.Key.Item2, p.Value, old.TryGetValue(p.Key, out bool kind) && kind == p.Value ? "Stay" : "Enter");
+        }
+
+        /// <summary>A moving body's shape as the sweep moves it (its world box axis-aligned), so that a contact is seen where it stopped.</summary>
+        static Box Swept(Shape s)
+        {
+            if (ReferenceEquals(s.Body, null) || s.Body.m_IsKinematic) return s.Box;
+            Bounds b = s.Box.Bounds;
+            return new Box(b.center, Quaternion.identity, b.extents);
         }
 
         static void Send(Collider a, Collider b, bool trigger, string phase)

@@ -50,6 +50,12 @@ namespace RENNOTIA
 			_interface.Init(startupParams, autoDeliverProduct);
 		}
 
+		// the SDK delivers paid orders itself
+		public static void Init(string startupParams)
+		{
+			_interface.Init(startupParams, true);
+		}
+
 		public static void Login()
 		{
 			_interface.Login();
@@ -101,6 +107,11 @@ namespace RENNOTIA
         public static void GetProductList(string filter)
 		{
 			_interface.GetProductList(filter);
+		}
+
+        public static void GetProductList()
+		{
+			_interface.GetProductList(string.Empty);
 		}
 
         public static void GetTreasureList(string filter)

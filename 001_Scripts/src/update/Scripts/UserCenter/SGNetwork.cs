@@ -8,9 +8,6 @@ using Common;
 
 namespace RENNOTIA
 {
-    public delegate void KidAction(string kidName, string kidFace);
-    public delegate void AccountAction(SGMember member);
-
     public class SGNetwork : UISingleton<SGNetwork>
     {
         private SGMember mMember;

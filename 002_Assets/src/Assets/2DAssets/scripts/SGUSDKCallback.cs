@@ -9,8 +9,6 @@ using ZXing.Common;
 using ZXing.QrCode;
 using MiniJSON;
 using RENNOTIA;
-using SGServer.GameServer;
-using SGServer.NotifyServer;
 
 
 public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
@@ -18,6 +16,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 	const string SCREENSHOT_FILENAME = "ScreenShot";
 	const string MAIN_SCENE = "MiffysDay";
 	const string CHECKORDERSTATE_FUN = "checkOrderState";
+	const string GAME_KEY = "YOUR_GAME_KEY";
 	
 	public IEnumerator NextSecne()
 	{
@@ -42,6 +41,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
             mExecuted = true;
             
             SGData.IsChinaVersion = true;
+            SGData.GameKey = GAME_KEY;
             SGNetwork.Get.IsChinaVersion = SGData.IsChinaVersion;
 			
 			SGU.initialize(this);
@@ -55,7 +55,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 	public void SGGameRecord()
 	{
 		var form = new WWWForm();
-		form.AddField("GameKey", "YOUR_GAME_KEY");
+		form.AddField("GameKey", GAME_KEY);
 		form.AddField("OpenID", SGData.OpenID);
 		
 		Singleton<NetworkMgr>.Instance.Command("gamerecord", waitGameRecord, form);
@@ -174,7 +174,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 	public void OnExtMethod(SGUResult resultCode, SGUExtMethodResult result)
     {
         Debug.LogFormat("OnExtMethod, result:{0}", resultCode);
-        if(resultCode == SGUResult.SUCCESS)
+        if(resultCode == SGUResult.RESULT_OK)
         {
             switch(result.Cookie)
             {
@@ -188,7 +188,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 	public void OnInit(SGUResult resultCode)
     {
         Debug.LogFormat("OnInit, result:{0}", resultCode);
-		if(resultCode != SGUResult.SUCCESS)
+		if(resultCode != SGUResult.RESULT_OK)
 			return;
 			
 		SGData.IsInit = true;
@@ -205,13 +205,13 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 	public void OnLogin(SGUResult resultCode, SGUAccount account)
     {
         Debug.LogFormat("OnLogin, result:{0}, account is null:{1}", resultCode, account == null);
-        if(resultCode == SGUResult.FAILED_TRY_AGAIN || 
+        if(resultCode == SGUResult.RESULT_FAIL || 
             resultCode == SGUResult.FAILED_TO_TELL_LOGOUT)
         {
             StartCoroutine(loginAgain());
             return;
         }
-        else if(resultCode != SGUResult.SUCCESS)
+        else if(resultCode != SGUResult.RESULT_OK)
             return;
 		SGData.IsLogin = true;
 		SGU.GetProductList();
@@ -226,7 +226,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 	public void OnLogout(SGUResult resultCode)
     {
         Debug.LogFormat("OnLogout, result:{0}", resultCode);
-		if(resultCode != SGUResult.SUCCESS)
+		if(resultCode != SGUResult.RESULT_OK)
 			return;
 		SGData.IsLogin = false;
 		SGU.Login();
@@ -254,7 +254,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 	public void OnOrderState(SGUResult resultCode, SGUOrderState order_state)
     {
         Debug.LogFormat("OnOrderState, resultCode:{0}, state:{1}, orderid:{2}", resultCode, order_state.State, order_state.OrderID);
-        if(resultCode == SGUResult.DEVICE_NETWORK_ERROR)
+        if(resultCode == SGUResult.RESULT_ITEM)
         {
             if(order_state.State == "accepted")
             {
@@ -296,12 +296,12 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 	public void OnPay(SGUResult resultCode)
     {
         Debug.LogFormat("#### OnPay: resultCode={0} ####", resultCode);
-        if(resultCode == SGUResult.SUCCESS)
+        if(resultCode == SGUResult.RESULT_OK)
 		{
             if(!IsInvoking(CHECKORDERSTATE_FUN))
                 InvokeRepeating(CHECKORDERSTATE_FUN, 0.0f, 2.0f);
 		}
-        else if(resultCode == SGUResult.PAY_USER_CACNEL)
+        else if(resultCode == SGUResult.RESULT_CANCELLED)
             {
              }
       
@@ -316,7 +316,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
     {
         Debug.LogFormat("OnProduct, result:{0}, product.ID:{1}, product.ProductID:{2}", resultCode, product.ID, product.ProductID);
         if(resultCode == SGUResult.NO_MORE_DATA || 
-            resultCode == SGUResult.FAILED_TRY_AGAIN)
+            resultCode == SGUResult.RESULT_FAIL)
             return;
         
         try{
@@ -372,7 +372,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
     public void OnShareScreen(SGUResult resultCode, string path)
     {
         Debug.LogFormat("OnShareScreen, result:{0}", resultCode);
-        if(resultCode != SGUResult.SUCCESS)
+        if(resultCode != SGUResult.RESULT_OK)
             return;
     }
 

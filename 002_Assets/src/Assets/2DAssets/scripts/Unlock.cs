@@ -364,6 +364,7 @@ public class UnlockBubbleBath : UnlockItemExpression
         if(unlockBubbleBath != null)
         {
             unlockBubbleBath.Color = Color;
+            manager.SerializeCache();
             return true;
         }
         

@@ -383,7 +383,7 @@ public class DreamSequenceManager : MonoBehaviour
 
         if (!endTransition)
         {
-            characterPivot.Translate(movementValue * Time.deltaTime);
+            characterPivot.Translate(movementValue * Time.deltaTime, Space.World);
         }
 
         var cameraPosition = characterPivot.position + cameraOffset;

@@ -227,7 +227,10 @@ public class DeliveryCrate : PressableObject
                 Debug.Log(string.Format("DeliveryCrate::PresentItems - UnlockItemExpression '{0}' has no Presentation Logic defined.", item));
             }
 
-            InventoryManager.Instance.Add(invItem);
+            if (invItem != null)
+            {
+                InventoryManager.Instance.Add(invItem);
+            }
             InventoryManager.Instance.Serialize();
             UnlockManager.Instance.SerializeCache();
             UpdateTutorialFlags();

@@ -40,10 +40,11 @@ public static class Mathematiks
 	}
 
 	/// <summary>
-	/// The world point under a screen point, at the given distance from the main camera.
+	/// The world point under a screen point, at the given depth in the main camera's view space
+	/// (negative in front of the camera, as callers give it: target z - camera z, the camera looking down -z).
 	/// </summary>
 	public static Vector3 FindPointInScreenBasedOnDepth( float depth, Vector3 screenPos )
 	{
-		return Camera.main.ScreenToWorldPoint( new Vector3( screenPos.x, screenPos.y, depth ) );
+		return Camera.main.ScreenToWorldPoint( new Vector3( screenPos.x, screenPos.y, -depth ) );
 	}
 }

@@ -96,6 +96,7 @@ public class EnvironmentManager : MonoBehaviour
         // Subscribe to dragmanager events, give them standard anonyous delegates.
         m_dragManager.OnDraggedObject += delegate (DraggableObject draggable) { m_draggingItem = true; };
         m_inputHandler.OnReleased += delegate (Vector2 position) { m_draggingItem = false; };
+        m_inputHandler.OnSwiped += SwipeEnvironmentInteraction;
         m_cameraTarget.position = m_currentEnvironment.Midground;
         if (m_cameraBehaviour == null)
         {

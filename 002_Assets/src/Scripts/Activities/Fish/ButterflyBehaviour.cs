@@ -42,7 +42,7 @@ public class ButterflyBehaviour : PressableObject
 		EnvironmentManager.GetInstance().BeginTransition += (tx) => {
 			if(m_state == ButterflyState.Stopped) {
 				switch(tx.Environment.name) {
-					case "BelvidexHouseExterior":
+					case "MiffyHouseExterior":
 					case "FruitTreesActivityEnvironment":
 					case "GardeningActivityEnvironment":
 						break;

@@ -14,6 +14,7 @@ public class UnlockScriptDeserializer
         var checkStringName = typeof(CheckString).Name;
         var checkDateRangeName = typeof(CheckDateRange).Name;
         var checkHasKeyValue = typeof(CheckKeyHasValue).Name;
+        var checkAppVersionName = typeof(CheckAppVersion).Name;
 
         var setIntName = typeof(SetInt).Name;
         var setBoolName = typeof(SetBool).Name;
@@ -27,6 +28,8 @@ public class UnlockScriptDeserializer
         var unlockFishName = typeof(UnlockFishItem).Name;
         var unlockSnuffyToy = typeof(UnlockSnuffyToy).Name;
         var unlockBubbleBath = typeof(UnlockBubbleBath).Name;
+        var unlockFremiumEdible = typeof(UnlockFremiumEdible).Name;
+        var unlockFremiumSnuffyTreat = typeof(UnlockFremiumSnuffyTreat).Name;
 
         ExpressionFactory = new Dictionary<string, Func<ScriptExpression>>();
 
@@ -36,6 +39,7 @@ public class UnlockScriptDeserializer
         ExpressionFactory.Add(checkStringName, () => new CheckString());
         ExpressionFactory.Add(checkDateRangeName, () => new CheckDateRange());
         ExpressionFactory.Add(checkHasKeyValue, () => new CheckKeyHasValue());
+        ExpressionFactory.Add(checkAppVersionName, () => new CheckAppVersion());
 
         ExpressionFactory.Add(setIntName, () => new SetInt());
         ExpressionFactory.Add(setBoolName, () => new SetBool());
@@ -50,6 +54,8 @@ public class UnlockScriptDeserializer
 
         ExpressionFactory.Add(unlockSnuffyToy, () => new UnlockSnuffyToy());
         ExpressionFactory.Add(unlockBubbleBath, () => new UnlockBubbleBath());
+        ExpressionFactory.Add(unlockFremiumEdible, () => new UnlockFremiumEdible());
+        ExpressionFactory.Add(unlockFremiumSnuffyTreat, () => new UnlockFremiumSnuffyTreat());
     }
 
     public static Dictionary<string, Func<ScriptExpression>> ExpressionFactory;

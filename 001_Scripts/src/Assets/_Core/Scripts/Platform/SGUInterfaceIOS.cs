@@ -23,6 +23,11 @@ namespace RENNOTIA
 
         static Dictionary<string, int> commandCodes;
 
+        // the methods RunExtMethod knows
+        static readonly string[] extMethodNames = { "IAPInit", "Restore", "changeLanguage", "autoShowWidget",
+            "widgetTopLeft", "widgetTop", "widgetTopRight", "widgetLeft", "widgetRight", "widgetBottomLeft",
+            "widgetBottom", "widgetBottomRight", "updateWidget", "linkFB", "linkWeChat", "countryCode" };
+
         #region static funcs
 
 
@@ -467,6 +472,53 @@ namespace RENNOTIA
                     break;
             }
             return methodReturn;
+        }
+
+        public override void GetPlayerDetails()
+        {
+            SGGetOpenID();
+            SGGetSessionID();
+            SGGetToken();
+            SGGetKidIndex();
+            SGGetKidFace();
+        }
+
+        public override void Exit(bool silent)
+        {
+            SGDestroy();
+        }
+
+        public override void GetOrderState(string order_id)
+        {
+            SGGetOrder(order_id, SGData.GameKey, SGData.OpenID, SGData.SessionID);
+        }
+
+        public override void Log(int action, string key, int value, string message)
+        {
+            SGLogEvent(action, key, string.Empty, message, value);
+        }
+
+        public override void GetLogValue(string key, int default_value)
+        {
+            SGUCallbackEntity callbackEntity = SGU.getCallbackEntity();
+            if (callbackEntity != null)
+            {
+                callbackEntity.OnRemoteLogValue(SGUResult.RESULT_FAIL, key, default_value, string.Empty);
+            }
+        }
+
+        public override List<SGUExtMethod> GetExtMethodList()
+        {
+            List<SGUExtMethod> methodList = new List<SGUExtMethod>();
+            foreach (string name in extMethodNames)
+            {
+                methodList.Add(new SGUExtMethod() { Name = name });
+            }
+            return methodList;
+        }
+
+        public override void NotifyFuncRequestResult(string func, string id, string result)
+        {
         }
 
         public override void WXApiResp(int errCode, string code)

@@ -49,7 +49,7 @@ public class NetworkMgr : Singleton<NetworkMgr> {
     /// </summary>
     /// <param name="url"></param>
     /// <param name="callback"></param>
-    public void Ping(string url, BoolWWWCallback callback)
+    public void Ping(string url, WWWAction callback)
     {
         WWW www = new WWW(url);
         StartCoroutine(WaitForRequest(www, callback));
@@ -61,7 +61,7 @@ public class NetworkMgr : Singleton<NetworkMgr> {
     /// <param name="url"></param>
     /// <param name="Form"></param>
     /// <param name="callback"></param>
-    public void Command(string url, BoolWWWCallback callback, WWWForm form = null)
+    public void Command(string url, WWWAction callback, WWWForm form = null)
     {
         if (CheckNetwork())
         {
@@ -81,7 +81,7 @@ public class NetworkMgr : Singleton<NetworkMgr> {
 
     #endregion
 
-    IEnumerator WaitForRequest(WWW www, BoolWWWCallback callback)
+    IEnumerator WaitForRequest(WWW www, WWWAction callback)
     {
         yield return www;
         bool b = false;

@@ -75,5 +75,6 @@ public class IAPView : MonoBehaviour
     private void Buy()
     {
         Debug.Log("IAPView::Buy");
+        SGUSDKCallback.Instance.Buy();
     }
 }

@@ -7,6 +7,7 @@ public class ResetController : MonoBehaviour
 	
 	void Start () 
 	{
+		Singleton<TimeController>.Instance.OnDayEnd += DayEnd;
 	}
 
 	void DayEnd(int day)

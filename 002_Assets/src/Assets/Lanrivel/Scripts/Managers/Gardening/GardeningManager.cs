@@ -804,7 +804,7 @@ public class GardeningManager : ActivityManager
 	        Tweens.PlayTweenPosition(seed.Target, view.transform.position+Vector3.up, 0f, 0.3f, Tweens.EasingMode.inQuad, Tweens.EasingMode.outQuad,Tweens.EasingMode.inQuad);
 	        Tweens.PlayTweenPosition(seed.Target, view.transform.position, 0.3f, 0.2f, Tweens.EasingMode.outQuad, Tweens.EasingMode.inQuad, Tweens.EasingMode.outQuad, () => {
 				Singleton<AnalyticsManager>.Instance.GardenPlantSeed(seed.plant.ItemID);
-	        	view.Sow(seed.plant);
+	        	view.Model.Sow(seed.plant);
 		        Destroy(seed.gameObject);
 		    });
 			seedBag.animator.SetTrigger("PuffClose");

@@ -22,14 +22,6 @@ public class SeedBag : PressableObject
 	public SeedView GetSeed()
 	{
 		SeedView seed = Instantiate(m_seedPrefab, transform.position, m_seedPrefab.transform.rotation);
-		// Each seed sows a plant of its own: the garden slot keeps it and makes it grow
-		GardenPlant prefabPlant = m_seedPrefab.plant;
-		if (prefabPlant != null)
-		{
-			seed.plant = new GardenPlant(prefabPlant.ItemID, prefabPlant.ItemCategory, new List<string>(prefabPlant.PrefabName),
-				prefabPlant.ItemPrefabPath, prefabPlant.Level, prefabPlant.LevelLimit);
-			seed.plant.HarvestAnimation = prefabPlant.HarvestAnimation;
-		}
 		for (int i = 0; i < m_specifiedRecipients.Count; i++)
 		{
 			seed.AddSpecifiedRecipient(m_specifiedRecipients[i]);

@@ -1354,7 +1354,7 @@ public class BakingActivityManager : MonoBehaviour {
 
     private void IceCake() {
         if (!m_icingCake) {
-            StartCoroutine(IceCake(UnityEngine.Random.Range(0, m_icingColors.Length), false));
+            StartCoroutine(IceCake(UnityEngine.Random.Range(0, m_icings.Length), false));
         }
     }
 

@@ -43,7 +43,7 @@ public class IAPManager : Singleton<IAPManager>
         Debug.Log("IAPManager::ProcessPurchaseSuccessCallback - Validated.");
         if (OnPurchased != null) OnPurchased(string.Empty);
 
-        if (PlayerPrefs.GetInt("com.privetec.miffy.unlockcorecontent") == 0 && !m_userUnlockFlag)
+        if (PlayerPrefs.GetInt(PlayerPrefKeys.UnlockCoreContent) == 0 && !m_userUnlockFlag)
         {
             FreemiumUnlocked = true;
             if (OnUnlockedFreemium != null)

@@ -476,6 +476,7 @@ public class BallActivityManager: MonoBehaviour {
             m_character.SuppressYawn = true;
 
             // Here is where we cue up the active toy(s).
+            AwardDefaultToy();
             SetupActiveToys();
 
             m_dogBehaviour.OnEatenTreat += () => {

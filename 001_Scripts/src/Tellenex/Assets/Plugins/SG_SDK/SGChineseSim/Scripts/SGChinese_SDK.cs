@@ -39,7 +39,8 @@ namespace RENNOTIA
     public enum EParentalLockKind
     {
         Default,
-        CloseRestUI
+        CloseRestUI,
+        ePLK_UserCenter
     }
 }
 

@@ -260,6 +260,9 @@ namespace RENNOTIA
         RESULT_ITEM = 6,
         RESULT_ITEM_END = 7,
         RESULT_FUNC_REQUEST = 8,
+        FAILED_TO_TELL_LOGOUT = 9,
+        PAY_UPDATE_CONFIRM = 10,
+        NO_MORE_DATA = 11,
         RESULT_ALL
     }
 

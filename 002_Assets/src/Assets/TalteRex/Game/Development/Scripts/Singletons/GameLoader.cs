@@ -27,6 +27,7 @@ public class GameLoader : MonoBehaviour
         IAPManager.Instance.Initialize();
         SceneTransitionManager.Instance.Initialize();
         TimeController.Instance.Initialize();
+        SGUSDKCallback.Instance.SGUInitialize();
 
         yield return null;
     }
