@@ -63,7 +63,7 @@ namespace UnityEngine
             s_Touches = s_QueuedTouches.ToArray();
             s_QueuedTouches.Clear();
             if (s_QueuedMouse.HasValue) { mousePosition = s_QueuedMouse.Value; s_QueuedMouse = null; }
-            else if (s_Touches.Length > 0) mousePosition = s_Touches[0].position; // simulateMouseWithTouches: the mouse follows the first touch
+            else if (s_Touches.Length > 0) mousePosition = s_Touches[0].position;
         }
 
         public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
