@@ -94,6 +94,7 @@ public class BathActivityManager : ActivityManager
 	private float m_clickDistanceThreshold = 100;
 
     private Color m_bubbleColor = Color.white;
+    private PressableObject.PressableObjectDelegate m_useFoam;
 
 	private void SetupToy(Transform toyTransform)
     {
@@ -349,10 +350,12 @@ public class BathActivityManager : ActivityManager
 
                     m_bubbleBathObject.GetComponentInChildren<Renderer>().materials[0].color = material;
 
-                    m_bubbleBathObject.GetComponent<PressableObject>().OnClicked += () =>
+                    m_bubbleBathObject.GetComponent<PressableObject>().OnClicked -= m_useFoam;
+                    m_useFoam = () =>
                        {
                            UseFoam(bubbleBath);
                        };
+                    m_bubbleBathObject.GetComponent<PressableObject>().OnClicked += m_useFoam;
 
                     m_bubbleBathObject.SetActive(true);
                 }
@@ -440,6 +443,11 @@ public class BathActivityManager : ActivityManager
         if (m_toy != null)
         {
             m_toy.gameObject.SetActive(false);
+        }
+
+        if (m_toyPrefabs.Count == 0)
+        {
+            yield break;
         }
 
         m_droppedToy = true;

@@ -1,0 +1,385 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>A5 playing ball with Snuffy: Miffy's bedroom (+x, the screen's left) beside Snuffy's room (x 0), the main
+    /// and the activity camera in front looking down -z; Snuffy and the toys come from the prefabs the game loads.</summary>
+    public class SnuffyBallTests : World
+    {
+        EnvironmentManager m_rooms;
+        Environment m_bedroom, m_snuffyRoom;
+        CharacterBehaviour m_miffy;
+        BallActivityManager m_ball;
+        Camera m_activityCamera;
+        Button m_exit;
+        Transform m_sleepSpot, m_waitSpot, m_userSpot, m_switchSpot;
+
+        void House()
+        {
+            Random.InitState(13);
+            Make("GameLoader", typeof(GameLoader));
+            Engine.Build(() =>
+            {
+                GameObject managers = Make("Managers");
+                var input = managers.AddComponent<InputHandler>();
+                var layers = managers.AddComponent<LayerMasksDefinitions>();
+                layers.interactiveAndCharacterLayerMask = LayerMask.GetMask("Character", "Interactive");
+                layers.floorLayerMask = LayerMask.GetMask("Floor");
+                layers.environmentLayerMask = LayerMask.GetMask("Environment", "Floor");
+                var world = Set(managers.AddComponent<WorldInteractionManager>(), "m_inputHandler", input);
+                var selection = managers.AddComponent<SelectionManager>();
+                var drag = managers.AddComponent<DragManager>();
+                Set(Set(Set(drag, "m_selectionManager", selection), "m_inputHandler", input), "m_dragPivot", Make("DragPivot").transform);
+                var tutorial = managers.AddComponent<TutorialManager>();
+                var moves = managers.AddComponent<CharacterMovementManager>();
+                managers.AddComponent<NarratorManager>();
+
+                var audio = Make<AudioManager>("AudioManager");
+                foreach (string source in new[] { "m_backgroundSoundA", "m_backgroundSoundB", "m_narratorAudioSource", "m_secondaryAudioSource" })
+                    Set(audio, source, Make<AudioSource>(source, audio.transform));
+                Set(audio, "m_voiceAudioSource", Make("Voice", typeof(AudioSource), typeof(AudioReverbFilter)).GetComponent<AudioSource>());
+
+                var ui = Make<ActivityUI>("ActivityUI");
+                m_exit = Make<Button>("Cancel", ui.transform);
+                m_exit.gameObject.SetActive(false);
+                Set(ui, "m_buttonCancel", m_exit);
+                Make<InformationDialogManager>("InformationDialog").text = Make<Text>("Message");
+
+                Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 40f));
+                m_snuffyRoom = Room("SnuffyBallActivityEnvironment", 0f);
+                m_bedroom = Room("MiffyBedroom", 20f);
+                m_snuffyRoom.LeftEnvironmentTransition = Passage(m_bedroom);
+                m_bedroom.RightEnvironmentTransition = Passage(m_snuffyRoom);
+
+                m_miffy = Miffy();
+                m_miffy.transform.position = m_bedroom.Midground;
+                Set(Set(moves, "m_inputHandler", input), "m_controlledNavigator", m_miffy);
+                m_rooms = Make<EnvironmentManager>("EnvironmentManager");
+                Set(moves, "m_dragEnvironmentManager", m_rooms);
+                Set(Set(Set(m_rooms, "m_inputHandler", input), "m_selectionManager", selection), "m_dragManager", drag);
+                Set(Set(Set(m_rooms, "m_movementManager", moves), "m_currentEnvironment", m_bedroom), "m_character", m_miffy);
+                Set(Set(m_rooms, "m_tutorialManager", tutorial), "m_cameraTarget", Make("CameraTarget").transform);
+
+                var main = Make("Main Camera", typeof(Camera), typeof(CameraBehaviour));
+                main.tag = "MainCamera";
+                main.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+                Set(Set(Set(main.GetComponent<CameraBehaviour>(), "m_target", Get(m_rooms, "m_cameraTarget")), "m_character", m_miffy), "m_offset", new Vector3(0f, 1.75f, 22f));
+                Set(Make<CameraManager>("CameraManager"), "m_mainCamera", main.GetComponent<Camera>());
+                m_activityCamera = Make<Camera>("SnuffyCamera");
+                m_activityCamera.gameObject.tag = "MainCamera";
+                m_activityCamera.enabled = false;
+                m_activityCamera.fieldOfView = 30f;
+                m_activityCamera.transform.position = new Vector3(0f, 2f, 12f);
+                m_activityCamera.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+
+                m_ball = Make<BallActivityManager>("BallActivity");
+                foreach (string toy in new[] { "Ball", "Bone", "Treat" })
+                    Set(m_ball, "m_" + toy.ToLower() + "Prefab", Resources.Load<GameObject>("Prefabs/SnuffyToys/" + toy));
+                Set(Set(m_ball, "m_ballSpot", Point("BallSpot", m_snuffyRoom, new Vector3(0f, 0.25f, 3f))), "m_worldInteractionManager", world);
+                Set(m_ball, "m_userBallSpot", m_userSpot = Point("UserBallSpot", m_snuffyRoom, new Vector3(1f, 0.25f, 2f)));
+                Set(m_ball, "m_switchToySpot", m_switchSpot = Point("SwitchToySpot", m_snuffyRoom, new Vector3(-5f, 0.25f, -3f)));
+                Set(m_ball, "m_snuffySleepTransform", m_sleepSpot = Point("SnuffyBed", m_snuffyRoom, new Vector3(-4f, 0f, -2f)));
+                Set(m_ball, "m_snuffyAwakeTransform", m_waitSpot = Point("SnuffyWaits", m_snuffyRoom, new Vector3(-2f, 0f, 0f)));
+                Set(Set(Set(m_ball, "m_activityEnvironment", m_snuffyRoom), "m_exitEnvironment", m_bedroom), "m_environmentManager", m_rooms);
+                Set(Set(Set(m_ball, "m_character", m_miffy), "m_activityCamera", m_activityCamera), "m_pressableActivityEnder", Make<PressableObject>("Ender"));
+                Set(m_ball, "m_cameraBoundsColliders", Bounds());
+            });
+            Engine.Step();
+            // The day starts; the wake-up leaves Miffy idle and free to walk.
+            Singleton<TimeController>.Instance.StartDay();
+            m_miffy.Idle();
+            m_miffy.AllowMovement(true);
+            Engine.Run(7f);
+            NoErrors();
+        }
+
+        static void NoErrors()
+        {
+            // (IAPManager logs its unlock as an error)
+            Assert.Empty(Debug.Logs.Where(l => l.type == LogType.Exception || l.type == LogType.Error && !l.message.StartsWith("IAPManager::")).Select(l => l.message));
+        }
+
+        static GameObject Box(string name, string layer, Vector3 position, Vector3 size)
+        {
+            var go = new GameObject(name, typeof(BoxCollider)) { layer = LayerMask.NameToLayer(layer) };
+            go.transform.position = position;
+            go.GetComponent<BoxCollider>().size = size;
+            return go;
+        }
+
+        static Transform Point(string name, Component parent, Vector3 local)
+        {
+            var t = new GameObject(name).transform;
+            t.SetParent(parent.transform, false);
+            t.localPosition = local;
+            return t;
+        }
+
+        static Environment Room(string name, float x)
+        {
+            var room = Make<Environment>(name);
+            room.transform.position = new Vector3(x, 0f, 0f);
+            Set(room, "m_foreground", Point("Foreground", room, new Vector3(0f, 0f, 3f)));
+            Set(room, "m_midground", Point("Midground", room, Vector3.zero));
+            Set(room, "m_background", Point("Background", room, new Vector3(0f, 0f, -3f)));
+            Set(room, "m_spawnPoint", Point("Spawn", room, new Vector3(2f, 0f, 1f)));
+            Set(room, "m_borderLimitLeft", Point("BorderLimitLeft", room, new Vector3(6f, 0f, 0f)));
+            Set(room, "m_borderLimitRight", Point("BorderLimitRight", room, new Vector3(-6f, 0f, 0f)));
+            return room;
+        }
+
+        static EnvironmentTransition Passage(Environment to)
+        {
+            var passage = Make<EnvironmentTransition>("To" + to.name);
+            passage.Environment = to;
+            return passage;
+        }
+
+        /// <summary>The walls around the activity camera's view: Left/Right/Top/Bottom/Near/FarCollider under one group.</summary>
+        static CameraBoundsColliders Bounds()
+        {
+            var bounds = Make<CameraBoundsColliders>("CameraBounds");
+            var group = Make("CameraBoundsGroup");
+            Set(bounds, "m_colliderGroup", group);
+            foreach (string side in new[] { "Left", "Right", "Top", "Bottom", "NearPlane", "FarPlane" })
+                Set(bounds, "m_" + char.ToLower(side[0]) + side.Substring(1) + "Collider", Make<BoxCollider>(side.Replace("Plane", "") + "Collider", group.transform));
+            group.SetActive(false);
+            return bounds;
+        }
+
+        CharacterBehaviour Miffy()
+        {
+            var go = new GameObject("Miffy", typeof(Animator), typeof(CharacterRecipient), typeof(Holder), typeof(CosmeticEquipmentHolder),
+                typeof(PressableObject), typeof(CharacterBehaviourAudioClips));
+            var miffy = go.AddComponent<CharacterBehaviour>();
+            var clips = go.GetComponent<CharacterBehaviourAudioClips>();
+            var vo = new[] { new VoiceOverItemReference { Reference = "VO/MIFFY_GIGGLE" }, new VoiceOverItemReference { Reference = "VO/MIFFY_GIGGLE" } };
+            clips.VoiceGiggles = vo;
+            clips.Snuffy = new CharacterBehaviourAudioClips.SnuffyVoiceOvers
+            {
+                TutorialActivityStart = vo, ActivityStart = vo, SnuffySleeping = vo, BeckonSnuffy = vo,
+                MiffyThrowBall = vo, UserThrowBall = vo, ActivityEnd = vo, NarratorGeneric = vo
+            };
+            Set(Set(miffy, "m_animator", go.GetComponent<Animator>()), "m_audioClips", clips);
+            miffy.Expressions = Set(Make<CharacterExpressions>("Face", go.transform), "m_animator", go.GetComponent<Animator>());
+            miffy.HeadLookAt = Make<LookAtOverride>("Head", go.transform);
+            miffy.mainRenderer = Make<MeshRenderer>("Body", go.transform);
+            go.GetComponent<Holder>().holdingPivot = miffy.HandPivotRight = Point("HandRight", miffy, new Vector3(-0.4f, 1f, 0.3f));
+            return miffy;
+        }
+
+        // ---- what the player does ----
+
+        /// <summary>Miffy walks from her bedroom over the edge into Snuffy's room, as the room's edge asks, until she is in
+        /// and the exit shows.</summary>
+        void EnterSnuffysRoom()
+        {
+            Assert.True(m_rooms.Transition(Vector2.right));
+            Assert.True(Engine.RunUntil(() => m_exit.gameObject.activeInHierarchy && !m_miffy.Moving, 30f));
+        }
+
+        void Exit()
+        {
+            Assert.True(m_exit.gameObject.activeInHierarchy);
+            m_exit.onClick.Invoke();
+        }
+
+        /// <summary>The purchase succeeds (what the SDK's success callback calls); the player closes the thank-you dialog.</summary>
+        static void Buy()
+        {
+            Singleton<IAPManager>.Instance.DoPurchaseSuccess();
+            InformationDialogManager dialog = InformationDialogManager.GetInstance();
+            if (dialog.gameObject.activeSelf) dialog.CloseDialog();
+        }
+
+        Vector2 ScreenOf(Vector3 world) { return m_activityCamera.WorldToScreenPoint(world); }
+
+        /// <summary>A finger picks the toy up, flicks it by offset (screen pixels) and lets go a few frames later.</summary>
+        void Throw(GameObject toy, Vector2 offset)
+        {
+            Vector2 start = ScreenOf(toy.transform.position);
+            Input.QueueTouch(start, TouchPhase.Began);
+            Engine.Step();
+            for (int i = 0; i < 6; i++)
+            {
+                Input.QueueTouch(start + offset, TouchPhase.Moved);
+                Engine.Step();
+            }
+            Input.QueueTouch(start + offset, TouchPhase.Ended);
+            Engine.Step();
+        }
+
+        static DogBehaviour Snuffy { get { return Object.FindObjectOfType<DogBehaviour>(); } }
+
+        static GameObject Toy(string name)
+        {
+            return Object.FindObjectsOfType<SnuffyToyCollider>().Select(t => t.gameObject).FirstOrDefault(g => g.name.StartsWith(name));
+        }
+
+        // ---- A5 ----
+
+        [Fact]
+        public void LockedMiffyWalksInAloneAndTheExitTakesHerBack()
+        {
+            House();
+
+            EnterSnuffysRoom();
+
+            Assert.Null(Snuffy);
+            Assert.Null(Toy("Ball"));
+            Assert.InRange(Vector3.Distance(m_miffy.transform.position, m_snuffyRoom.SpawnPoint.position), 0f, 0.5f);
+            Assert.Contains(AudioSource.playLog, p => p.clipName == "Snuffy");
+
+            Exit();
+            Assert.True(Engine.RunUntil(() => m_miffy.transform.position.x > 14f, 20f));
+            Assert.Same(m_bedroom, m_rooms.CurrentEnvirontment);
+            Assert.False(m_rooms.Locked);
+            Assert.False(m_exit.gameObject.activeSelf);
+            NoErrors();
+        }
+
+        [Fact]
+        public void UnlockedSnuffyRunsInFetchesEatsTheTreatAndTheEndSpendsTime()
+        {
+            House();
+            var inventory = Singleton<InventoryManager>.Instance;
+            inventory.Add(new SnuffyToyItem { SnuffyToyType = SnuffyToyType.Treat });
+            inventory.Serialize();
+            EnterSnuffysRoom();
+
+            Buy();
+            DogBehaviour snuffy = Snuffy;
+            Assert.True(snuffy.transform.position.x < m_waitSpot.position.x - 6f);
+            Assert.True(Engine.RunUntil(() => (bool)Get(m_ball, "m_startedActivity"), 20f));
+            Assert.True(Engine.RunUntil(() => Vector3.Distance(snuffy.transform.position, m_waitSpot.position) < 1.5f, 10f));
+
+            // The treat comes first: thrown, fetched to Snuffy's spot and eaten; it leaves the saved inventory.
+            Throw(Toy("Treat"), new Vector2(-150f, 100f));
+            Assert.True(Engine.RunUntil(() => Toy("Treat") == null, 20f));
+            Assert.Contains(snuffy.GetComponent<AudioSource>().playedClips, c => c.name == "Eating");
+            Assert.Null(inventory.First<SnuffyToyItem>(t => t.SnuffyToyType == SnuffyToyType.Treat));
+            Assert.DoesNotContain("Treat", PlayerPrefs.GetString("Inventory"));
+
+            // Then the ball: Snuffy fetches it to Miffy; the player throws it, Snuffy chases it and brings it back.
+            GameObject ball = Toy("Ball");
+            Assert.True(Engine.RunUntil(() => snuffy.HoldingBall, 20f));
+            Assert.True(Engine.RunUntil(() => !snuffy.HoldingBall, 20f));
+            Engine.Run(1f);
+            Vector3 picked = ball.transform.position;
+            Throw(ball, new Vector2(400f, 150f));
+            Engine.Run(0.5f);
+            Assert.True(Vector3.Distance(ball.transform.position, picked) > 2f, "ball at " + ball.transform.position);
+            Assert.True(Engine.RunUntil(() => snuffy.HoldingBall, 20f));
+            Assert.True(snuffy.GetComponent<Animator>().triggersSet.Contains("PickBall"));
+            Assert.True(Engine.RunUntil(() => !snuffy.HoldingBall, 20f));
+            Engine.Run(1f);
+            float toMiffy = Vector3.Distance(ball.transform.position, m_miffy.transform.position);
+            Assert.True(toMiffy < 2.5f || Vector3.Distance(ball.transform.position, m_userSpot.position) < 1f, "ball at " + ball.transform.position);
+            Assert.Equal(1, PlayerPrefs.GetInt("SnuffyPlayCount"));
+
+            // The end: Miffy walks back to her bedroom, Snuffy and the toys go, the activity's time is spent.
+            float elapsed = (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime");
+            Exit();
+            Assert.InRange((float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime") - elapsed, 119.5f, 120.5f);
+            Assert.True(Engine.RunUntil(() => m_miffy.transform.position.x > 14f, 20f));
+            Assert.Same(m_bedroom, m_rooms.CurrentEnvirontment);
+            Assert.Null(Snuffy);
+            Assert.Null(Toy("Ball"));
+            Assert.Contains(AudioSource.playLog, p => p.clipName == "Environment_01" || p.clipName == "Environment_02");
+            NoErrors();
+        }
+
+        // ---- rules ----
+
+        [Fact]
+        public void AtNightSnuffySleepsInHisBedAndNothingIsPlayed()
+        {
+            House();
+            Buy();
+            for (int i = 0; i < 3; i++)
+            {
+                Input.QueueKey(KeyCode.Space);
+                Engine.Step();
+            }
+            Assert.Equal(TimeController.TimePeriod.Night, Singleton<TimeController>.Instance.CurrentTimePeriod);
+
+            EnterSnuffysRoom();
+            DogBehaviour snuffy = Snuffy;
+            Engine.Run(5f);
+            Assert.True(snuffy.Sleeping);
+            Assert.Equal(m_sleepSpot.position, snuffy.transform.position);
+            Assert.DoesNotContain("Run", snuffy.GetComponent<Animator>().triggersSet);
+            Assert.Null(Toy("Ball"));
+
+            float elapsed = (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime");
+            Exit();
+            Assert.Equal(elapsed, (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime"));
+            Assert.True(Engine.RunUntil(() => m_miffy.transform.position.x > 14f, 20f));
+            Assert.Same(m_bedroom, m_rooms.CurrentEnvirontment);
+            Assert.Null(Snuffy);
+            Assert.False(PlayerPrefs.HasKey("SnuffyPlayCount"));
+            NoErrors();
+        }
+
+        [Theory]
+        [InlineData(1f)]
+        [InlineData(0f)]
+        public void AToyHittingTheRightWallIsSwappedForTheNextAsOftenAsTheSceneSays(float probability)
+        {
+            House();
+            Set(m_ball, "m_switchToyProbability", probability);
+            Singleton<InventoryManager>.Instance.Add(new SnuffyToyItem { SnuffyToyType = SnuffyToyType.Bone });
+            Buy();
+            EnterSnuffysRoom();
+            DogBehaviour snuffy = Snuffy;
+            GameObject bone = Toy("Bone");
+
+            // Flung to the screen's right it slides into the RightCollider wall of the camera's bounds.
+            Throw(bone, new Vector2(900f, 100f));
+            float furthest = 0f;
+            Assert.True(Engine.RunUntil(() => { furthest = Mathf.Min(furthest, bone.transform.position.x); return snuffy.HoldingBall; }, 20f));
+            Assert.True(furthest < -5.5f, "the bone stopped at x " + furthest);
+            if (probability == 1f)
+            {
+                // Swapped: the bone went to the switch spot and Snuffy fetches the next toy from there.
+                Assert.True(Vector3.Distance(snuffy.transform.position, m_switchSpot.position) < 1f);
+            }
+            else
+            {
+                Assert.Same(bone.transform, snuffy.GetComponent<Holder>().HeldObject);
+                Assert.True(snuffy.transform.position.x < -5f);
+            }
+            NoErrors();
+        }
+
+        [Fact]
+        public void ThePlayCountRisesOnceADayAndAPlayerWithoutToysGetsTheYellowBall()
+        {
+            House();
+            var inventory = Singleton<InventoryManager>.Instance;
+            inventory.RemoveAll<SnuffyToyItem>(t => true);
+            inventory.Serialize();
+            Buy();
+
+            for (int day = 1; day <= 2; day++)
+            {
+                for (int visit = 0; visit < 2; visit++)
+                {
+                    EnterSnuffysRoom();
+                    Assert.Equal("YELLOW_Resx", Toy("Ball").GetComponent<MeshRenderer>().sharedMaterial.name);
+                    // Miffy throws on her own; Snuffy fetches.
+                    Assert.True(Engine.RunUntil(() => Snuffy.HoldingBall, 30f));
+                    Assert.Equal(day, PlayerPrefs.GetInt("SnuffyPlayCount"));
+                    Exit();
+                    Assert.True(Engine.RunUntil(() => m_miffy.transform.position.x > 14f && !m_rooms.Transitioning, 20f));
+                    Engine.Run(2f);
+                }
+                Singleton<TimeController>.Instance.StartDay();
+            }
+            NoErrors();
+        }
+    }
+}
