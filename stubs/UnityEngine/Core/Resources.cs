@@ -53,9 +53,11 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<(string, Type), Object> s_Cache = new Dictionary<(string, Type), Object>();
+        // One asset per file, whatever type it is loaded as: Unity hands out the same prefab to Load(path) and Load<Component>(path).
+        static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>();
         static readonly string[] s_AssetExtensions = { ".prefab", ".asset" };
 
-        static Resources() { Engine.ResetHooks += () => s_Cache.Clear(); }
+        static Resources() { Engine.ResetHooks += () => { s_Cache.Clear(); s_Assets.Clear(); }; }
 
         /// <summary>The Resources folders searched, in order.</summary>
         public static IEnumerable<string> Roots
@@ -98,7 +100,7 @@ namespace UnityEngine
             string assetFile = files.FirstOrDefault(f => s_AssetExtensions.Contains(Path.GetExtension(f)));
             if (assetFile != null)
             {
-                Object asset = AssetFile.Load(assetFile);
+                if (!s_Assets.TryGetValue(assetFile, out Object asset) || asset == null) s_Assets[assetFile] = asset = AssetFile.Load(assetFile);
                 if (asset is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
                 if (type.IsInstanceOfType(asset)) return asset;
             }
