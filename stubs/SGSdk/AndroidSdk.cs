@@ -2,11 +2,12 @@
 // reaches through AndroidJavaObject. Install() registers it as AndroidJavaObject.Handler; it answers as the native SDK
 // does, by UnitySendMessage to the "(sgutil_callback)" object (delivered at the start of the next frame) with the JSON
 // SGUCallback parses (OnInit, OnLogin, OnLogout, OnPay, OnOrderState, OnExtMethod, and OnMessage events for the
-// product list and a restore). One device account: open id and token fixed, a new session per login; login fails while
-// Application.internetReachability is NotReachable. Billing answers unpaid unless PayNextPurchase() was called: a paid
-// order then goes accepted, succeeded, delivering, delivered on getOrderState; runExtMethod "Restore" restores only
-// when the account holds a paid order. Accounts and orders outlive Engine.Reset (they are the store's); a reset
-// unregisters the handler and drops undelivered messages, so the host installs it again after a reset.
+// product list, a restore and a linked Facebook or WeChat account). One device account: open id and token fixed, a
+// new session per login; login fails while Application.internetReachability is NotReachable. Billing answers unpaid
+// unless PayNextPurchase() was called: a paid order then goes accepted, succeeded, delivering, delivered on
+// getOrderState; runExtMethod "Restore" restores only when the account holds a paid order. Accounts and orders
+// outlive Engine.Reset (they are the store's); a reset unregisters the handler and drops undelivered messages, so the
+// host installs it again after a reset.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,7 +23,7 @@ namespace SGSdk
         const string CallbackObject = "(sgutil_callback)";
         // SGUResult codes the callbacks carry, and SGUCallback.OnMessage's events
         const int ResultOK = 0, ResultFail = 2, ResultAsync = 4, ResultItem = 6;
-        const int EventRestoreCompleted = 1141, EventProductList = 2501;
+        const int EventRestoreCompleted = 1141, EventAccountLinked = 1801, EventProductList = 2501;
         static readonly string[] s_OrderStates = { "accepted", "succeeded", "delivering", "delivered" };
         static readonly JsonSerializerOptions s_Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
@@ -198,7 +199,12 @@ namespace SGSdk
                         Send("OnExtMethod", ResultItem, new Dictionary<string, object> { { "Cookie", cookie }, { "Code", ResultFail }, { "Message", "no purchase to restore" } });
                     }
                     return Json(ResultAsync, new Dictionary<string, object> { { "Cookie", cookie } });
-                case "CountryCode":
+                case "linkFB":
+                case "linkWeChat":
+                    // the social network's sign-in agrees: the account is linked
+                    SendEvent(EventAccountLinked, name);
+                    return Json(ResultAsync, new Dictionary<string, object> { { "Cookie", cookie } });
+                case "countryCode":
                     return Json(ResultOK, new Dictionary<string, object> { { "Cookie", cookie }, { "Type", "string" }, { "Text", RegionInfo.CurrentRegion.TwoLetterISORegionName.ToLowerInvariant() } });
                 default:
                     return Json(ResultFail, null);

@@ -73,7 +73,30 @@ namespace UnityEngine
         {
             if (value is Array a) return a.Clone();
             if (value is IDictionary || value is IList && value.GetType().IsGenericType) return Activator.CreateInstance(value.GetType(), value);
-            return value;
+            return IsGameData(value) ? CopyGameData(value) : value;
+        }
+
+        // A plain object of the game's own classes (settings and such) held by a static is copied whole, arrays and
+        // objects of its fields too, so that each reload starts from its first state.
+        static bool IsGameData(object value)
+        {
+            return value != null && value.GetType().IsClass && !(value is Object) && !(value is Delegate) && value.GetType().Assembly.GetName().Name == "Assembly-CSharp";
+        }
+
+        static object CopyGameData(object value)
+        {
+            if (value is Array a && !a.GetType().GetElementType().IsValueType)
+            {
+                var array = (Array)a.Clone();
+                for (int i = 0; i < array.Length; i++) array.SetValue(CopyGameData(array.GetValue(i)), i);
+                return array;
+            }
+            if (!IsGameData(value)) return value;
+            object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+            for (Type t = value.GetType(); t != null; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    f.SetValue(copy, CopyGameData(f.GetValue(value)));
+            return copy;
         }
 
         internal static void Register(GameObject go) { if (!go.m_IsAsset) s_Objects.Add(go); }
@@ -306,20 +329,20 @@ namespace UnityEngine
             finally { s_InFrame--; }
         }
 
-        /// <summary>Runs frames of deltaTime until seconds of game time have passed or the application quits.</summary>
+        /// <summary>Runs frames of deltaTime until seconds (unscaled, so a paused game still runs) have passed or the application quits.</summary>
         public static void Run(float seconds, float deltaTime = 1f / 60f)
         {
-            float end = Time.time + seconds;
-            while (Time.time < end - 1e-5f && !QuitRequested) Step(deltaTime);
+            float end = Time.unscaledTime + seconds;
+            while (Time.unscaledTime < end - 1e-5f && !QuitRequested) Step(deltaTime);
         }
 
-        /// <summary>Runs frames until condition holds (or maxSeconds of game time pass); returns whether it held.</summary>
+        /// <summary>Runs frames until condition holds (or maxSeconds of unscaled time pass); returns whether it held.</summary>
         public static bool RunUntil(Func<bool> condition, float maxSeconds = 30f, float deltaTime = 1f / 60f)
         {
-            float end = Time.time + maxSeconds;
+            float end = Time.unscaledTime + maxSeconds;
             while (!condition())
             {
-                if (Time.time >= end || QuitRequested) return false;
+                if (Time.unscaledTime >= end || QuitRequested) return false;
                 Step(deltaTime);
             }
             return true;

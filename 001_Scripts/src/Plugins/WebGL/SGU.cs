@@ -371,7 +371,7 @@ namespace RENNOTIA
 
                         case EVENT_USER_CENTER:
 
-                            SGUIBase<UIUserCenter>.Visible = true;
+                            SGUIBase<UIParentalLock>.Get.Unlock(EParentalLockKind.ePLK_UserCenter, null);
 
                             break;
 
@@ -421,6 +421,11 @@ namespace RENNOTIA
                             break;
 
                         default:
+
+                            if (SGUIBase<UIUserCenter>.Visible)
+                            {
+                                SGUIBase<UIUserCenter>.Get.onSDKCallback(code, response.Message, message);
+                            }
 
                             SGUExtMethodResult resultDefault = new SGUExtMethodResult();
                             resultDefault.Code = code;

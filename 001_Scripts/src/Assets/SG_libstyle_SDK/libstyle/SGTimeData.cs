@@ -622,50 +622,50 @@ namespace RENNOTIA
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_IsEveryDay.ToString(), RestTime.IsEveryday ? 1 : 0);
 
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC0_PlayTime.ToString(), RestTime.TimeControl[0].PlayTime.Minutes);
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC0_RestTime.ToString(), RestTime.TimeControl[0].RestTime.Minutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC0_PlayTime.ToString(), (int)RestTime.TimeControl[0].PlayTime.TotalMinutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC0_RestTime.ToString(), (int)RestTime.TimeControl[0].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC0_RemainPlayTime.ToString(), (int)RestTime.TimeControl[0].RemainPlayTime.TotalSeconds);
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC0_RestStart.ToString(), RestTime.TimeControl[0].RestStart.ToString());
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC0_RestEnd.ToString(), RestTime.TimeControl[0].RestEnd.ToString());
 
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC1_PlayTime.ToString(), RestTime.TimeControl[1].PlayTime.Minutes);
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC1_RestTime.ToString(), RestTime.TimeControl[1].RestTime.Minutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC1_PlayTime.ToString(), (int)RestTime.TimeControl[1].PlayTime.TotalMinutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC1_RestTime.ToString(), (int)RestTime.TimeControl[1].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC1_RemainPlayTime.ToString(), (int)RestTime.TimeControl[1].RemainPlayTime.TotalSeconds);
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC1_RestStart.ToString(), RestTime.TimeControl[1].RestStart.ToString());
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC1_RestEnd.ToString(), RestTime.TimeControl[1].RestEnd.ToString());
 
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC2_PlayTime.ToString(), RestTime.TimeControl[2].PlayTime.Minutes);
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC2_RestTime.ToString(), RestTime.TimeControl[2].RestTime.Minutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC2_PlayTime.ToString(), (int)RestTime.TimeControl[2].PlayTime.TotalMinutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC2_RestTime.ToString(), (int)RestTime.TimeControl[2].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC2_RemainPlayTime.ToString(), (int)RestTime.TimeControl[2].RemainPlayTime.TotalSeconds);
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC2_RestStart.ToString(), RestTime.TimeControl[2].RestStart.ToString());
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC2_RestEnd.ToString(), RestTime.TimeControl[2].RestEnd.ToString());
 
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC3_PlayTime.ToString(), RestTime.TimeControl[3].PlayTime.Minutes);
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC3_RestTime.ToString(), RestTime.TimeControl[3].RestTime.Minutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC3_PlayTime.ToString(), (int)RestTime.TimeControl[3].PlayTime.TotalMinutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC3_RestTime.ToString(), (int)RestTime.TimeControl[3].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC3_RemainPlayTime.ToString(), (int)RestTime.TimeControl[3].RemainPlayTime.TotalSeconds);
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC3_RestStart.ToString(), RestTime.TimeControl[3].RestStart.ToString());
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC3_RestEnd.ToString(), RestTime.TimeControl[3].RestEnd.ToString());
 
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC4_PlayTime.ToString(), RestTime.TimeControl[4].PlayTime.Minutes);
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC4_RestTime.ToString(), RestTime.TimeControl[4].RestTime.Minutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC4_PlayTime.ToString(), (int)RestTime.TimeControl[4].PlayTime.TotalMinutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC4_RestTime.ToString(), (int)RestTime.TimeControl[4].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC4_RemainPlayTime.ToString(), (int)RestTime.TimeControl[4].RemainPlayTime.TotalSeconds);
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC4_RestStart.ToString(), RestTime.TimeControl[4].RestStart.ToString());
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC4_RestEnd.ToString(), RestTime.TimeControl[4].RestEnd.ToString());
 
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC5_PlayTime.ToString(), RestTime.TimeControl[5].PlayTime.Minutes);
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC5_RestTime.ToString(), RestTime.TimeControl[5].RestTime.Minutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC5_PlayTime.ToString(), (int)RestTime.TimeControl[5].PlayTime.TotalMinutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC5_RestTime.ToString(), (int)RestTime.TimeControl[5].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC5_RemainPlayTime.ToString(), (int)RestTime.TimeControl[5].RemainPlayTime.TotalSeconds);
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC5_RestStart.ToString(), RestTime.TimeControl[5].RestStart.ToString());
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC5_RestEnd.ToString(), RestTime.TimeControl[5].RestEnd.ToString());
 
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC6_PlayTime.ToString(), RestTime.TimeControl[6].PlayTime.Minutes);
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC6_RestTime.ToString(), RestTime.TimeControl[6].RestTime.Minutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC6_PlayTime.ToString(), (int)RestTime.TimeControl[6].PlayTime.TotalMinutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC6_RestTime.ToString(), (int)RestTime.TimeControl[6].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC6_RemainPlayTime.ToString(), (int)RestTime.TimeControl[6].RemainPlayTime.TotalSeconds);
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC6_RestStart.ToString(), RestTime.TimeControl[6].RestStart.ToString());
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC6_RestEnd.ToString(), RestTime.TimeControl[6].RestEnd.ToString());
 
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC7_PlayTime.ToString(), RestTime.TimeControl[7].PlayTime.Minutes);
-            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC7_RestTime.ToString(), RestTime.TimeControl[7].RestTime.Minutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC7_PlayTime.ToString(), (int)RestTime.TimeControl[7].PlayTime.TotalMinutes);
+            PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC7_RestTime.ToString(), (int)RestTime.TimeControl[7].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC7_RemainPlayTime.ToString(), (int)RestTime.TimeControl[7].RemainPlayTime.TotalSeconds);
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC7_RestStart.ToString(), RestTime.TimeControl[7].RestStart.ToString());
             PlayerPrefs.SetString(ESGSDKSave.RestTime_TC7_RestEnd.ToString(), RestTime.TimeControl[7].RestEnd.ToString());

@@ -12,27 +12,31 @@ namespace RENNOTIA
         public Text TextRemain = null;
         public Button ButtonClose = null;
 
+        TimeSpan mRemain;
+
         protected override void InitComponent()
         {
             SetCallback(ButtonClose, OnClose);
         }
 
+        // the rest counts down in the game's seconds, as SGTimer counts the play time
         protected override void OnShow()
         {
+            mRemain = SGTimeData.RestTime.NowTimeControl.RestEnd - DateTime.Now;
             CancelInvoke("countDown");
             InvokeRepeating("countDown", 0f, 1f);
         }
 
         void countDown()
         {
-            TimeSpan remain = SGTimeData.RestTime.NowTimeControl.RestEnd - DateTime.Now;
-            if (remain <= TimeSpan.Zero)
+            if (mRemain <= TimeSpan.Zero)
             {
                 endRest();
                 return;
             }
 
-            TextRemain.text = string.Format("{0} {1:00}:{2:00}", SGTextConst.S(1114), (int)remain.TotalMinutes, remain.Seconds);
+            TextRemain.text = string.Format("{0} {1:00}:{2:00}", SGTextConst.S(1114), (int)mRemain.TotalMinutes, mRemain.Seconds);
+            mRemain -= TimeSpan.FromSeconds(1);
         }
 
         public void OnClose()

@@ -43,6 +43,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
             SGData.IsChinaVersion = true;
             SGData.GameKey = GAME_KEY;
             SGNetwork.Get.IsChinaVersion = SGData.IsChinaVersion;
+            SGTimeData.InitSGSDKSetting();
 			
 			SGU.initialize(this);
 			

@@ -220,7 +220,7 @@ namespace RENNOTIA
 			mComAccount.DropdownArea.AddOptions (files);
 
 			int index = 0;
-			SGUExtMethodReturn ret = SGU.RunExtMethod ("CountryCode", string.Empty);
+			SGUExtMethodReturn ret = SGU.RunExtMethod ("countryCode", string.Empty);
 			string countryCode = ret.Text;
 			switch (countryCode) {
 			case "hk":
@@ -377,7 +377,7 @@ namespace RENNOTIA
 			}
 		}
 
-		void onSDKCallback(int code, string msg, string rawData)
+		public void onSDKCallback(int code, string msg, string rawData)
 		{
 			SGUIBase<SGLoading>.Visible = false;
 			switch(code)
@@ -682,8 +682,8 @@ namespace RENNOTIA
 		}
 		private void initProtectedSliderData () {
 			if (mComProtected.ToggleEveryDay.isOn) {
-				mComProtected.SliderPlayTime.PointSlider.value = convertPlayTimeToIndex (SGTimeData.RestTime.TimeControl[0].PlayTime.Minutes);
-				mComProtected.SliderRestTime.PointSlider.value = convertRestTimeToIndex (SGTimeData.RestTime.TimeControl[0].RestTime.Minutes);
+				mComProtected.SliderPlayTime.PointSlider.value = convertPlayTimeToIndex ((int)SGTimeData.RestTime.TimeControl[0].PlayTime.TotalMinutes);
+				mComProtected.SliderRestTime.PointSlider.value = convertRestTimeToIndex ((int)SGTimeData.RestTime.TimeControl[0].RestTime.TotalMinutes);
 			} else {
 				int day = 1;
 				for (int i=0;i<mComProtected.TogglePerDay.Length;i++) {
@@ -692,8 +692,8 @@ namespace RENNOTIA
 						break;
 					}
 				}
-				mComProtected.SliderPlayTime.PointSlider.value = convertPlayTimeToIndex (SGTimeData.RestTime.TimeControl[day].PlayTime.Minutes);
-				mComProtected.SliderRestTime.PointSlider.value = convertRestTimeToIndex (SGTimeData.RestTime.TimeControl[day].RestTime.Minutes);
+				mComProtected.SliderPlayTime.PointSlider.value = convertPlayTimeToIndex ((int)SGTimeData.RestTime.TimeControl[day].PlayTime.TotalMinutes);
+				mComProtected.SliderRestTime.PointSlider.value = convertRestTimeToIndex ((int)SGTimeData.RestTime.TimeControl[day].RestTime.TotalMinutes);
 			}
 		}
 
