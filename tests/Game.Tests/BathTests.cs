@@ -249,8 +249,6 @@ namespace Game.Tests
 
         string[] Toys() { return ((List<GameObject>)Get(bath, "m_toyPrefabs")).Select(t => t.name).ToArray(); }
 
-        static void NoErrors() { Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Exception || l.type == LogType.Error); }
-
         [Fact]
         public void BathTimeFromTheTubToTheTowelAndBack()
         {

@@ -236,7 +236,6 @@ namespace Game.Tests
         static bool Suspended { get { return WorldInteractionManager.GetInstance().SuspendInput; } }
         static Animator Anim(Component c) { return c.GetComponent<Animator>(); }
         static WakingUpManager.SleepingState State(House h) { return (WakingUpManager.SleepingState)Get(h.Waking, "m_sleepingState"); }
-        static void NoErrors() { Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Exception || l.type == LogType.Error); }
 
         [Fact]
         public void TheDayClockMovesThroughItsPeriodsAndCountsTheDays()

@@ -188,34 +188,12 @@ namespace Game.Tests
             return obj;
         }
 
-        static GameObject Box(string name, string layer, Vector3 position, Vector3 size)
-        {
-            var go = new GameObject(name, typeof(BoxCollider)) { layer = LayerMask.NameToLayer(layer) };
-            go.transform.position = position;
-            go.GetComponent<BoxCollider>().size = size;
-            return go;
-        }
-
-        static Transform Point(string name, Component parent, Vector3 local)
-        {
-            var t = new GameObject(name).transform;
-            t.SetParent(parent.transform, false);
-            t.localPosition = local;
-            return t;
-        }
-
         static AudioSource Sound(string name, Component parent)
         {
             var source = Make<AudioSource>(name, parent.transform);
             source.clip = Resources.Load<AudioClip>("Audio/SFX/" + name);
             source.playOnAwake = false;
             return source;
-        }
-
-        static void NoErrors()
-        {
-            // (IAPManager logs its unlock as an error)
-            Assert.Empty(Debug.Logs.Where(l => l.type == LogType.Exception || l.type == LogType.Error && !l.message.StartsWith("IAPManager::")).Select(l => l.message));
         }
 
         // ---- what the player does and sees ----

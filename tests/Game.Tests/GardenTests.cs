@@ -113,27 +113,6 @@ namespace Game.Tests
             NoErrors();
         }
 
-        static void NoErrors()
-        {
-            Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Exception || l.type == LogType.Error);
-        }
-
-        static GameObject Box(string name, string layer, Vector3 position, Vector3 size)
-        {
-            var go = new GameObject(name, typeof(BoxCollider)) { layer = LayerMask.NameToLayer(layer) };
-            go.transform.position = position;
-            go.GetComponent<BoxCollider>().size = size;
-            return go;
-        }
-
-        static Transform Point(string name, Component parent, Vector3 local)
-        {
-            var t = new GameObject(name).transform;
-            t.SetParent(parent.transform, false);
-            t.localPosition = local;
-            return t;
-        }
-
         static Environment Room(string name, float x)
         {
             var room = Make<Environment>(name);

@@ -172,8 +172,6 @@ namespace Game.Tests
 
         string[] Lines() { return AudioSource.playLog.Where(r => r.source == voice || r.source == narrator || r.source == secondary).Select(r => r.clipName).ToArray(); }
 
-        static void NoErrors() { Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Exception || l.type == LogType.Error); }
-
         // ---- W4 character life and voice ----
 
         [Fact]

@@ -218,8 +218,6 @@ namespace Game.Tests
             Engine.Step();
         }
 
-        static void NoErrors() { Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Exception || l.type == LogType.Error); }
-
         [Fact]
         public void TheEaselOpensThePaintingRoomWhoseStrokesAreSavedAndShownOnTheEaselBackInTheLivingRoom()
         {

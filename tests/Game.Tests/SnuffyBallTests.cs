@@ -96,28 +96,6 @@ namespace Game.Tests
             NoErrors();
         }
 
-        static void NoErrors()
-        {
-            // (IAPManager logs its unlock as an error)
-            Assert.Empty(Debug.Logs.Where(l => l.type == LogType.Exception || l.type == LogType.Error && !l.message.StartsWith("IAPManager::")).Select(l => l.message));
-        }
-
-        static GameObject Box(string name, string layer, Vector3 position, Vector3 size)
-        {
-            var go = new GameObject(name, typeof(BoxCollider)) { layer = LayerMask.NameToLayer(layer) };
-            go.transform.position = position;
-            go.GetComponent<BoxCollider>().size = size;
-            return go;
-        }
-
-        static Transform Point(string name, Component parent, Vector3 local)
-        {
-            var t = new GameObject(name).transform;
-            t.SetParent(parent.transform, false);
-            t.localPosition = local;
-            return t;
-        }
-
         static Environment Room(string name, float x)
         {
             var room = Make<Environment>(name);

@@ -78,16 +78,7 @@ namespace Game.Tests
             m_events.Clear();
         }
 
-        static void NoErrors() { Assert.DoesNotContain(Debug.Logs, l => l.type == LogType.Exception || l.type == LogType.Error); }
         static void Near(Vector3 a, Vector3 b) { Assert.InRange(Vector3.Distance(a, b), 0f, 0.1f); }
-
-        static GameObject Box(string name, string layer, Vector3 position, Vector3 size)
-        {
-            var go = new GameObject(name, typeof(BoxCollider)) { layer = LayerMask.NameToLayer(layer) };
-            go.transform.position = position;
-            go.GetComponent<BoxCollider>().size = size;
-            return go;
-        }
 
         static T P<T>(string name, float x, float y, string layer = "Interactive") where T : Component
         {
