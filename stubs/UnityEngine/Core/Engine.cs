@@ -305,6 +305,12 @@ namespace UnityEngine
             return s_Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.m_Components.OfType<MonoBehaviour>()).ToArray();
         }
 
+        static void StartNew()
+        {
+            foreach (MonoBehaviour mb in Behaviours())
+                if (!mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) { mb.m_Started = true; Message(mb, "Start"); }
+        }
+
         /// <summary>Runs one frame of deltaTime seconds (scaled by Time.timeScale).</summary>
         public static void Step(float deltaTime = 1f / 60f)
         {
@@ -314,9 +320,9 @@ namespace UnityEngine
                 Time.Advance(deltaTime);
                 SceneManagement.SceneManager.ProcessPending();
                 Input.NextFrame();
+                StartNew(); // before the physics step, as in Unity
                 BeforeUpdate?.Invoke();
-                foreach (MonoBehaviour mb in Behaviours())
-                    if (!mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) { mb.m_Started = true; Message(mb, "Start"); }
+                StartNew();
                 foreach (MonoBehaviour mb in Behaviours()) if (mb.m_Started && mb.isActiveAndEnabled && !mb.m_Destroyed) Message(mb, "Update");
                 RunInvokes();
                 RunCoroutines(false);

@@ -33,6 +33,15 @@ namespace UnityEngine
 
         internal bool IsLive { get { return m_Enabled && !m_Destroyed && gameObject != null && gameObject.activeInHierarchy; } }
 
+        /// <summary>The ray against this collider only (none while it is disabled).</summary>
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default(RaycastHit);
+            if (!IsLive || !RayTest(ray.origin, ray.direction, out float d, out Vector3 n) || d > maxDistance) return false;
+            hitInfo = new RaycastHit { m_Collider = this, m_Point = ray.GetPoint(d), m_Normal = n, m_Distance = d };
+            return true;
+        }
+
         /// <summary>The shape as a world box (center, rotation, half size in world units).</summary>
         internal abstract PhysicsWorld.Box WorldBox();
         internal virtual Bounds WorldBounds() { return WorldBox().Bounds; }

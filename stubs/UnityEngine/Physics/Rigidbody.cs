@@ -47,7 +47,7 @@ namespace UnityEngine
         public Vector3 position { get { return transform.position; } }
 
         public bool IsSleeping() { return m_Sleeping; }
-        internal void WakeUp() { m_Sleeping = false; m_SleepTimer = 0f; }
+        public void WakeUp() { m_Sleeping = false; m_SleepTimer = 0f; }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
