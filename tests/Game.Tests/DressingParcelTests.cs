@@ -15,10 +15,8 @@ namespace Game.Tests
     /// wardrobe with its camera and two carousels, the kite and the seed bag behind their parcels, the store panel; the main
     /// camera in front looking down -z). It is not named "MiffysDay", whose load starts the wake-up (not part of these jobs).
     /// Clothes and parcels come from the prefabs the game loads.</summary>
-    public class DressingParcelTests : World, IDisposable
+    public class DressingParcelTests : SdkWorld
     {
-        readonly AndroidSdk m_sdk = new AndroidSdk();
-        readonly GameServer m_server = new GameServer();
         CharacterBehaviour m_miffy;
         WorldInteractionManager m_world;
         PressableDressingActivity m_wardrobe;
@@ -30,19 +28,6 @@ namespace Game.Tests
         GameObject m_store, m_kite, m_seedBag;
         Image m_screenshot;
         AudioSource m_equipAudio;
-
-        public DressingParcelTests()
-        {
-            m_sdk.Install();
-            foreach (string host in GameServer.Hosts) WWW.HostMap[host] = m_server.Address;
-        }
-
-        void IDisposable.Dispose()
-        {
-            foreach (string host in GameServer.Hosts) WWW.HostMap.Remove(host);
-            m_server.Dispose();
-            Dispose();
-        }
 
         /// <summary>Boot, login, then the bedroom; as the wake-up would leave it: Miffy idle and free, touches on.</summary>
         void Boot()
@@ -302,7 +287,7 @@ namespace Game.Tests
             Drag(Focused(m_head).transform.position, m_miffy.transform.position + Vector3.up * 1.8f);
             Assert.True(m_store.activeSelf);
 
-            m_sdk.PayNextPurchase();
+            m_Sdk.PayNextPurchase();
             m_buy.onClick.Invoke();
             Assert.True(RunUntil(() => IAPManager.FreemiumUnlocked));
             InformationDialogManager.GetInstance().CloseDialog();
@@ -345,7 +330,7 @@ namespace Game.Tests
             m_buy.onClick.Invoke();
             Engine.Run(10f);
             Assert.True(kiteParcel != null && seedParcel != null);
-            m_sdk.PayNextPurchase();
+            m_Sdk.PayNextPurchase();
             m_buy.onClick.Invoke();
             Assert.True(RunUntil(() => kiteParcel == null && seedParcel == null));
             Assert.True(m_kite.activeSelf && m_seedBag.activeSelf);

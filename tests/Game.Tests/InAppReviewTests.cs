@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class InAppReviewTests : World, IDisposable
+    public class InAppReviewTests : World
     {
         const string ResourcesSetting = "UNITY_RESOURCES_PATHS";
         const string ReviewDialog = "ShowNativeInAppReview() - Not implemented!";
@@ -164,7 +164,7 @@ namespace Game.Tests
             Assert.Equal(5, second.Frames);
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             System.Environment.SetEnvironmentVariable(ResourcesSetting, m_ResourcesPaths);
             base.Dispose();

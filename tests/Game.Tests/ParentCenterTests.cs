@@ -11,30 +11,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class ParentCenterTests : World, IDisposable
+    public class ParentCenterTests : SdkWorld
     {
         const string Phone = "13812345678";
-        readonly AndroidSdk m_Sdk = new AndroidSdk();
-        readonly GameServer m_Server = new GameServer();
-
-        public ParentCenterTests()
-        {
-            m_Sdk.Install();
-            foreach (string host in GameServer.Hosts)
-            {
-                WWW.HostMap[host] = m_Server.Address;
-            }
-        }
-
-        void IDisposable.Dispose()
-        {
-            foreach (string host in GameServer.Hosts)
-            {
-                WWW.HostMap.Remove(host);
-            }
-            m_Server.Dispose();
-            Dispose();
-        }
 
         // Frames until the condition holds; HTTP answers arrive between frames.
         static bool RunUntil(Func<bool> condition, float seconds = 30f)

@@ -12,30 +12,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class SdkTests : World, IDisposable
+    public class SdkTests : SdkWorld
     {
-        readonly AndroidSdk m_Sdk = new AndroidSdk();
-        readonly GameServer m_Server = new GameServer();
-
-        public SdkTests()
-        {
-            m_Sdk.Install();
-            foreach (string host in GameServer.Hosts)
-            {
-                WWW.HostMap[host] = m_Server.Address;
-            }
-        }
-
-        void IDisposable.Dispose()
-        {
-            foreach (string host in GameServer.Hosts)
-            {
-                WWW.HostMap.Remove(host);
-            }
-            m_Server.Dispose();
-            Dispose();
-        }
-
         static void Boot()
         {
             SceneManager.SetBuildScenes("Boot", "Intro", "MiffysDay");
