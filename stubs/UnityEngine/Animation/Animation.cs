@@ -27,7 +27,6 @@ namespace UnityEngine
         public IReadOnlyList<string> clipsPlayed { get { return m_Log; } }
 
         public bool isPlaying { get { return m_Playing != null && Time.time - m_Start < m_Playing.length; } }
-        public bool IsPlaying(string name) { return isPlaying && m_Playing.name == name; }
 
         /// <summary>Plays the default clip; false when there is none.</summary>
         public bool Play()

@@ -27,8 +27,6 @@ namespace UnityEngine.Audio
         }
 
         /// <summary>Stand-in: the snapshots of the last transition (TransitionTo or TransitionToSnapshots) and their weights.</summary>
-        public AudioMixerSnapshot[] activeSnapshots { get { return (AudioMixerSnapshot[])m_ActiveSnapshots.Clone(); } }
-        public float[] activeWeights { get { return (float[])m_ActiveWeights.Clone(); } }
 
         /// <summary>Stand-in: the snapshot with the highest weight in the last transition, or null.</summary>
         public AudioMixerSnapshot currentSnapshot

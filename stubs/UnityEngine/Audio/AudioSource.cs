@@ -58,13 +58,11 @@ namespace UnityEngine
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
         public float pitch { get { return m_Pitch; } set { m_Pitch = Mathf.Clamp(value, -3f, 3f); } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-        public bool mute { get { return m_Mute; } set { m_Mute = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public float spatialBlend { get { return m_SpatialBlend; } set { m_SpatialBlend = Mathf.Clamp01(value); } }
         public float minDistance { get { return m_MinDistance; } set { m_MinDistance = Mathf.Max(0f, value); } }
         public float maxDistance { get { return m_MaxDistance; } set { m_MaxDistance = Mathf.Max(m_MinDistance, value); } }
         public bool ignoreListenerPause { get { return m_IgnoreListenerPause; } set { m_IgnoreListenerPause = value; } }
-        public AudioMixerGroup outputAudioMixerGroup { get { return m_Output; } set { m_Output = value; } }
 
         /// <summary>Playback position of the clip in seconds.</summary>
         public float time
@@ -118,7 +116,6 @@ namespace UnityEngine
         }
 
         public void Pause() { if (m_Playing || m_OneShots.Count > 0) m_Paused = true; }
-        public void UnPause() { m_Paused = false; }
 
         static void Tick()
         {

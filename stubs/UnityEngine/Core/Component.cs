@@ -49,8 +49,6 @@ namespace UnityEngine
 
     public partial class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; }
-        public static void print(object message) { Debug.Log(message); }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }

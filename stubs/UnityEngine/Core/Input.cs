@@ -52,7 +52,6 @@ namespace UnityEngine
             if (up) s_QueuedUp.Add(key);
         }
         /// <summary>Host: the mouse position for the next frame, and Mouse0 presses as keys.</summary>
-        public static void QueueMouse(Vector3 position) { s_QueuedMouse = position; }
 
         internal static void NextFrame()
         {
@@ -71,7 +70,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key) || s_Down.Contains(key); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount { get { return s_Touches.Length; } }
         public static Touch[] touches { get { return s_Touches.ToArray(); } }

@@ -46,7 +46,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) { return Data.Floats.TryGetValue(key, out float v) ? v : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Data.Strings.TryGetValue(key, out string v) ? v : defaultValue; }
         public static bool HasKey(string key) { return Data.Ints.ContainsKey(key) || Data.Floats.ContainsKey(key) || Data.Strings.ContainsKey(key); }
-        public static void DeleteKey(string key) { Remove(key); }
         public static void DeleteAll() { s_Store = new Store(); }
         public static void Save()
         {

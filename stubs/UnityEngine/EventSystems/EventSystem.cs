@@ -36,7 +36,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-        public bool sendNavigationEvents { get { return m_sendNavigationEvents; } set { m_sendNavigationEvents = value; } }
         public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
         public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
         public bool alreadySelecting { get { return m_SelectionGuard; } }

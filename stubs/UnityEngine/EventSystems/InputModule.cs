@@ -11,10 +11,8 @@ namespace UnityEngine.EventSystems
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
         public abstract void Process();
         public virtual bool IsModuleSupported() { return true; }
-        public virtual bool ShouldActivateModule() { return isActiveAndEnabled; }
         public virtual void DeactivateModule() { }
         public virtual void ActivateModule() { }
-        public virtual void UpdateModule() { }
         protected virtual BaseEventData GetBaseEventData() { return new BaseEventData(eventSystem); }
     }
 

@@ -16,8 +16,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
         internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-        public void RemoveAllListeners() { m_Listeners.Clear(); }
-        public int GetListenerCount() { return m_Listeners.Count; }
         internal void InvokePersistent(params object[] args) { foreach (PersistentCall c in m_PersistentCalls.ToArray()) c.Invoke(args); }
     }
 

@@ -32,7 +32,6 @@ namespace UnityEngine
             set { m_AngularVelocity = value; if (value != Vector3.zero) WakeUp(); }
         }
         public float drag { get { return m_Drag; } set { m_Drag = value; } }
-        public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; WakeUp(); } }
         public bool isKinematic
         {
             get { return m_IsKinematic; }

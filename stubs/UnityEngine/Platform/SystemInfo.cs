@@ -19,6 +19,5 @@ namespace UnityEngine
 
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = index; }
         public static void SetQualityLevel(int index) { s_Level = index; }
-        public static int GetQualityLevel() { return s_Level; }
     }
 }

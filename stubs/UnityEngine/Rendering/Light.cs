@@ -7,6 +7,5 @@ namespace UnityEngine
         float m_Intensity = 1f;
 
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        public float intensity { get { return m_Intensity; } set { m_Intensity = value; } }
     }
 }

@@ -127,7 +127,6 @@ namespace UnityEngine
         public Transform rootBone { get { return m_RootBone; } set { m_RootBone = value; } }
 
         public void SetBlendShapeWeight(int index, float value) { m_BlendShapeWeights[index] = value; }
-        public float GetBlendShapeWeight(int index) { return m_BlendShapeWeights.TryGetValue(index, out float w) ? w : 0f; }
     }
 
     public class LineRenderer : Renderer
@@ -136,11 +135,7 @@ namespace UnityEngine
         float m_StartWidth = 1f, m_EndWidth = 1f;
         Color m_StartColor = Color.white, m_EndColor = Color.white;
 
-        public int positionCount { get { return m_Positions.Length; } }
-        public float startWidth { get { return m_StartWidth; } }
-        public float endWidth { get { return m_EndWidth; } }
         public Color startColor { get { return m_StartColor; } }
-        public Color endColor { get { return m_EndColor; } }
 
         public void SetWidth(float start, float end) { m_StartWidth = start; m_EndWidth = end; }
         public void SetColors(Color start, Color end) { m_StartColor = start; m_EndColor = end; }
@@ -149,6 +144,5 @@ namespace UnityEngine
         {
             for (int i = 0; i < positions.Length && i < m_Positions.Length; i++) m_Positions[i] = positions[i];
         }
-        public Vector3 GetPosition(int index) { return index >= 0 && index < m_Positions.Length ? m_Positions[index] : Vector3.zero; }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine.SceneManagement
         public string name { get { return SceneManager.s_Names.TryGetValue(m_Handle, out string n) ? n : m_Handle == DontDestroyOnLoadHandle ? "DontDestroyOnLoad" : null; } }
         public int buildIndex { get { return SceneManager.s_BuildList.IndexOf(name); } }
         public bool isLoaded { get { return SceneManager.s_Loaded.Contains(m_Handle); } }
-        public bool IsValid() { return SceneManager.s_Names.ContainsKey(m_Handle); }
         public GameObject[] GetRootGameObjects()
         {
             int h = m_Handle;
@@ -61,12 +60,8 @@ namespace UnityEngine.SceneManagement
         /// <summary>Host: what a scene holds, built when it loads (objects created inside wake once all exist).</summary>
         public static void RegisterSceneBuilder(string name, Action build) { s_Builders[name] = build; }
 
-        public static int sceneCount { get { return s_Loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_BuildList.Count; } }
         public static Scene GetActiveScene() { return new Scene(s_ActiveHandle); }
-        public static Scene GetSceneAt(int index) { return new Scene(s_Loaded[index]); }
         public static Scene GetSceneByName(string name) { return new Scene(s_Loaded.FirstOrDefault(h => s_Names[h] == name)); }
-        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; s_ActiveHandle = scene.handle; return true; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }

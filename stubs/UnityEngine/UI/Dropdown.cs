@@ -41,11 +41,6 @@ namespace UnityEngine.UI
 
         protected Dropdown() { }
 
-        public RectTransform template { get { return m_Template; } set { m_Template = value; } }
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
-        public Text itemText { get { return m_ItemText; } set { m_ItemText = value; } }
-        public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; } }
         public List<OptionData> options { get { return m_Options; } set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public int value { get { return m_Value; } set { Set(value); } }
@@ -101,7 +96,6 @@ namespace UnityEngine.UI
         protected override void OnDisable() { m_Shown = false; base.OnDisable(); }
 
         /// <summary>Stand-in: whether the list is open (Show without Hide).</summary>
-        public bool IsExpanded { get { return m_Shown; } }
 
         public void Show()
         {

@@ -15,8 +15,6 @@ namespace UnityEngine.UI
 
         protected GraphicRaycaster() { }
 
-        public bool ignoreReversedGraphics { get { return m_IgnoreReversedGraphics; } set { m_IgnoreReversedGraphics = value; } }
-        public BlockingObjects blockingObjects { get { return m_BlockingObjects; } set { m_BlockingObjects = value; } }
 
         Canvas canvas { get { return GetComponent<Canvas>(); } }
 

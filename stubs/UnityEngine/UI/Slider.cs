@@ -26,8 +26,6 @@ namespace UnityEngine.UI
 
         protected Slider() { }
 
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
         public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
         public float minValue { get { return m_MinValue; } set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); } }
         public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }

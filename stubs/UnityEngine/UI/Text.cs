@@ -13,8 +13,5 @@ namespace UnityEngine.UI
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
         public Font font { get { return m_Font; } set { m_Font = value; } }
         public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
-        public float lineSpacing { get { return m_LineSpacing; } set { m_LineSpacing = value; } }
-        public bool supportRichText { get { return m_RichText; } set { m_RichText = value; } }
-        public bool resizeTextForBestFit { get { return m_BestFit; } set { m_BestFit = value; } }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine.UI
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
 
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         ToggleGroup m_Group;
         public ToggleEvent onValueChanged = new ToggleEvent();
