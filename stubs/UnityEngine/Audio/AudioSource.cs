@@ -39,7 +39,6 @@ namespace UnityEngine
         AudioClip m_Clip;
         float m_Volume = 1f, m_Pitch = 1f, m_SpatialBlend, m_MinDistance = 1f, m_MaxDistance = 500f;
         bool m_Loop, m_Mute, m_PlayOnAwake = true, m_IgnoreListenerPause;
-        AudioMixerGroup m_Output;
 
         bool m_Playing, m_Paused;
         float m_Time, m_Delay;

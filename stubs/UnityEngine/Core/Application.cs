@@ -34,9 +34,6 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying { get { return true; } }
         public static string version { get; set; } = "1.0";
-        public static string identifier { get; set; } = "com.privetec.miffy";
-        public static string productName { get; set; } = "Miffy";
-        public static string companyName { get; set; } = "Privetec";
 
         /// <summary>Last URL opened (no browser here).</summary>
         public static string LastOpenedUrl { get; private set; }

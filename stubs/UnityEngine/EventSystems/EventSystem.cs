@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> s_EventSystems = new List<EventSystem>();
 
         GameObject m_FirstSelected;
-        bool m_sendNavigationEvents = true;
         int m_DragThreshold = 10;
         GameObject m_CurrentSelected;
         BaseInputModule m_CurrentInputModule;

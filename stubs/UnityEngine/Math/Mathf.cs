@@ -73,10 +73,6 @@ namespace UnityEngine
         }
 
         // Lerp the short way round, in degrees.
-        public static float LerpAngle(float a, float b, float t)
-        {
-            return a + DeltaAngle(a, b) * Clamp01(t);
-        }
 
         public static float MoveTowards(float current, float target, float maxDelta)
         {
@@ -88,22 +84,10 @@ namespace UnityEngine
         }
 
         // Hermite ease between from and to.
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
-        }
 
         public static float Repeat(float t, float length)
         {
             return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
-        }
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Math.Abs(t - length);
         }
 
         // Shortest difference between two angles in degrees, in [-180, 180].

@@ -4,7 +4,6 @@ namespace UnityEngine
     public sealed class Light : Behaviour
     {
         Color m_Color = Color.white;
-        float m_Intensity = 1f;
 
         public Color color { get { return m_Color; } set { m_Color = value; } }
     }

@@ -16,9 +16,6 @@ namespace UnityEngine
         float m_ScaleFactor = 1f;
         float m_ReferencePixelsPerUnit = 100f;
         int m_SortingOrder;
-        bool m_OverrideSorting;
-        bool m_PixelPerfect;
-        string m_SortingLayerName = "Default";
 
         static Canvas() { Engine.ResetHooks += Hook; Hook(); }
         static void Hook() { Engine.BeforeUpdate += ForceUpdateCanvases; }

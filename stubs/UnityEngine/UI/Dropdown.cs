@@ -32,8 +32,6 @@ namespace UnityEngine.UI
         RectTransform m_Template;
         Text m_CaptionText;
         Image m_CaptionImage;
-        Text m_ItemText;
-        Image m_ItemImage;
         int m_Value;
         List<OptionData> m_Options = new List<OptionData>();
         DropdownEvent m_OnValueChanged = new DropdownEvent();

@@ -33,6 +33,5 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        bool m_Maskable = true;
     }
 }

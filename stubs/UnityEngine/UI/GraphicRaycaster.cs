@@ -11,10 +11,8 @@ namespace UnityEngine.UI
         public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
 
         bool m_IgnoreReversedGraphics = true;
-        BlockingObjects m_BlockingObjects = BlockingObjects.None;
 
         protected GraphicRaycaster() { }
-
 
         Canvas canvas { get { return GetComponent<Canvas>(); } }
 

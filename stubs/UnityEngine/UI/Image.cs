@@ -7,14 +7,8 @@ namespace UnityEngine.UI
         public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
 
         Sprite m_Sprite;
-        Sprite m_OverrideSprite;
         Type m_Type = Type.Simple;
-        bool m_PreserveAspect;
-        bool m_FillCenter = true;
-        FillMethod m_FillMethod = FillMethod.Radial360;
         float m_FillAmount = 1f;
-        bool m_FillClockwise = true;
-        int m_FillOrigin;
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public Type type { get { return m_Type; } set { m_Type = value; } }

@@ -6,9 +6,6 @@ namespace UnityEngine.UI
         Font m_Font;
         string m_Text = string.Empty;
         int m_FontSize = 14;
-        float m_LineSpacing = 1f;
-        bool m_RichText = true;
-        bool m_BestFit;
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
         public Font font { get { return m_Font; } set { m_Font = value; } }

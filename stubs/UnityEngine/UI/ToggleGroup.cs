@@ -61,16 +61,5 @@ namespace UnityEngine.UI
         public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(x => x.isOn); }
         public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
 
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            for (int i = 0; i < m_Toggles.Count; i++)
-            {
-                if (sendCallback) m_Toggles[i].isOn = false;
-                else m_Toggles[i].SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = old;
-        }
     }
 }
