@@ -89,36 +89,13 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_End;
-        public WaitForSecondsRealtime(float time) { m_End = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_End; } }
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return m_Predicate(); } }
     }
 
     public class AsyncOperation : YieldInstruction

@@ -8,8 +8,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-
         bool m_IgnoreReversedGraphics = true;
 
         protected GraphicRaycaster() { }
