@@ -65,10 +65,7 @@ namespace Game.Tests
             var tutorial = managers.AddComponent<TutorialManager>();
             var moves = managers.AddComponent<CharacterMovementManager>();
             managers.AddComponent<NarratorManager>();
-            var audio = Make<AudioManager>("AudioManager");
-            foreach (string source in new[] { "m_backgroundSoundA", "m_backgroundSoundB", "m_narratorAudioSource", "m_secondaryAudioSource" })
-                Set(audio, source, Make<AudioSource>(source, audio.transform));
-            Set(audio, "m_voiceAudioSource", Make("Voice", typeof(AudioSource), typeof(AudioReverbFilter)).GetComponent<AudioSource>());
+            AudioManagerWithSources();
 
             var ui = Make<ActivityUI>("ActivityUI");
             Set(ui, "m_buttonCancel", m_cancel = Make<Button>("Cancel", ui.transform));

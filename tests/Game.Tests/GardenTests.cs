@@ -41,10 +41,7 @@ namespace Game.Tests
                 var tutorial = managers.AddComponent<TutorialManager>();
                 var moves = managers.AddComponent<CharacterMovementManager>();
                 managers.AddComponent<NarratorManager>();
-                var audio = Make<AudioManager>("AudioManager");
-                foreach (string source in new[] { "m_backgroundSoundA", "m_backgroundSoundB", "m_narratorAudioSource", "m_secondaryAudioSource" })
-                    Set(audio, source, Make<AudioSource>(source, audio.transform));
-                Set(audio, "m_voiceAudioSource", Make("Voice", typeof(AudioSource), typeof(AudioReverbFilter)).GetComponent<AudioSource>());
+                AudioManagerWithSources();
 
                 Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 40f));
                 m_kitchen = Room("MiffyKitchen", -20f);

@@ -37,10 +37,7 @@ namespace Game.Tests
                 var moves = managers.AddComponent<CharacterMovementManager>();
                 managers.AddComponent<NarratorManager>();
 
-                var audio = Make<AudioManager>("AudioManager");
-                foreach (string source in new[] { "m_backgroundSoundA", "m_backgroundSoundB", "m_narratorAudioSource", "m_secondaryAudioSource" })
-                    Set(audio, source, Make<AudioSource>(source, audio.transform));
-                Set(audio, "m_voiceAudioSource", Make("Voice", typeof(AudioSource), typeof(AudioReverbFilter)).GetComponent<AudioSource>());
+                AudioManagerWithSources();
 
                 var ui = Make<ActivityUI>("ActivityUI");
                 m_exit = Make<Button>("Cancel", ui.transform);

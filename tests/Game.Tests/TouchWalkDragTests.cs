@@ -37,10 +37,7 @@ namespace Game.Tests
                 Set(drag, "m_dragPivot", new GameObject("DragPivot").transform);
                 m_tutorial = Make<TutorialManager>("TutorialManager");
                 Make<EffectsManager>("EffectsManager");
-                var audio = Make<AudioManager>("AudioManager");
-                foreach (string source in new[] { "m_backgroundSoundA", "m_backgroundSoundB", "m_narratorAudioSource", "m_secondaryAudioSource" })
-                    Set(audio, source, Make<AudioSource>(source, audio.transform));
-                Set(audio, "m_voiceAudioSource", Make("Voice", typeof(AudioSource), typeof(AudioReverbFilter)).GetComponent<AudioSource>());
+                AudioManagerWithSources();
                 Make<NarratorManager>("NarratorManager");
 
                 Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 30f));
