@@ -235,6 +235,17 @@ namespace Game.Tests
             Assert.Equal("0", Sent("my-kid")[1].Fields["index"]);
             Assert.Equal(("Anna", "Anna/3"), (SGData.KidName, changed));
             Assert.Equal("Anna", account.TextKidName.text);
+
+            // a boy after the girl: the sex toggles exclude each other
+            account.ButtonKids[1].onClick.Invoke();
+            account.TextKidName.text = "Ben";
+            EventSystem.Tap(account.ToggleSex[0].gameObject);
+            account.ButtonSelectBirthday.onClick.Invoke();
+            account.ButtonDatePicker.onClick.Invoke();
+            account.ButtonSave.onClick.Invoke();
+            Tap(SGMessageBox.Get.ButtonOK);
+            GameServer.Request boy = Sent("my-kid")[2];
+            Assert.Equal(("Ben", "1"), (boy.Fields["name"], boy.Fields["sex"]));
         }
 
         // K4: help
@@ -364,6 +375,11 @@ namespace Game.Tests
         {
             StartSdk();
             Close(OpenParentCenter());
+            // the next launch counts play time from the SDK start
+            Application.Quit();
+            Relaunch();
+            m_Sdk.Install();
+            StartSdk();
 
             Engine.Run(15 * 60 - 2, 0.5f);
             Assert.False(SGRest.Visible);

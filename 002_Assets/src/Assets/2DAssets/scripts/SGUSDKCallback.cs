@@ -44,6 +44,7 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
             SGData.GameKey = GAME_KEY;
             SGNetwork.Get.IsChinaVersion = SGData.IsChinaVersion;
             SGTimeData.InitSGSDKSetting();
+            UISingleton<SGTimer>.Get.SetRestTimer();
 			
 			SGU.initialize(this);
 			
