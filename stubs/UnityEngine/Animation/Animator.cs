@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Animator, AnimatorStateInfo and RuntimeAnimatorController. No animation is evaluated and
 // there is no state machine: the animator keeps its parameters (any name is accepted), the state last played on
-// each layer (Play / CrossFade) and layer weights. A trigger stays set until ResetTrigger (GetBool reads it).
-// For tests: triggersSet and statesPlayed list every SetTrigger and Play/CrossFade, oldest first.
+// each layer (Play) and layer weights. A trigger stays set until ResetTrigger (GetBool reads it).
+// For tests: triggersSet and statesPlayed list every SetTrigger and Play, oldest first.
 using System;
 using System.Collections.Generic;
 
@@ -80,12 +80,6 @@ namespace UnityEngine
             float t = float.IsInfinity(normalizedTime) || float.IsNaN(normalizedTime) ? 0f : normalizedTime;
             m_States[Math.Max(0, layer)] = new State { name = stateName, start = Time.time - t * DefaultStateLength / (m_Speed == 0f ? 1f : m_Speed) };
             m_PlayLog.Add(stateName);
-        }
-
-        /// <summary>There is no blending: the state is played at once.</summary>
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            Play(stateName, layer, normalizedTimeOffset);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

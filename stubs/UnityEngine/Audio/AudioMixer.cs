@@ -16,7 +16,7 @@ namespace UnityEngine.Audio
 
         public AudioMixerSnapshot FindSnapshot(string name)
         {
-            if (!m_Snapshots.TryGetValue(name, out AudioMixerSnapshot s)) m_Snapshots[name] = s = new AudioMixerSnapshot(this) { name = name };
+            if (!m_Snapshots.TryGetValue(name, out AudioMixerSnapshot s)) m_Snapshots[name] = s = new AudioMixerSnapshot() { name = name };
             return s;
         }
 
@@ -47,10 +47,7 @@ namespace UnityEngine.Audio
 
     public class AudioMixerSnapshot : Object
     {
-        readonly AudioMixer m_Mixer;
         internal AudioMixerSnapshot() { }
-        internal AudioMixerSnapshot(AudioMixer mixer) { m_Mixer = mixer; }
-        public void TransitionTo(float timeToReach) { m_Mixer?.TransitionToSnapshots(new[] { this }, new[] { 1f }, timeToReach); }
     }
 
     public class AudioMixerGroup : Object

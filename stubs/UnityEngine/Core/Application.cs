@@ -35,9 +35,7 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static string version { get; set; } = "1.0";
 
-        /// <summary>Last URL opened (no browser here).</summary>
-        public static string LastOpenedUrl { get; private set; }
-        public static void OpenURL(string url) { LastOpenedUrl = url; Debug.Log("OpenURL " + url); }
+        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 
         public static void Quit()
         {

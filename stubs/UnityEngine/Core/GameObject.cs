@@ -37,7 +37,6 @@ namespace UnityEngine
             get { return m_ActiveSelf && !m_Destroyed && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy); }
         }
         public SceneManagement.Scene scene { get { return new SceneManagement.Scene(transform.root.gameObject.m_Scene); } }
-        public bool CompareTag(string t) { return tag == t; }
 
         void Attach(Component c)
         {
@@ -134,10 +133,6 @@ namespace UnityEngine
                     received |= Engine.Message(mb, methodName, value == null ? Array.Empty<object>() : new[] { value }, true);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (GameObject g in Walk(false).ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
         }
 
         public static GameObject Find(string name)

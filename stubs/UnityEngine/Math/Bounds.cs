@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Bounds: an axis-aligned box by center and extents (half the size),
-// with Contains, Intersects, IntersectRay (slab test) and Encapsulate.
+// with Contains, IntersectRay (slab test) and Encapsulate.
 using System;
 
 namespace UnityEngine
@@ -38,23 +38,11 @@ namespace UnityEngine
             Encapsulate(bounds.center + bounds.extents);
         }
 
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min;
             Vector3 hi = max;
             return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 lo = min, hi = max, olo = bounds.min, ohi = bounds.max;
-            return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
         }
 
         public bool IntersectRay(Ray ray)

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Rect: a 2D rectangle by its minimum corner and size, with Unity's
-// derived properties (xMin/xMax/..., center) and Contains/Overlaps.
+// derived properties (xMin/xMax/..., center) and Contains.
 using System;
 using System.Globalization;
 
@@ -76,11 +76,6 @@ namespace UnityEngine
         public bool Contains(Vector3 point)
         {
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
         }
 
         public static bool operator ==(Rect lhs, Rect rhs)

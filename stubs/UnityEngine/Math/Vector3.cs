@@ -123,16 +123,6 @@ namespace UnityEngine
             return vector;
         }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sq = Dot(onNormal, onNormal);
-            if (sq < Mathf.Epsilon)
-            {
-                return zero;
-            }
-            return onNormal * (Dot(vector, onNormal) / sq);
-        }
-
         // Angle in degrees (0..180) between the two directions.
         public static float Angle(Vector3 from, Vector3 to)
         {

@@ -52,12 +52,6 @@ namespace UnityEngine
             m_Task.ContinueWith(t => { lock (s_InFlight) { s_InFlight.Remove(t); } }, TaskContinuationOptions.ExecuteSynchronously);
         }
 
-        /// <summary>Requests still waiting for their response (stand-in extension, for hosts).</summary>
-        public static int InFlight
-        {
-            get { lock (s_InFlight) { return s_InFlight.Count; } }
-        }
-
         /// <summary>Blocks until every request in flight has its response; false on timeout (stand-in extension, for hosts).</summary>
         public static bool WaitAll(int millisecondsTimeout = 10000)
         {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Texture, Texture2D and TextureFormat: a Texture2D keeps its pixels (row 0 at the bottom,
-// as in Unity); LoadImage decodes with StbImageSharp, EncodeToPNG/EncodeToJPG encode with StbImageWriteSharp.
+// as in Unity); LoadImage decodes with StbImageSharp, EncodeToJPG encodes with StbImageWriteSharp.
 // Image files in the Resources folders load as Texture2D or Sprite through Resources.ImageLoader.
 using System;
 using System.IO;
@@ -138,13 +138,6 @@ namespace UnityEngine
                     if (components == 4) data[p + 3] = c.a;
                 }
             return data;
-        }
-
-        public byte[] EncodeToPNG()
-        {
-            var ms = new MemoryStream();
-            new StbImageWriteSharp.ImageWriter().WritePng(TopDown(4), m_Width, m_Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
-            return ms.ToArray();
         }
 
         public byte[] EncodeToJPG(int quality = 75)

@@ -20,12 +20,6 @@ namespace UnityEngine
             set { Vector2 p = value + AnchorReference(); localPosition = new Vector3(p.x, p.y, localPosition.z); }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 p = anchoredPosition; return new Vector3(p.x, p.y, localPosition.z); }
-            set { Vector2 p = new Vector2(value.x, value.y) + AnchorReference(); localPosition = new Vector3(p.x, p.y, value.z); }
-        }
-
         /// <summary>The rect in local space: the anchors' share of the parent's rect plus sizeDelta, placed around the pivot.</summary>
         public Rect rect
         {
