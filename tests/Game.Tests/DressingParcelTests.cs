@@ -50,22 +50,11 @@ namespace Game.Tests
 
         void House()
         {
-            GameObject managers = Make("Managers");
-            var input = managers.AddComponent<InputHandler>();
-            var layers = managers.AddComponent<LayerMasksDefinitions>();
-            layers.interactiveLayerMask = LayerMask.GetMask("Interactive");
-            layers.interactiveAndCharacterLayerMask = LayerMask.GetMask("Interactive", "Character");
-            layers.characterLayerMask = LayerMask.GetMask("Character");
-            layers.floorLayerMask = LayerMask.GetMask("Floor");
-            layers.environmentLayerMask = LayerMask.GetMask("Environment", "Floor");
-            m_world = Set(managers.AddComponent<WorldInteractionManager>(), "m_inputHandler", input);
-            var selection = managers.AddComponent<SelectionManager>();
-            var drag = managers.AddComponent<DragManager>();
-            Set(Set(Set(drag, "m_selectionManager", selection), "m_inputHandler", input), "m_dragPivot", Make("DragPivot").transform);
-            var tutorial = managers.AddComponent<TutorialManager>();
-            var moves = managers.AddComponent<CharacterMovementManager>();
-            managers.AddComponent<NarratorManager>();
-            AudioManagerWithSources();
+            GameObject managers = Managers();
+            var input = managers.GetComponent<InputHandler>();
+            m_world = managers.GetComponent<WorldInteractionManager>();
+            var selection = managers.GetComponent<SelectionManager>();
+            var drag = managers.GetComponent<DragManager>();
 
             var ui = Make<ActivityUI>("ActivityUI");
             Set(ui, "m_buttonCancel", m_cancel = Make<Button>("Cancel", ui.transform));
@@ -80,25 +69,13 @@ namespace Game.Tests
             Set(Set(store, "m_buttonBuy", m_buy = Make<Button>("Buy", m_store.transform)), "m_buttonClose", m_close = Make<Button>("Close", m_store.transform));
 
             Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(40f, 1f, 20f));
-            var room = Make<Environment>("MiffyBedroom");
-            Set(room, "m_foreground", Point("Foreground", room, new Vector3(0f, 0f, 3f)));
-            Set(room, "m_midground", Point("Midground", room, Vector3.zero));
-            Set(room, "m_background", Point("Background", room, new Vector3(0f, 0f, -3f)));
-            Set(room, "m_borderLimitLeft", Point("BorderLimitLeft", room, new Vector3(6f, 0f, 0f)));
-            Set(room, "m_borderLimitRight", Point("BorderLimitRight", room, new Vector3(-6f, 0f, 0f)));
-            room.CameraDistance = 20f;
+            var room = Room("MiffyBedroom", 0f);
 
             m_miffy = Miffy();
-            var rooms = Make<EnvironmentManager>("EnvironmentManager");
-            Set(Set(Set(moves, "m_inputHandler", input), "m_controlledNavigator", m_miffy), "m_dragEnvironmentManager", rooms);
-            Set(Set(Set(rooms, "m_inputHandler", input), "m_selectionManager", selection), "m_dragManager", drag);
-            Set(Set(Set(rooms, "m_movementManager", moves), "m_currentEnvironment", room), "m_character", m_miffy);
-            Set(Set(rooms, "m_tutorialManager", tutorial), "m_cameraTarget", Make("CameraTarget").transform);
-            m_main = Make("Main Camera", typeof(Camera), typeof(CameraBehaviour)).GetComponent<Camera>();
-            m_main.gameObject.tag = "MainCamera";
-            m_main.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-            Set(Set(Set(m_main.GetComponent<CameraBehaviour>(), "m_target", Get(rooms, "m_cameraTarget")), "m_character", m_miffy), "m_offset", new Vector3(0f, 1.75f, 20f));
-            Set(Make<CameraManager>("CameraManager"), "m_mainCamera", m_main);
+            m_miffy.AudioClips.Dressing = new CharacterBehaviourAudioClips.DressingVoiceOvers { DressingActivityResponses = new[] { new VoiceOverItemReference { Reference = "VO/MIFFY_GIGGLE" } } };
+            // She wears her standard dress unless something else takes its place.
+            Set(m_miffy.GetComponent<CosmeticEquipmentHolder>(), "m_defaultCosmetics", new List<CosmeticEquipment> { Resources.Load<CosmeticEquipment>("Items/Clothing/StandardDress") });
+            var rooms = Rooms(managers, room, m_miffy, out m_main);
 
             // The wardrobe: its camera, the carousels beside it (torso below, head above), the dressing manager.
             m_wardrobeCamera = Make("WardrobeCamera", typeof(Camera), typeof(LerpCamera)).GetComponent<Camera>();
@@ -127,27 +104,6 @@ namespace Game.Tests
             Set(m_kite.GetComponentInParent<UnlockableToyController>(), "m_toyItemType", ToyItemType.Kite);
             m_seedBag = Unlockable<UnlockableSeedBagController>(new Vector3(-4.5f, 0.5f, 0f), "Tomato");
             Set(m_seedBag.GetComponentInParent<UnlockableSeedBagController>(), "m_seedType", "Tomato");
-        }
-
-        CharacterBehaviour Miffy()
-        {
-            var go = new GameObject("Miffy", typeof(Animator), typeof(CharacterRecipient), typeof(Holder), typeof(CosmeticEquipmentHolder),
-                typeof(PressableObject), typeof(CharacterBehaviourAudioClips)) { layer = LayerMask.NameToLayer("Character") };
-            var body = go.AddComponent<BoxCollider>();
-            body.center = new Vector3(0f, 1f, 0f);
-            body.size = new Vector3(1f, 2f, 1f);
-            var miffy = go.AddComponent<CharacterBehaviour>();
-            var clips = go.GetComponent<CharacterBehaviourAudioClips>();
-            clips.Dressing = new CharacterBehaviourAudioClips.DressingVoiceOvers { DressingActivityResponses = new[] { new VoiceOverItemReference { Reference = "VO/MIFFY_GIGGLE" } } };
-            Set(Set(Set(miffy, "m_animator", go.GetComponent<Animator>()), "m_audioClips", clips), "m_audioSourceSFX", Make<AudioSource>("Sfx", go.transform));
-            miffy.Expressions = Set(Make<CharacterExpressions>("Face", go.transform), "m_animator", go.GetComponent<Animator>());
-            miffy.HeadLookAt = Make<LookAtOverride>("Head", go.transform);
-            miffy.mainRenderer = Make<MeshRenderer>("Body", go.transform);
-            go.GetComponent<Holder>().holdingPivot = miffy.HandPivotRight = miffy.HandPivotLeft = Point("Hand", miffy, new Vector3(0f, 1f, 0.3f));
-            Set(go.GetComponent<CharacterRecipient>(), "m_pivot", Point("Pivot", miffy, new Vector3(0f, 1f, 0.5f)));
-            // She wears her standard dress unless something else takes its place.
-            Set(go.GetComponent<CosmeticEquipmentHolder>(), "m_defaultCosmetics", new List<CosmeticEquipment> { Resources.Load<CosmeticEquipment>("Items/Clothing/StandardDress") });
-            return miffy;
         }
 
         static Carrousel Carousel(string name, Component parent, float y)

@@ -28,42 +28,24 @@ namespace Game.Tests
             Make("GameLoader", typeof(GameLoader));
             Engine.Build(() =>
             {
-                GameObject managers = Make("Managers");
-                var input = managers.AddComponent<InputHandler>();
-                var layers = managers.AddComponent<LayerMasksDefinitions>();
-                layers.interactiveAndCharacterLayerMask = LayerMask.GetMask("Character", "Interactive");
-                layers.floorLayerMask = LayerMask.GetMask("Floor");
-                layers.environmentLayerMask = LayerMask.GetMask("Environment", "Floor");
-                Set(managers.AddComponent<WorldInteractionManager>(), "m_inputHandler", input);
-                var selection = managers.AddComponent<SelectionManager>();
-                var drag = managers.AddComponent<DragManager>();
-                Set(Set(Set(drag, "m_selectionManager", selection), "m_inputHandler", input), "m_dragPivot", Make("DragPivot").transform);
-                var tutorial = managers.AddComponent<TutorialManager>();
-                var moves = managers.AddComponent<CharacterMovementManager>();
-                managers.AddComponent<NarratorManager>();
-                AudioManagerWithSources();
+                GameObject managers = Managers();
+                var input = managers.GetComponent<InputHandler>();
+                var selection = managers.GetComponent<SelectionManager>();
 
                 Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 40f));
-                m_kitchen = Room("MiffyKitchen", -20f);
-                m_fruitTrees = Room("FruitTreesActivityEnvironment", 0f);
-                m_garden = Room("GardeningActivityEnvironment", 20f);
+                m_kitchen = Room("MiffyKitchen", -20f, -20f, 7f);
+                m_fruitTrees = Room("FruitTreesActivityEnvironment", 0f, -20f, 7f);
+                m_garden = Room("GardeningActivityEnvironment", 20f, -20f, 7f);
                 m_kitchen.LeftEnvironmentTransition = Passage(m_fruitTrees);
                 m_fruitTrees.RightEnvironmentTransition = Passage(m_kitchen);
                 m_fruitTrees.LeftEnvironmentTransition = Passage(m_garden);
                 m_garden.RightEnvironmentTransition = Passage(m_fruitTrees);
 
-                m_miffy = Miffy();
+                m_miffy = Miffy(-1f);
                 m_miffy.transform.position = m_kitchen.Midground;
-                Set(Set(moves, "m_inputHandler", input), "m_controlledNavigator", m_miffy);
-                m_rooms = Make<EnvironmentManager>("EnvironmentManager");
-                Set(moves, "m_dragEnvironmentManager", m_rooms);
-                Set(Set(Set(m_rooms, "m_inputHandler", input), "m_selectionManager", selection), "m_dragManager", drag);
-                Set(Set(Set(m_rooms, "m_movementManager", moves), "m_currentEnvironment", m_kitchen), "m_character", m_miffy);
-                Set(Set(m_rooms, "m_tutorialManager", tutorial), "m_cameraTarget", Make("CameraTarget").transform);
-                var main = Make("Main Camera", typeof(Camera), typeof(CameraBehaviour));
-                main.tag = "MainCamera";
-                Set(Set(Set(main.GetComponent<CameraBehaviour>(), "m_target", Get(m_rooms, "m_cameraTarget")), "m_character", m_miffy), "m_offset", new Vector3(0f, 1.75f, -20f));
-                Set(Make<CameraManager>("CameraManager"), "m_mainCamera", main.GetComponent<Camera>());
+                m_miffy.AudioClips.VoiceIdles = m_miffy.AudioClips.VoiceShrugs = Voices();
+                foreach (var f in typeof(CharacterBehaviourAudioClips.GardenVoiceOvers).GetFields()) f.SetValue(m_miffy.AudioClips.Garden, Voices());
+                m_rooms = Rooms(managers, m_kitchen, m_miffy, out _);
 
                 // The garden: two slots behind Miffy's path, the trowel, the watering can and a bag of carrot seeds.
                 var gardenCamera = Make<Camera>("GardenCamera");
@@ -110,52 +92,12 @@ namespace Game.Tests
             NoErrors();
         }
 
-        static Environment Room(string name, float x)
-        {
-            var room = Make<Environment>(name);
-            room.transform.position = new Vector3(x, 0f, 0f);
-            Set(room, "m_foreground", Point("Foreground", room, new Vector3(0f, 0f, -3f)));
-            Set(room, "m_midground", Point("Midground", room, Vector3.zero));
-            Set(room, "m_background", Point("Background", room, new Vector3(0f, 0f, 3f)));
-            Set(room, "m_borderLimitLeft", Point("BorderLimitLeft", room, new Vector3(7f, 0f, 0f)));
-            Set(room, "m_borderLimitRight", Point("BorderLimitRight", room, new Vector3(-7f, 0f, 0f)));
-            room.CameraDistance = -20f;
-            return room;
-        }
-
-        static EnvironmentTransition Passage(Environment to)
-        {
-            var passage = Make<EnvironmentTransition>("To" + to.name);
-            passage.Environment = to;
-            return passage;
-        }
-
         T Tool<T>(string name, Vector3 local) where T : DraggableObject
         {
             GameObject go = Box(name, "Interactive", m_garden.transform.position + local, Vector3.one * 0.6f);
             go.AddComponent<Animator>();
             go.AddComponent<LockPosition>();
             return go.AddComponent<T>();
-        }
-
-        CharacterBehaviour Miffy()
-        {
-            var go = new GameObject("Miffy", typeof(Animator), typeof(CharacterRecipient), typeof(Holder), typeof(CosmeticEquipmentHolder),
-                typeof(PressableObject), typeof(CharacterBehaviourAudioClips)) { layer = LayerMask.NameToLayer("Character") };
-            var body = go.AddComponent<BoxCollider>();
-            body.center = new Vector3(0f, 1f, 0f);
-            body.size = new Vector3(1f, 2f, 1f);
-            var miffy = go.AddComponent<CharacterBehaviour>();
-            var clips = go.GetComponent<CharacterBehaviourAudioClips>();
-            clips.VoiceIdles = clips.VoiceShrugs = Voices();
-            foreach (var f in typeof(CharacterBehaviourAudioClips.GardenVoiceOvers).GetFields()) f.SetValue(clips.Garden, Voices());
-            Set(Set(miffy, "m_animator", go.GetComponent<Animator>()), "m_audioClips", clips);
-            miffy.Expressions = Set(Make<CharacterExpressions>("Face", go.transform), "m_animator", go.GetComponent<Animator>());
-            miffy.HeadLookAt = Make<LookAtOverride>("Head", go.transform);
-            miffy.mainRenderer = Make<MeshRenderer>("Body", go.transform);
-            go.GetComponent<Holder>().holdingPivot = miffy.HandPivotRight = Point("HandRight", miffy, new Vector3(-0.4f, 1f, -0.3f));
-            Set(go.GetComponent<CharacterRecipient>(), "m_pivot", Point("Pivot", miffy, new Vector3(0f, 1f, -0.5f)));
-            return miffy;
         }
 
         static VoiceOverItemReference[] Voices()

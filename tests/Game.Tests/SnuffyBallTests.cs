@@ -23,21 +23,7 @@ namespace Game.Tests
             Make("GameLoader", typeof(GameLoader));
             Engine.Build(() =>
             {
-                GameObject managers = Make("Managers");
-                var input = managers.AddComponent<InputHandler>();
-                var layers = managers.AddComponent<LayerMasksDefinitions>();
-                layers.interactiveAndCharacterLayerMask = LayerMask.GetMask("Character", "Interactive");
-                layers.floorLayerMask = LayerMask.GetMask("Floor");
-                layers.environmentLayerMask = LayerMask.GetMask("Environment", "Floor");
-                var world = Set(managers.AddComponent<WorldInteractionManager>(), "m_inputHandler", input);
-                var selection = managers.AddComponent<SelectionManager>();
-                var drag = managers.AddComponent<DragManager>();
-                Set(Set(Set(drag, "m_selectionManager", selection), "m_inputHandler", input), "m_dragPivot", Make("DragPivot").transform);
-                var tutorial = managers.AddComponent<TutorialManager>();
-                var moves = managers.AddComponent<CharacterMovementManager>();
-                managers.AddComponent<NarratorManager>();
-
-                AudioManagerWithSources();
+                GameObject managers = Managers();
 
                 var ui = Make<ActivityUI>("ActivityUI");
                 m_exit = Make<Button>("Cancel", ui.transform);
@@ -46,25 +32,24 @@ namespace Game.Tests
                 Make<InformationDialogManager>("InformationDialog").text = Make<Text>("Message");
 
                 Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 40f));
-                m_snuffyRoom = Room("SnuffyBallActivityEnvironment", 0f);
-                m_bedroom = Room("MiffyBedroom", 20f);
+                m_snuffyRoom = Room("SnuffyBallActivityEnvironment", 0f, 22f);
+                m_bedroom = Room("MiffyBedroom", 20f, 22f);
+                foreach (Environment room in new[] { m_snuffyRoom, m_bedroom })
+                    Set(room, "m_spawnPoint", Point("Spawn", room, new Vector3(2f, 0f, 1f)));
                 m_snuffyRoom.LeftEnvironmentTransition = Passage(m_bedroom);
                 m_bedroom.RightEnvironmentTransition = Passage(m_snuffyRoom);
 
                 m_miffy = Miffy();
                 m_miffy.transform.position = m_bedroom.Midground;
-                Set(Set(moves, "m_inputHandler", input), "m_controlledNavigator", m_miffy);
-                m_rooms = Make<EnvironmentManager>("EnvironmentManager");
-                Set(moves, "m_dragEnvironmentManager", m_rooms);
-                Set(Set(Set(m_rooms, "m_inputHandler", input), "m_selectionManager", selection), "m_dragManager", drag);
-                Set(Set(Set(m_rooms, "m_movementManager", moves), "m_currentEnvironment", m_bedroom), "m_character", m_miffy);
-                Set(Set(m_rooms, "m_tutorialManager", tutorial), "m_cameraTarget", Make("CameraTarget").transform);
+                var vo = new[] { new VoiceOverItemReference { Reference = "VO/MIFFY_GIGGLE" }, new VoiceOverItemReference { Reference = "VO/MIFFY_GIGGLE" } };
+                m_miffy.AudioClips.VoiceGiggles = vo;
+                m_miffy.AudioClips.Snuffy = new CharacterBehaviourAudioClips.SnuffyVoiceOvers
+                {
+                    TutorialActivityStart = vo, ActivityStart = vo, SnuffySleeping = vo, BeckonSnuffy = vo,
+                    MiffyThrowBall = vo, UserThrowBall = vo, ActivityEnd = vo, NarratorGeneric = vo
+                };
+                m_rooms = Rooms(managers, m_bedroom, m_miffy, out _);
 
-                var main = Make("Main Camera", typeof(Camera), typeof(CameraBehaviour));
-                main.tag = "MainCamera";
-                main.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-                Set(Set(Set(main.GetComponent<CameraBehaviour>(), "m_target", Get(m_rooms, "m_cameraTarget")), "m_character", m_miffy), "m_offset", new Vector3(0f, 1.75f, 22f));
-                Set(Make<CameraManager>("CameraManager"), "m_mainCamera", main.GetComponent<Camera>());
                 m_activityCamera = Make<Camera>("SnuffyCamera");
                 m_activityCamera.gameObject.tag = "MainCamera";
                 m_activityCamera.enabled = false;
@@ -75,7 +60,7 @@ namespace Game.Tests
                 m_ball = Make<BallActivityManager>("BallActivity");
                 foreach (string toy in new[] { "Ball", "Bone", "Treat" })
                     Set(m_ball, "m_" + toy.ToLower() + "Prefab", Resources.Load<GameObject>("Prefabs/SnuffyToys/" + toy));
-                Set(Set(m_ball, "m_ballSpot", Point("BallSpot", m_snuffyRoom, new Vector3(0f, 0.25f, 3f))), "m_worldInteractionManager", world);
+                Set(Set(m_ball, "m_ballSpot", Point("BallSpot", m_snuffyRoom, new Vector3(0f, 0.25f, 3f))), "m_worldInteractionManager", managers.GetComponent<WorldInteractionManager>());
                 Set(m_ball, "m_userBallSpot", m_userSpot = Point("UserBallSpot", m_snuffyRoom, new Vector3(1f, 0.25f, 2f)));
                 Set(m_ball, "m_switchToySpot", m_switchSpot = Point("SwitchToySpot", m_snuffyRoom, new Vector3(-5f, 0.25f, -3f)));
                 Set(m_ball, "m_snuffySleepTransform", m_sleepSpot = Point("SnuffyBed", m_snuffyRoom, new Vector3(-4f, 0f, -2f)));
@@ -93,26 +78,6 @@ namespace Game.Tests
             NoErrors();
         }
 
-        static Environment Room(string name, float x)
-        {
-            var room = Make<Environment>(name);
-            room.transform.position = new Vector3(x, 0f, 0f);
-            Set(room, "m_foreground", Point("Foreground", room, new Vector3(0f, 0f, 3f)));
-            Set(room, "m_midground", Point("Midground", room, Vector3.zero));
-            Set(room, "m_background", Point("Background", room, new Vector3(0f, 0f, -3f)));
-            Set(room, "m_spawnPoint", Point("Spawn", room, new Vector3(2f, 0f, 1f)));
-            Set(room, "m_borderLimitLeft", Point("BorderLimitLeft", room, new Vector3(6f, 0f, 0f)));
-            Set(room, "m_borderLimitRight", Point("BorderLimitRight", room, new Vector3(-6f, 0f, 0f)));
-            return room;
-        }
-
-        static EnvironmentTransition Passage(Environment to)
-        {
-            var passage = Make<EnvironmentTransition>("To" + to.name);
-            passage.Environment = to;
-            return passage;
-        }
-
         /// <summary>The walls around the activity camera's view: Left/Right/Top/Bottom/Near/FarCollider under one group.</summary>
         static CameraBoundsColliders Bounds()
         {
@@ -123,27 +88,6 @@ namespace Game.Tests
                 Set(bounds, "m_" + char.ToLower(side[0]) + side.Substring(1) + "Collider", Make<BoxCollider>(side.Replace("Plane", "") + "Collider", group.transform));
             group.SetActive(false);
             return bounds;
-        }
-
-        CharacterBehaviour Miffy()
-        {
-            var go = new GameObject("Miffy", typeof(Animator), typeof(CharacterRecipient), typeof(Holder), typeof(CosmeticEquipmentHolder),
-                typeof(PressableObject), typeof(CharacterBehaviourAudioClips));
-            var miffy = go.AddComponent<CharacterBehaviour>();
-            var clips = go.GetComponent<CharacterBehaviourAudioClips>();
-            var vo = new[] { new VoiceOverItemReference { Reference = "VO/MIFFY_GIGGLE" }, new VoiceOverItemReference { Reference = "VO/MIFFY_GIGGLE" } };
-            clips.VoiceGiggles = vo;
-            clips.Snuffy = new CharacterBehaviourAudioClips.SnuffyVoiceOvers
-            {
-                TutorialActivityStart = vo, ActivityStart = vo, SnuffySleeping = vo, BeckonSnuffy = vo,
-                MiffyThrowBall = vo, UserThrowBall = vo, ActivityEnd = vo, NarratorGeneric = vo
-            };
-            Set(Set(miffy, "m_animator", go.GetComponent<Animator>()), "m_audioClips", clips);
-            miffy.Expressions = Set(Make<CharacterExpressions>("Face", go.transform), "m_animator", go.GetComponent<Animator>());
-            miffy.HeadLookAt = Make<LookAtOverride>("Head", go.transform);
-            miffy.mainRenderer = Make<MeshRenderer>("Body", go.transform);
-            go.GetComponent<Holder>().holdingPivot = miffy.HandPivotRight = Point("HandRight", miffy, new Vector3(-0.4f, 1f, 0.3f));
-            return miffy;
         }
 
         // ---- what the player does ----

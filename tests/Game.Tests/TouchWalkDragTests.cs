@@ -25,20 +25,11 @@ namespace Game.Tests
             GameConfigurationManager.Instance.Initialize();
             Engine.Build(() =>
             {
-                m_input = Make<InputHandler>("InputHandler");
-                m_world = Set(Make<WorldInteractionManager>("WorldInteractionManager"), "m_inputHandler", m_input);
-                var layers = Make<LayerMasksDefinitions>("LayerMasksDefinitions");
-                layers.interactiveLayerMask = LayerMask.GetMask("Interactive");
-                layers.interactiveAndCharacterLayerMask = LayerMask.GetMask("Interactive", "Character", "Doors");
-                layers.floorLayerMask = LayerMask.GetMask("Floor");
-                layers.environmentLayerMask = LayerMask.GetMask("Environment", "Floor");
-                var selection = Make<SelectionManager>("SelectionManager");
-                var drag = Set(Set(Make<DragManager>("DragManager"), "m_selectionManager", selection), "m_inputHandler", m_input);
-                Set(drag, "m_dragPivot", new GameObject("DragPivot").transform);
-                m_tutorial = Make<TutorialManager>("TutorialManager");
+                GameObject managers = Managers();
+                m_input = managers.GetComponent<InputHandler>();
+                m_world = managers.GetComponent<WorldInteractionManager>();
+                m_tutorial = managers.GetComponent<TutorialManager>();
                 Make<EffectsManager>("EffectsManager");
-                AudioManagerWithSources();
-                Make<NarratorManager>("NarratorManager");
 
                 Box("Floor", "Floor", new Vector3(0f, -0.5f, 0f), new Vector3(100f, 1f, 30f));
                 m_hall = Room("MiffyHall", 0f);
@@ -48,19 +39,11 @@ namespace Game.Tests
                 m_bathroom.LeftEnvironmentTransition = Passage(m_hall);
 
                 m_miffy = Miffy();
-                var moves = Set(Set(Make<CharacterMovementManager>("CharacterMovementManager"), "m_inputHandler", m_input), "m_controlledNavigator", m_miffy);
-                m_rooms = Make<EnvironmentManager>("EnvironmentManager");
-                Set(moves, "m_dragEnvironmentManager", m_rooms);
-                Set(Set(Set(m_rooms, "m_inputHandler", m_input), "m_selectionManager", selection), "m_dragManager", drag);
-                Set(Set(Set(m_rooms, "m_movementManager", moves), "m_currentEnvironment", m_hall), "m_character", m_miffy);
-                Transform cameraTarget = new GameObject("CameraTarget").transform;
-                Set(Set(m_rooms, "m_tutorialManager", m_tutorial), "m_cameraTarget", cameraTarget);
-                m_camera = Make("Main Camera", typeof(Camera), typeof(AudioListener), typeof(CameraBehaviour)).GetComponent<Camera>();
-                m_camera.gameObject.tag = "MainCamera";
-                m_camera.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-                var follow = Set(Set(m_camera.GetComponent<CameraBehaviour>(), "m_target", cameraTarget), "m_character", m_miffy);
-                Set(follow, "m_offset", new Vector3(0f, 1.75f, 20f));
-                Set(Make<CameraManager>("CameraManager"), "m_mainCamera", m_camera);
+                m_anim = m_miffy.GetComponent<Animator>();
+                var mouth = m_miffy.GetComponent<CharacterRecipient>();
+                mouth.mouthPosition = Point("Mouth", m_miffy, 0f, 1.5f, 0.4f);
+                Set(Set(mouth, "m_chompAudio", Sound("Chomp", m_miffy)), "m_eatingAudio", Sound("Eating", m_miffy));
+                m_rooms = Rooms(managers, m_hall, m_miffy, out m_camera);
                 more?.Invoke();
             });
             m_rooms.BeginTransition += t => m_events.Add("Begin " + t.Environment.name);
@@ -103,46 +86,6 @@ namespace Game.Tests
             source.playOnAwake = false;
             source.clip = Resources.Load<AudioClip>("Audio/" + clip);
             return source;
-        }
-
-        /// <summary>A room 12 wide between its borders (right border at -x), foreground towards the camera.</summary>
-        static Environment Room(string name, float x)
-        {
-            var room = Make<Environment>(name);
-            room.transform.position = new Vector3(x, 0f, 0f);
-            Set(Set(room, "m_foreground", Point("Foreground", room, 0f, 0f, 3f)), "m_midground", Point("Midground", room, 0f, 0f, 0f));
-            Set(Set(room, "m_borderLimitLeft", Point("Left", room, 6f, 0f, 0f)), "m_borderLimitRight", Point("Right", room, -6f, 0f, 0f));
-            room.CameraDistance = 20f;
-            return room;
-        }
-
-        static EnvironmentTransition Passage(Environment to)
-        {
-            var passage = Make<EnvironmentTransition>("To" + to.name);
-            passage.Environment = to;
-            return passage;
-        }
-
-        CharacterBehaviour Miffy()
-        {
-            var go = new GameObject("Miffy", typeof(Animator), typeof(CharacterRecipient), typeof(Holder), typeof(CosmeticEquipmentHolder),
-                typeof(PressableObject), typeof(CharacterBehaviourAudioClips)) { layer = LayerMask.NameToLayer("Character") };
-            var collider = go.AddComponent<BoxCollider>();
-            collider.center = new Vector3(0f, 1f, 0f);
-            collider.size = new Vector3(1f, 2f, 1f);
-            m_anim = go.GetComponent<Animator>();
-            var miffy = Set(go.AddComponent<CharacterBehaviour>(), "m_animator", m_anim);
-            Set(Set(miffy, "m_audioClips", go.GetComponent<CharacterBehaviourAudioClips>()), "m_audioSourceSFX", Make<AudioSource>("Sfx", go.transform));
-            miffy.Expressions = Set(Make<CharacterExpressions>("Face", go.transform), "m_animator", m_anim);
-            miffy.HeadLookAt = Make<LookAtOverride>("Head", go.transform);
-            miffy.mainRenderer = Make<MeshRenderer>("Body", go.transform);
-            miffy.HandPivotLeft = Point("HandLeft", miffy, 0.5f, 1f, 0.3f);
-            go.GetComponent<Holder>().holdingPivot = miffy.HandPivotRight = Point("HandRight", miffy, -0.5f, 1f, 0.3f);
-            var mouth = go.GetComponent<CharacterRecipient>();
-            mouth.mouthPosition = Point("Mouth", miffy, 0f, 1.5f, 0.4f);
-            Set(mouth, "m_pivot", Point("Lap", miffy, 0f, 1f, 0.5f));
-            Set(Set(mouth, "m_chompAudio", Sound("Chomp", miffy)), "m_eatingAudio", Sound("Eating", miffy));
-            return miffy;
         }
 
         static Vector2 ScreenOf(Vector3 world) { return CameraManager.GetInstance().GetActiveCamera().WorldToScreenPoint(world); }
