@@ -58,7 +58,7 @@ namespace UnityEngine
 
         /// <summary>Stand-in: every trigger set, oldest first.</summary>
         public IReadOnlyList<string> triggersSet { get { return m_TriggerLog; } }
-        /// <summary>Stand-in: every state played (Play, CrossFade), oldest first.</summary>
+        /// <summary>Stand-in: every state played, oldest first.</summary>
         public IReadOnlyList<string> statesPlayed { get { return m_PlayLog; } }
         /// <summary>Stand-in: whether the trigger is set (not reset since).</summary>
         public bool IsTriggerSet(string name) { return m_Triggers.Contains(name); }

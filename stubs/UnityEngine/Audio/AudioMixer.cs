@@ -26,8 +26,6 @@ namespace UnityEngine.Audio
             m_ActiveWeights = (float[])weights.Clone();
         }
 
-        /// <summary>Stand-in: the snapshots of the last transition (TransitionTo or TransitionToSnapshots) and their weights.</summary>
-
         /// <summary>Stand-in: the snapshot with the highest weight in the last transition, or null.</summary>
         public AudioMixerSnapshot currentSnapshot
         {

@@ -81,13 +81,6 @@ namespace UnityEngine
             return current + Sign(target - current) * maxDelta;
         }
 
-        // Hermite ease between from and to.
-
-        public static float Repeat(float t, float length)
-        {
-            return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
-        }
-
         public static bool Approximately(float a, float b)
         {
             return Math.Abs(b - a) < Math.Max(0.000001f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);

@@ -135,7 +135,6 @@ namespace UnityEngine
                     Color32 c = m_Pixels[y * m_Width + x];
                     int p = ((m_Height - 1 - y) * m_Width + x) * components;
                     data[p] = c.r; data[p + 1] = c.g; data[p + 2] = c.b;
-                    if (components == 4) data[p + 3] = c.a;
                 }
             return data;
         }
