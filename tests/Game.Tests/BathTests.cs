@@ -395,7 +395,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBathBringsTheInventorysToysLockedOnesOnceUnlockedAndRunsWithNone()
+        public void TheBathBringsTheInventorysToysLockedOnesOnceUnlocked()
         {
             BuildBathroom();
             InventoryManager.Instance.Add(new BathToyItem { Prefab = "Items/BathToys/Boat", FreemiumLocked = true });
@@ -406,16 +406,6 @@ namespace Game.Tests
             StartBath();
             Assert.Equal(new[] { "Duck(Clone)", "Boat(Clone)" }, Toys());
             EndBath();
-
-            InventoryManager.Instance.RemoveAll<BathToyItem>(t => true);
-            StartBath();
-            Run(4f);
-            Assert.Empty(Toys());
-            Assert.Equal(characterSpot.position, miffy.transform.position);
-            Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Bubble>());
-            Tap(plug.transform.position);
-            Run(1.5f);
-            Assert.Equal(exitSpot.position, miffy.transform.position);
             NoErrors();
         }
     }

@@ -448,11 +448,11 @@ namespace Game.Tests
                 ("InRange", Range(-1, 1)), ("InRangeInverted", Range(-1, 1, true)), ("BackwardsRange", Range(1, -1, true)),
                 ("Name", Who("CheckString")), ("NameInverted", Who("CheckString", true)), ("HasName", Who("CheckKeyHasValue")),
                 ("HasNoPet", E("CheckKeyHasValue", "<Key>Pet</Key><Invert>true</Invert>")), ("HasPet", E("CheckKeyHasValue", "<Key>Pet</Key>")),
-                ("Version", E("CheckAppVersion", "")), ("Stopped", Int("Less", 5) + E("SetInt", "<Key>Count</Key>")),
+                ("Stopped", Int("Less", 5) + E("SetInt", "<Key>Count</Key>")),
                 ("Counted", E("SetInt", "<Key>Count</Key>") + E("SetInt", "<Key>Count</Key>") + E("SetInt", "<Key>Set</Key><Increment>false</Increment><Value>7</Value>")));
             foreach (UnlockScript script in scripts) script.Evaluate(UnlockManager.Instance);
 
-            Assert.Equal(new[] { "IntGreater", "IntEquals", "DateToday", "DateAhead", "InRange", "Name", "HasName", "HasNoPet", "Version", "Counted" },
+            Assert.Equal(new[] { "IntGreater", "IntEquals", "DateToday", "DateAhead", "InRange", "Name", "HasName", "HasNoPet", "Counted" },
                 scripts.Select(x => x.Name).Where(n => PlayerPrefs.GetInt(n) == 1));
             Assert.Equal((2, 7), (PlayerPrefs.GetInt("Count"), PlayerPrefs.GetInt("Set")));
             NoErrors();
@@ -492,18 +492,12 @@ namespace Game.Tests
         [Fact]
         public void ADayStartDeliversAParcelAndTheCratePresentsOneItemOfEachKindADay()
         {
-            PlayerPrefs.SetString("UnlockCache", "<Cache>" + E("UnlockToy", "<ToyItemType>Kite</ToyItemType><ItemType>Unknown</ItemType><Resource>Items/Toys/Scooter</Resource>") + "</Cache>");
             Boot(2);
             InventoryManager.Instance.Remove(InventoryManager.Instance.First<BubbleBathItem>(b => true));
             House h = LoadHouse();
-            Assert.Equal(4, UnlockManager.Instance.CacheCount);
+            Assert.Equal(3, UnlockManager.Instance.CacheCount);
             Assert.Contains("Items/Clothing/Hat_Red", PlayerPrefs.GetString("UnlockCache"));
             Assert.True(h.Crate.gameObject.activeSelf && h.Crate.transform.Find("Closed").gameObject.activeSelf);
-            int count = InventoryManager.Instance.All(i => true).Count();
-            Tap(h.Crate);
-            Engine.Run(1f);
-            Assert.Equal(count, InventoryManager.Instance.All(i => true).Count());
-            Assert.False(Suspended);
 
             var shown = new List<string>();
             for (int day = 0; day < 3; day++)

@@ -11,16 +11,17 @@ namespace Game.Tests
 {
     public class InAppReviewTests : World
     {
-        const string ResourcesSetting = "UNITY_RESOURCES_PATHS";
         const string ReviewDialog = "ShowNativeInAppReview() - Not implemented!";
         const string MoreSeconds = "\nmore seconds until showing app rate dialog";
 
-        readonly string m_ResourcesPaths = System.Environment.GetEnvironmentVariable(ResourcesSetting);
         Demo_InAppReview m_Demo;
 
-        /// <summary>One launch of the demo scene: the SDK's "STUtils" object and the demo with its text, then the first frame.</summary>
+        string ResourcesFolder { get { return Path.Combine(PersistentPath, "Resources"); } }
+
+        /// <summary>One launch of the demo scene (with this test's Resources folder, searched before the build's): the SDK's "STUtils" object and the demo with its text, then the first frame.</summary>
         Text Launch(bool inAppReviewEnabled = true)
         {
+            Resources.TestRoots.Add(ResourcesFolder);
             Text text = null;
             Engine.Build(() =>
             {
@@ -33,19 +34,17 @@ namespace Game.Tests
             return text;
         }
 
-        /// <summary>The local remoteconfig.xml this test's launches read, in a Resources folder searched before the build's.</summary>
+        /// <summary>The local remoteconfig.xml this test's launches read.</summary>
         void RemoteConfig(bool enabled, bool purchaseRequired, int minimumRuns, float minimumRunTimeS)
         {
-            string resources = Path.Combine(PersistentPath, "Resources");
-            Directory.CreateDirectory(resources);
-            File.WriteAllText(Path.Combine(resources, "remoteconfig.xml"),
+            Directory.CreateDirectory(ResourcesFolder);
+            File.WriteAllText(Path.Combine(ResourcesFolder, "remoteconfig.xml"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<RemoteConfig>\n" +
                 "  <Var Key=\"Common.Marketing.InAppReview.Enabled\">" + (enabled ? "true" : "false") + "</Var>\n" +
                 "  <Var Key=\"Common.Marketing.InAppReview.PurchaseRequired\">" + (purchaseRequired ? "True" : "False") + "</Var>\n" +
                 "  <Var Key=\"Common.Marketing.InAppReview.MinimumRuns\">" + minimumRuns + "</Var>\n" +
                 "  <Var Key=\"Common.Marketing.InAppReview.MinimumRunTimeS\">" + minimumRunTimeS + "</Var>\n" +
                 "</RemoteConfig>\n");
-            System.Environment.SetEnvironmentVariable(ResourcesSetting, m_ResourcesPaths == null ? resources : resources + Path.PathSeparator + m_ResourcesPaths);
         }
 
         int ReviewDialogsShown()
@@ -162,12 +161,6 @@ namespace Game.Tests
 
             Assert.Equal(3, first.Frames);
             Assert.Equal(5, second.Frames);
-        }
-
-        public override void Dispose()
-        {
-            System.Environment.SetEnvironmentVariable(ResourcesSetting, m_ResourcesPaths);
-            base.Dispose();
         }
     }
 }

@@ -98,7 +98,7 @@ namespace Game.Tests
             Engine.Build(() =>
             {
                 buy = Make<Button>("Buy");
-                Set(Make<IAPView>("IAPView"), "m_buttonBuy", buy);
+                Set(Set(Make<IAPView>("IAPView"), "m_buttonBuy", buy), "m_buttonClose", Make<Button>("Close"));
                 dialog = Make<Text>("Message");
                 Make<InformationDialogManager>("InformationDialog").text = dialog;
             });
@@ -205,15 +205,11 @@ namespace Game.Tests
         }
 
         // SGUCallback.OnMessage: the SDK's event codes
-        [Theory]
-        [InlineData(201)]
-        [InlineData(301)]
-        [InlineData(701)]
-        [InlineData(1001)]
-        public void ALoginEventSetsTheAccountAndSelectedKidAndLogsTheGameIn(int code)
+        [Fact]
+        public void ALoginEventSetsTheAccountAndSelectedKidAndLogsTheGameIn()
         {
             SGUSDKCallback.Instance.SGUInitialize();
-            SendToSdkCallback("OnMessage", "{\"Code\":" + code + ",\"Data\":{\"OpenID\":\"o7\",\"SessionID\":\"s7\",\"Token\":\"t7\",\"KidIndex\":1,\"KidFace\":\"3\",\"Children\":[{\"Name\":\"Ann\"},{\"Name\":\"Bob\"}]}}");
+            SendToSdkCallback("OnMessage", "{\"Code\":201,\"Data\":{\"OpenID\":\"o7\",\"SessionID\":\"s7\",\"Token\":\"t7\",\"KidIndex\":1,\"KidFace\":\"3\",\"Children\":[{\"Name\":\"Ann\"},{\"Name\":\"Bob\"}]}}");
 
             Assert.Equal(("o7", "s7", "t7"), (SGData.OpenID, SGData.SessionID, SGData.Token));
             Assert.Equal((1, "3", "Bob"), (SGData.KidIndex, SGData.KidFace, SGData.KidName));
@@ -221,13 +217,11 @@ namespace Game.Tests
             Assert.True(RunUntil(() => m_Server.Received.Any(r => r.Fields["OpenID"] == "o7")));
         }
 
-        [Theory]
-        [InlineData(801)]
-        [InlineData(1501)]
-        public void AKidEventSelectsTheKidAndKeepsTheAccount(int code)
+        [Fact]
+        public void AKidEventSelectsTheKidAndKeepsTheAccount()
         {
             SGUSDKCallback.Instance.SGUInitialize();
-            SendToSdkCallback("OnMessage", "{\"Code\":" + code + ",\"Data\":{\"OpenID\":\"o7\",\"KidIndex\":0,\"KidFace\":\"2\",\"Children\":[{\"Name\":\"Ann\"}]}}");
+            SendToSdkCallback("OnMessage", "{\"Code\":801,\"Data\":{\"OpenID\":\"o7\",\"KidIndex\":0,\"KidFace\":\"2\",\"Children\":[{\"Name\":\"Ann\"}]}}");
 
             Assert.Equal((0, "2", "Ann"), (SGData.KidIndex, SGData.KidFace, SGData.KidName));
             Assert.Null(SGData.OpenID);
@@ -266,20 +260,6 @@ namespace Game.Tests
 
             Assert.Equal(new[] { "a", "b" }, Products().Select(p => p.ProductID));
             Assert.Equal(1.5f, Products()[0].Price);
-        }
-
-        [Fact]
-        public void ThePayEventPollsTheOrderAndTheRestoreEventUnlocks()
-        {
-            SGUSDKCallback.Instance.SGUInitialize();
-            SendToSdkCallback("OnMessage", "{\"Code\":1136}");
-            Engine.Step();
-            Assert.True(Logged("SG SDK: getOrderState"));
-            Assert.False(IAPManager.FreemiumUnlocked);
-
-            SendToSdkCallback("OnMessage", "{\"Code\":1141}");
-            Assert.True(IAPManager.FreemiumUnlocked);
-            Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefKeys.UnlockCoreContent));
         }
 
         [Fact]

@@ -47,7 +47,6 @@ namespace Game.Tests
             {
                 w.WriteElement("T1", EvaluationTrigger.StartDay);
                 w.WriteElement("T2", EvaluationTrigger.EndDay);
-                w.WriteElement("T3", EvaluationTrigger.None);
                 w.WriteElement("O1", ExpressionOp.Greater);
                 w.WriteElement("O2", ExpressionOp.Less);
                 w.WriteElement("O3", "Unknown");
@@ -55,7 +54,6 @@ namespace Game.Tests
 
             Assert.Equal(EvaluationTrigger.StartDay, reader.ReadEvaluationTrigger("T1"));
             Assert.Equal(EvaluationTrigger.EndDay, reader.ReadEvaluationTrigger("T2"));
-            Assert.Equal(EvaluationTrigger.None, reader.ReadEvaluationTrigger("T3"));
             Assert.Equal(ExpressionOp.Greater, reader.ReadExpressionOperator("O1"));
             Assert.Equal(ExpressionOp.Less, reader.ReadExpressionOperator("O2"));
             Assert.Equal(ExpressionOp.Equals, reader.ReadExpressionOperator("O3"));

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Resources, TextAsset and ScriptableObject. Assets come from every folder named
-// Resources copied beside the program (and UNITY_RESOURCES_PATHS): text files are TextAssets, *.prefab and *.asset
+// Resources copied beside the program (and a test's own, TestRoots): text files are TextAssets, *.prefab and *.asset
 // files are the stand-in's plain asset format (AssetFile.cs); other art that is missing is a blank placeholder.
 using System;
 using System.Collections.Generic;
@@ -57,17 +57,15 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>();
         static readonly string[] s_AssetExtensions = { ".prefab", ".asset" };
 
-        static Resources() { Engine.ResetHooks += () => { s_Cache.Clear(); s_Assets.Clear(); }; }
+        static Resources() { Engine.ResetHooks += () => { s_Cache.Clear(); s_Assets.Clear(); TestRoots.Clear(); }; }
+
+        /// <summary>Stand-in: Resources folders a test adds, searched before the build's own; cleared with the world.</summary>
+        public static readonly List<string> TestRoots = new List<string>();
 
         /// <summary>The Resources folders searched, in order.</summary>
-        public static IEnumerable<string> Roots
+        static IEnumerable<string> Roots
         {
-            get
-            {
-                string extra = Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATHS");
-                if (!string.IsNullOrEmpty(extra)) foreach (string p in extra.Split(Path.PathSeparator)) yield return p;
-                yield return Path.Combine(AppContext.BaseDirectory, "Resources");
-            }
+            get { return TestRoots.Append(Path.Combine(AppContext.BaseDirectory, "Resources")); }
         }
 
         internal static IEnumerable<string> Files(string path)

@@ -184,8 +184,12 @@ public static class XmlExtensions
     {
         if(!reader.IsEmptyElement)
         {
-            EvaluationTrigger value;
-            return Enum.TryParse(reader.ReadElement(name), out value) ? value : EvaluationTrigger.EndDay;
+            switch(reader.ReadElement(name))
+            {
+                case "StartDay": return EvaluationTrigger.StartDay;
+                case "EndDay":
+                default: return EvaluationTrigger.EndDay;         
+            }
         }
         else
         {

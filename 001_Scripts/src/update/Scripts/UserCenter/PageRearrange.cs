@@ -19,11 +19,6 @@ namespace RENNOTIA
 
         public void OnRearrange()
         {
-            if (TopItems == null || TopItems.Length == 0)
-            {
-                return;
-            }
-
             Vector3 position = TopItems[0].transform.localPosition;
             for (int i = 0; i < TopItems.Length; i++)
             {
@@ -41,10 +36,7 @@ namespace RENNOTIA
                     }
                 }
 
-                if (ImageBGs[i] != null)
-                {
-                    ImageBGs[i].rectTransform.sizeDelta = size;
-                }
+                ImageBGs[i].rectTransform.sizeDelta = size;
 
                 TopItems[i].transform.localPosition = position;
                 if (Mode == RearrangeMode.Vertical)

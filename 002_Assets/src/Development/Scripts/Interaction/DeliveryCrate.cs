@@ -227,10 +227,7 @@ public class DeliveryCrate : PressableObject
                 Debug.Log(string.Format("DeliveryCrate::PresentItems - UnlockItemExpression '{0}' has no Presentation Logic defined.", item));
             }
 
-            if (invItem != null)
-            {
-                InventoryManager.Instance.Add(invItem);
-            }
+            InventoryManager.Instance.Add(invItem);
             InventoryManager.Instance.Serialize();
             UnlockManager.Instance.SerializeCache();
             UpdateTutorialFlags();

@@ -45,19 +45,12 @@ public class ParcelScreen : MonoBehaviour
             voiceOverEnd += AudioManager.GetInstance().PlayVoice(VoiceOver);
         }
 
-        Transform pivot = m_presentationPivot != null ? m_presentationPivot : transform;
-
         for (int i = 0; i < itemsToPresent.Count; i++)
         {
             GameObject item = itemsToPresent[i];
-            if (item == null)
-            {
-                continue;
-            }
-
             Transform itemTransform = item.transform;
             Vector3 scale = itemTransform.localScale;
-            itemTransform.SetParent(pivot, false);
+            itemTransform.SetParent(m_presentationPivot, false);
             itemTransform.localPosition = Vector3.zero;
             itemTransform.localScale = Vector3.zero;
             item.SetActive(true);

@@ -40,36 +40,19 @@ public class IAPView : MonoBehaviour
     {
         _instance = this;
 
-        if (m_buttonBuy != null)
-        {
-            m_buttonBuy.onClick.AddListener(Buy);
-        }
-        if (m_buttonClose != null)
-        {
-            m_buttonClose.onClick.AddListener(ClosePanel);
-        }
+        m_buttonBuy.onClick.AddListener(Buy);
+        m_buttonClose.onClick.AddListener(ClosePanel);
     }
 
     public void OpenPanel(IAPScreenshots screenshot)
     {
-        int index = (int)screenshot;
-        if (m_screenshotImage != null && index < m_screenshots.Length)
-        {
-            m_screenshotImage.sprite = m_screenshots[index];
-        }
-
-        if (m_panel != null)
-        {
-            m_panel.SetActive(true);
-        }
+        m_screenshotImage.sprite = m_screenshots[(int)screenshot];
+        m_panel.SetActive(true);
     }
 
     private void ClosePanel()
     {
-        if (m_panel != null)
-        {
-            m_panel.SetActive(false);
-        }
+        m_panel.SetActive(false);
     }
 
     private void Buy()

@@ -445,11 +445,6 @@ public class BathActivityManager : ActivityManager
             m_toy.gameObject.SetActive(false);
         }
 
-        if (m_toyPrefabs.Count == 0)
-        {
-            yield break;
-        }
-
         m_droppedToy = true;
         int randomToy = UnityEngine.Random.Range(0, m_toyPrefabs.Count);
         m_toy = m_toyPrefabs[randomToy].transform;
