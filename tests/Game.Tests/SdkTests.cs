@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using RENNOTIA;
 using SGSdk;
 using SGServer;
@@ -42,6 +43,13 @@ namespace Game.Tests
             GameObject.Find("(sgutil_callback)").SendMessage(method, json);
         }
 
+        // An SGUCallbackEntity of the test's own: the calls that the SDK makes on it.
+        public class Entity : DispatchProxy
+        {
+            public readonly List<(string method, object[] args)> Calls = new List<(string, object[])>();
+            protected override object Invoke(MethodInfo method, object[] args) { Calls.Add((method.Name, args)); return null; }
+        }
+
         // K1
         [Fact]
         public void BootLogsInFetchesProductsChecksTheLicenceAndLoadsTheNextSceneAndALogoutLogsInAgain()
@@ -58,6 +66,23 @@ namespace Game.Tests
             SGU.Logout();
             Assert.True(RunUntil(() => SGData.IsLogin && SGData.SessionID != session));
             Assert.Equal(m_Sdk.SessionID, SGData.SessionID);
+        }
+
+        // K1
+        [Fact]
+        public void OffAndroidTheSdkIsNotTheAndroidOne()
+        {
+            RuntimePlatform platform = Application.platform;
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            try
+            {
+                SGU.initialize(DispatchProxy.Create<SGUCallbackEntity, Entity>());
+                Assert.Equal("?", SGU.GetChannelName());
+            }
+            finally
+            {
+                Application.platform = platform;
+            }
         }
 
         // K1
@@ -156,7 +181,7 @@ namespace Game.Tests
             int unlocked = 0;
             IAPManager.Instance.OnUnlockedFreemium += () => unlocked++;
 
-            SGU.RunExtMethod("Restore", string.Empty);
+            Assert.Equal(SGUResult.RESULT_ASYNC, SGU.RunExtMethod("Restore", string.Empty).resultCode);
             Assert.True(RunUntil(() => IAPManager.FreemiumUnlocked));
             Assert.Equal(1, unlocked);
             Relaunch();
@@ -252,7 +277,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheProductListEventHandsOnEveryProduct()
+        public void TheProductAndTreasureListEventsHandOnEveryItem()
         {
             SGUSDKCallback.Instance.SGUInitialize();
             SendToSdkCallback("OnMessage", "{\"Code\":2501,\"Message\":\"{\\\"products\\\":[{\\\"ProductID\\\":\\\"a\\\",\\\"Price\\\":1.5},{\\\"ProductID\\\":\\\"b\\\"}]}\"}");
@@ -260,6 +285,12 @@ namespace Game.Tests
 
             Assert.Equal(new[] { "a", "b" }, Products().Select(p => p.ProductID));
             Assert.Equal(1.5f, Products()[0].Price);
+
+            SGUCallbackEntity entity = DispatchProxy.Create<SGUCallbackEntity, Entity>();
+            GameObject.Find("(sgutil_callback)").GetComponent<SGUCallback>().initialize(entity);
+            SendToSdkCallback("OnMessage", "{\"Code\":2601,\"Message\":\"{\\\"treasures\\\":[{\\\"Name\\\":\\\"star\\\",\\\"Value\\\":3}]}\"}");
+            var treasure = (SGUTreasure)((Entity)entity).Calls.Single(c => c.method == "OnTreasureList").args[1];
+            Assert.Equal(("star", 3), (treasure.Name, treasure.Value));
         }
 
         [Fact]

@@ -172,6 +172,7 @@ namespace RENNOTIA
         public SGUTreasure[] treasures;
     }
 
+    [Serializable]
     public class SGUTreasure
     {
         // 秘宝名称
@@ -782,7 +783,7 @@ namespace RENNOTIA
 					}
 					if (callbackJson.Data.ContainsKey("Coins"))
 					{
-						product.Coins = int.Parse(callbackJson.Data["Coins"].ToString());
+						product.Coins = float.Parse(callbackJson.Data["Coins"].ToString());
 					}
 					if (callbackJson.Data.ContainsKey("ChannelProductID"))
 					{

@@ -24,7 +24,18 @@ namespace RENNOTIA
             {
                 if (!initialized)
                 {
-                    _interface = new SGUInterfaceAndroid();
+                    if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android)
+                    {
+                        _interface = new SGUInterfaceAndroid();
+                    }
+                    else if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.IPhonePlayer)
+                    {
+                        _interface = new SGUInterfaceIOS();
+                    }
+                    else
+                    {
+                        _interface = new SGUInterfaceDefault();
+                    }
                     
                     UnityEngine.Debug.LogWarning("Callback->InitCallback");
                     
@@ -41,6 +52,7 @@ namespace RENNOTIA
                     }
                     _callback_entity = entity;
                     _callback.initialize(entity);
+                    initialized = true;
                 }
             }
         }

@@ -54,8 +54,8 @@ public class Demo_InAppReview : MonoBehaviour
         {
             isPurchaseRequired = STRemoteConfig.instance.configVars["Common.Marketing.InAppReview.PurchaseRequired"].ToLower() == "true";
             isEnabled = STRemoteConfig.instance.configVars["Common.Marketing.InAppReview.Enabled"].ToLower() == "true";
-            minLaunches = (int)float.Parse(STRemoteConfig.instance.configVars["Common.Marketing.InAppReview.MinimumRuns"]);
-            minTimeInApp = float.Parse(STRemoteConfig.instance.configVars["Common.Marketing.InAppReview.MinimumRunTimeS"]);
+            minLaunches = (int)float.Parse(STRemoteConfig.instance.configVars["Common.Marketing.InAppReview.MinimumRuns"], System.Globalization.CultureInfo.InvariantCulture);
+            minTimeInApp = float.Parse(STRemoteConfig.instance.configVars["Common.Marketing.InAppReview.MinimumRunTimeS"], System.Globalization.CultureInfo.InvariantCulture);
         }
         catch (System.Exception exception)
         {

@@ -57,7 +57,7 @@ namespace RENNOTIA
             }
             for (int i = 0; i < 16; i++)
             {
-                sb.Append((char)random.Next((int)'a', (int)'z'));
+                sb.Append((char)random.Next((int)'a', (int)'z' + 1));
             }
             return sb.ToString();
         }
@@ -207,6 +207,7 @@ namespace RENNOTIA
                     Dictionary<string, object> resultObj = resultJSON as Dictionary<string, object>;
                     if (resultObj.ContainsKey("Code") && int.Parse(resultObj["Code"].ToString()) != 2)
                     {
+                        methodReturn.resultCode = (SGUResult)int.Parse(resultObj["Code"].ToString());
                         if (resultObj.ContainsKey("Data"))
                         {
                             object dataJSON = resultObj["Data"];
