@@ -304,6 +304,10 @@ namespace Game.Tests
             Assert.False(h.Tutorial.KitchenUnlocked);
             Assert.Equal(SnuffyToyType.Bone, UnlockManager.Instance.First<UnlockSnuffyToy>(t => true).SnuffyToyType);
             Assert.True(h.Crate.gameObject.activeSelf);
+            PlayerPrefs.SetString("TutorialFlags", PlayerPrefs.GetString("TutorialFlags").Replace("LivingRoomUnlocked\" Value=\"True", "LivingRoomUnlocked\" Value=\"False"));
+            Tap(h.Easel);
+            Engine.Run(5f);
+            Assert.True(LoadHouse(0f).Tutorial.LivingRoomUnlocked);
             NoErrors();
         }
 
@@ -447,12 +451,12 @@ namespace Game.Tests
                 ("DateToday", Date(0, "Equals")), ("DateAhead", Date(1, "Greater")), ("DatePast", Date(1, "Less")),
                 ("InRange", Range(-1, 1)), ("InRangeInverted", Range(-1, 1, true)), ("BackwardsRange", Range(1, -1, true)),
                 ("Name", Who("CheckString")), ("NameInverted", Who("CheckString", true)), ("HasName", Who("CheckKeyHasValue")),
-                ("HasNoPet", E("CheckKeyHasValue", "<Key>Pet</Key><Invert>true</Invert>")), ("HasPet", E("CheckKeyHasValue", "<Key>Pet</Key>")),
+                ("HasNoPet", E("CheckKeyHasValue", "<Key>Pet</Key><Invert>true</Invert>")), ("HasPet", E("CheckKeyHasValue", "<Key>Pet</Key>")), ("NoPetFlag", E("CheckBool", "<Key>Pet</Key><Value>false</Value>")),
                 ("Stopped", Int("Less", 5) + E("SetInt", "<Key>Count</Key>")),
                 ("Counted", E("SetInt", "<Key>Count</Key>") + E("SetInt", "<Key>Count</Key>") + E("SetInt", "<Key>Set</Key><Increment>false</Increment><Value>7</Value>")));
             foreach (UnlockScript script in scripts) script.Evaluate(UnlockManager.Instance);
 
-            Assert.Equal(new[] { "IntGreater", "IntEquals", "DateToday", "DateAhead", "InRange", "Name", "HasName", "HasNoPet", "Counted" },
+            Assert.Equal(new[] { "IntGreater", "IntEquals", "DateToday", "DateAhead", "InRange", "Name", "HasName", "HasNoPet", "NoPetFlag", "Counted" },
                 scripts.Select(x => x.Name).Where(n => PlayerPrefs.GetInt(n) == 1));
             Assert.Equal((2, 7), (PlayerPrefs.GetInt("Count"), PlayerPrefs.GetInt("Set")));
             NoErrors();

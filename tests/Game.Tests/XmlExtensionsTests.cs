@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Xunit;
@@ -38,6 +39,17 @@ namespace Game.Tests
             Assert.Equal(2.5f, reader.ReadSingle("F"));
             Assert.Equal(new DateTime(2024, 2, 29), reader.ReadDate("D"));
             Assert.Equal(0, reader.ReadInt32("Empty"));
+
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(2.5f, Read(w => w.WriteElement("F", 2.5f)).ReadSingle("F"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -47,6 +59,7 @@ namespace Game.Tests
             {
                 w.WriteElement("T1", EvaluationTrigger.StartDay);
                 w.WriteElement("T2", EvaluationTrigger.EndDay);
+                w.WriteElement("T3", EvaluationTrigger.None);
                 w.WriteElement("O1", ExpressionOp.Greater);
                 w.WriteElement("O2", ExpressionOp.Less);
                 w.WriteElement("O3", "Unknown");
@@ -54,6 +67,7 @@ namespace Game.Tests
 
             Assert.Equal(EvaluationTrigger.StartDay, reader.ReadEvaluationTrigger("T1"));
             Assert.Equal(EvaluationTrigger.EndDay, reader.ReadEvaluationTrigger("T2"));
+            Assert.Equal(EvaluationTrigger.None, reader.ReadEvaluationTrigger("T3"));
             Assert.Equal(ExpressionOp.Greater, reader.ReadExpressionOperator("O1"));
             Assert.Equal(ExpressionOp.Less, reader.ReadExpressionOperator("O2"));
             Assert.Equal(ExpressionOp.Equals, reader.ReadExpressionOperator("O3"));

@@ -165,9 +165,9 @@ public class TutorialManager : MonoBehaviour
     {
         Singleton<TimeController>.Instance.OnDayStarted += DayStarted;
         Singleton<TimeController>.Instance.OnDayEnd += DayEnded;
-        DayStarted(Singleton<TimeController>.Instance.Day);
-
         Deserialize();
+
+        DayStarted(Singleton<TimeController>.Instance.Day);
     }
 
     private void DayStarted(int day)

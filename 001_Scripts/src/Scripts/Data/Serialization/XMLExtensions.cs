@@ -135,7 +135,7 @@ public static class XmlExtensions
         if (!reader.IsEmptyElement)
         {
             reader.ReadStartElement(name);
-            float.TryParse(reader.ReadString(), out value);
+            float.TryParse(reader.ReadString(), NumberStyles.Float, CultureInfo.InvariantCulture, out value);
             reader.ReadEndElement();
         }
         else
@@ -187,6 +187,7 @@ public static class XmlExtensions
             switch(reader.ReadElement(name))
             {
                 case "StartDay": return EvaluationTrigger.StartDay;
+                case "None": return EvaluationTrigger.None;
                 case "EndDay":
                 default: return EvaluationTrigger.EndDay;         
             }

@@ -17,6 +17,16 @@ public class CheckBool : CheckExpression
     {
         return InvertValue(manager.GetBoolean(Key) == Value);
     }
+    public override void Deserialize(IDataReader reader)
+    {
+        reader.ReadProperty("Value", ref Value);
+        base.Deserialize(reader);
+    }
+    public override void Serialize(IDataWriter writer)
+    {
+        writer.WriteProperty("Value", this.Value);
+        base.Serialize(writer);
+    }
 }
 
 public class CheckDate : ScriptExpression

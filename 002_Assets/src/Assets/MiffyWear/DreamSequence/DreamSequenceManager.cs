@@ -601,7 +601,7 @@ public class DreamSequenceManager : MonoBehaviour
         {
             if (special)
             {
-                renderers[i].material.color = specialStarColor[0];
+                renderers[i].material.color = specialStarColor[shootingStarColorIndex];
             }
             else
             {

@@ -225,6 +225,7 @@ public class DeliveryCrate : PressableObject
             else
             {
                 Debug.Log(string.Format("DeliveryCrate::PresentItems - UnlockItemExpression '{0}' has no Presentation Logic defined.", item));
+                Object.Destroy(itemToPresent);
             }
 
             InventoryManager.Instance.Add(invItem);
