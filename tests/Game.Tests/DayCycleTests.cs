@@ -305,8 +305,6 @@ namespace Game.Tests
             Assert.Equal(SnuffyToyType.Bone, UnlockManager.Instance.First<UnlockSnuffyToy>(t => true).SnuffyToyType);
             Assert.True(h.Crate.gameObject.activeSelf);
             PlayerPrefs.SetString("TutorialFlags", PlayerPrefs.GetString("TutorialFlags").Replace("LivingRoomUnlocked\" Value=\"True", "LivingRoomUnlocked\" Value=\"False"));
-            Tap(h.Easel);
-            Engine.Run(5f);
             Assert.True(LoadHouse(0f).Tutorial.LivingRoomUnlocked);
             NoErrors();
         }
