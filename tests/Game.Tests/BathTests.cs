@@ -355,6 +355,21 @@ namespace Game.Tests
             Run(1f);
             Assert.Null(GameObject.Find("Duck(Clone)"));
             Assert.Equal(CharacterBehaviour.AnimatorType.General, miffy.m_animatorType);
+
+            // left soon after the towel, then soon after the soap: the toy still floats to its place, the soap still works
+            StartBath();
+            Run(5f);
+            Tap(towel.transform.position);
+            EndBath();
+            StartBath();
+            Run(1f);
+            Tap(soap.transform.position);
+            EndBath();
+            StartBath();
+            Run(5f);
+            Assert.True(new Vector3(-0.9f, 0.3f, -0.6f) == GameObject.Find("Duck(Clone)").transform.position);
+            Tap(soap.transform.position);
+            Assert.Equal(3, Count(miffyAnimator, "BathSoap"));
             NoErrors();
         }
 

@@ -38,6 +38,7 @@ public class BathActivityManager : ActivityManager
     private List<GameObject> m_toyPrefabs = new List<GameObject>();
 
     private Vector3 m_toyPosition;
+    private Vector3 m_toyRestPosition;
     private Vector3 m_toyEuler;
 
     private List<Transform> m_sudsInUse = new List<Transform>();
@@ -175,6 +176,7 @@ public class BathActivityManager : ActivityManager
 	    }
 
         m_toyPosition = m_toy.position;
+        m_toyRestPosition = m_toyPosition;
         m_toyEuler = m_toy.eulerAngles;
 
 		m_character = FindObjectOfType<CharacterBehaviour>();
@@ -510,6 +512,7 @@ public class BathActivityManager : ActivityManager
 
                 StopAllCoroutines();
                 CancelInvoke();
+                EnableSoap();
 
                 m_soapTransform.parent = this.transform;
                 m_soapTransform.gameObject.SetActive(false);
@@ -527,6 +530,7 @@ public class BathActivityManager : ActivityManager
                 StopCoroutine("BringToyBoat");
                 m_toy.gameObject.SetActive(false);
                 m_toy.parent = this.transform;
+                m_toyPosition = m_toyRestPosition;
                 m_toy.position = m_toyPosition;
                 m_toy.eulerAngles = m_toyEuler;
 
