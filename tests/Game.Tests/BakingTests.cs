@@ -47,6 +47,7 @@ namespace Game.Tests
                     typeof(CharacterRecipient), typeof(CharacterBehaviourAudioClips), typeof(CharacterExpressions), typeof(BoxCollider));
                 miffy.layer = Character;
                 miffy.GetComponent<BoxCollider>().center = Vector3.up;
+                Make<BoxCollider>("Body", miffy.transform).gameObject.layer = 15; // CharacterBody
                 var clips = miffy.GetComponent<CharacterBehaviourAudioClips>();
                 clips.VoiceGiggles = Vo("VO/MIFFY_GIGGLE");
                 foreach (FieldInfo f in typeof(CharacterBehaviourAudioClips.KitchenVoiceOvers).GetFields()) f.SetValue(clips.Kitchen, Vo("VO/MUM_BAKING"));
@@ -330,12 +331,14 @@ namespace Game.Tests
             Tap(m_baking.m_icings[1]);
             Assert.Equal(Color.cyan, m_baking.m_icingRenderers[0].material.color);
             Assert.True(RunUntil(BakingActivityManager.BakingState.Toppings, 10f));
+            Drag(m_baking.m_icings[0], m_miffy); // Miffy ices it herself; served and left before she is done
             TapButton("m_buttonNext");
             Assert.Equal(BakingActivityManager.BakingState.Served, m_baking.m_state);
 
             TapButton("m_buttonCancel");
             Assert.True(Engine.RunUntil(() => m_baking == null, 5f));
             Assert.Equal(new[] { "Apple" }, Edibles());
+            Assert.All(m_miffy.GetComponentsInChildren<Collider>(), c => Assert.True(c.enabled));
         }
 
         [Fact]

@@ -107,7 +107,7 @@ public class PressableCookActivity : PressableObject
         var character = CharacterBehaviour.GetInstance();
         ScreenTransitionManager transition = FindObjectOfType<ScreenTransitionManager>();
         BakingActivityManager activityKitchen = FindObjectOfType<BakingActivityManager>();
-        activityKitchen.OnBakingComplete -= EndActivity;
+        activityKitchen.OnBakingComplete -= InvokeEndActivity;
         ActivityUI.GetInstance().ShowButtonCancel(false);
         ActivityUI.GetInstance().ShowButtonNext(false);
 

@@ -288,7 +288,7 @@ public class BakingActivityManager : MonoBehaviour {
         };
 
         m_cocoaBag.OnClicked += () => {
-            if (CanTapOnIngredient()) {
+            if (!pouredCocoa && CanTapOnIngredient()) {
                 Tweens.StopTweens(m_cocoaBag.transform);
                 PourCocoa();
                 pouredCocoa = true;
@@ -732,7 +732,7 @@ public class BakingActivityManager : MonoBehaviour {
         m_cocoaBagAnimator.SetTrigger("Open");
         m_actionsPerformed++;
 
-        Tweens.PlayTweenPosition(m_cocoaBag.transform, m_flourPouringPosition.position, 0.5f, Tweens.EasingMode.outQuad);
+        Tweens.PlayTweenPosition(m_cocoaBag.transform, m_cocoaPouringPosition.position, 0.5f, Tweens.EasingMode.outQuad);
         Tweens.PlayTweenLocalRotation(m_cocoaBag.transform, new Vector3(0.0f, 0.0f, 130.0f), 0.5f, Tweens.EasingMode.outQuad);
 
         for (int i = 0; i < m_cocoaParticles.Length; ++i) {
@@ -1623,6 +1623,21 @@ public class BakingActivityManager : MonoBehaviour {
     public void EndActivity() {
         CancelInvoke();
         StopAllCoroutines();
+
+        Holder holder = m_character.GetComponentInChildren<Holder>();
+        if (m_icingCake && holder.HeldObject != null) {
+            holder.Drop();
+            Collider[] colliders = m_character.GetComponentsInChildren<Collider>();
+            for (int i = 0; i < colliders.Length; ++i) {
+                colliders[i].enabled = true;
+            }
+        }
+
+        m_inputHandler.OnPressed -= PouringMixtureInputPress;
+        m_inputHandler.OnReleased -= PouringMixtureInputRelease;
+        m_inputHandler.OnDragged -= PouringMixtureInputDrag;
+        m_inputHandler.OnReleased -= Released;
+        m_inputHandler.OnDragged -= UpdatePointer;
 
         m_activityUI.ShowButtonCancel(false);
         m_activityUI.ShowButtonNext(false);
