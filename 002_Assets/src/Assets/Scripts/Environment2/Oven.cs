@@ -54,10 +54,12 @@ public class Oven : PressableObject
     {
         Color finalColor = m_bakedColor * m_mixtureColor;
         m_renderer.material.color = m_mixtureColor;
+        float progress = 0.0f;
 
         while (m_renderer.material.color != finalColor)
         {
-            m_renderer.material.color = Color.Lerp(m_renderer.material.color, finalColor, Time.deltaTime / 5.0f);
+            progress += Time.deltaTime / 5.0f;
+            m_renderer.material.color = Color.Lerp(m_mixtureColor, finalColor, progress);
             yield return 0;
         }
 
