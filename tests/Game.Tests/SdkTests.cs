@@ -76,7 +76,8 @@ namespace Game.Tests
             Application.platform = RuntimePlatform.WindowsPlayer;
             try
             {
-                SGU.initialize(DispatchProxy.Create<SGUCallbackEntity, Entity>());
+                Boot();
+                Assert.True(RunUntil(() => SceneManager.GetActiveScene().name == "Intro"));
                 Assert.Equal("?", SGU.GetChannelName());
             }
             finally

@@ -96,11 +96,7 @@ namespace RENNOTIA
 
         public override void GetProductList(string filter)
         {
-            SGUCallbackEntity callbackEntity = SGU.getCallbackEntity();
-            if (callbackEntity != null)
-            {
-                callbackEntity.OnProduct(SGUResult.RESULT_ITEM_END, null);
-            }
+            // no store here: an empty list, which calls OnProduct for no product
         }
 
         public override void GetTreasureList(string filter)
