@@ -142,6 +142,9 @@ namespace Game.Tests
             });
             Count(lamp);
             Count(bulb);
+            Finger(lamp, TouchPhase.Began);
+            Finger(lamp, TouchPhase.Canceled);
+            m_events.Clear();
 
             Tap(lamp);
 
@@ -197,6 +200,7 @@ namespace Game.Tests
                 stopInput = P<PressableAllowInputs>("StopInput", -4f, 1f);
                 freeze = P<PressableAllowMovement>("Freeze", -2f, 1f);
                 bell = P<PressableObjectInterval>("Bell", 2f, 1f);
+                bell.triggerOnReleased = bell.triggerOnClicked = true;
                 idleOnly = Set(P<PressableObjectRequireCharacterState>("IdleOnly", 4f, 1f), "m_validStates", new[] { 2 });
                 bathOnly = Set(P<PressableObjectRequireEnvironment>("BathOnly", 5.5f, 1f), "m_environments", new List<Environment> { m_bathroom });
             });
@@ -211,7 +215,7 @@ namespace Game.Tests
             Tap(bathOnly);
             m_miffy.ChangeState(6);
             Tap(idleOnly);
-            Assert.Equal(new[] { "Bell pressed", "Bell pressed", "IdleOnly pressed" }, m_events);
+            Assert.Equal(new[] { "Bell pressed", "Bell released", "Bell clicked", "Bell pressed", "Bell released", "Bell clicked", "IdleOnly pressed" }, m_events);
 
             m_miffy.Idle();
             Tap(freeze);
@@ -525,6 +529,9 @@ namespace Game.Tests
             Assert.Equal(new Vector3(-3f, 1.1f, 0f), plate.transform.position);
             Assert.Equal(new[] { "hover Plate", "table got Plate", "Plate on Table", "Served pressed" }, m_events);
             Assert.Equal(0f, m_miffy.transform.position.x);
+            m_miffy.gameObject.AddComponent<DraggableObject>();
+            Tap(m_miffy.transform.position + Vector3.up);
+            Assert.False(DragManager.GetInstance().IsDragging);
             NoErrors();
         }
 
@@ -556,6 +563,10 @@ namespace Game.Tests
             Engine.Run(1.1f);
             Assert.True(effect == null);
 
+            Tap(teddy);
+            Tap(new Vector3(2f, 0f, 1f));
+            Assert.True(Engine.RunUntil(() => !m_miffy.Moving, 4f));
+            Assert.False(m_miffy.HoldingObject());
             Tap(teddy);
             Assert.True(Engine.RunUntil(() => m_miffy.GetComponent<Holder>().HeldObject != null, 4f));
             Assert.Same(m_miffy.HandPivotRight, teddy.transform.parent);

@@ -4,6 +4,8 @@ public class PressableObjectInterval : CustomPressableObject
 {
     [SerializeField] private float m_interval = 3;
     private float m_lastPress = -10;
+    private float m_lastClick = -10;
+    private float m_lastRelease = -10;
 
     public override void Pressed()
     {
@@ -26,13 +28,13 @@ public class PressableObjectInterval : CustomPressableObject
     {
         if (triggerOnClicked)
         {
-            if (Time.time - m_lastPress < m_interval)
+            if (Time.time - m_lastClick < m_interval)
             {
                 return;
             }
             else
             {
-                m_lastPress = Time.time;
+                m_lastClick = Time.time;
                 base.Clicked();
             }
         }
@@ -42,12 +44,13 @@ public class PressableObjectInterval : CustomPressableObject
     {
         if (triggerOnReleased)
         {
-            if (Time.time - m_lastPress < m_interval)
+            if (Time.time - m_lastRelease < m_interval)
             {
                 return;
             }
             else
             {
+                m_lastRelease = Time.time;
                 base.Released();
             }   
         }

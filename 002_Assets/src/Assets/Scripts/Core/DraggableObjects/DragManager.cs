@@ -156,7 +156,10 @@ public class DragManager : MonoBehaviour {
 				int state = character.GetState();
 				
 				if (state != (int) State.IS_CARRIED)
+				{
+					m_currentDraggableObject = null;
 					return;
+				}
 
 				m_draggingCharacter = character;
 			}
@@ -524,7 +527,7 @@ public class DragManager : MonoBehaviour {
 				// pass on collider on self
 				GameObject draggableGameObject = draggable.gameObject;
 				GameObject recipientGameObject = recipient.gameObject;
-				if (recipientGameObject == draggableGameObject) continue;
+				if (recipientGameObject == draggableGameObject || !draggable.FitOnRecipient(recipient)) continue;
 
 				if (closestRecipient == null || recipient.transform.position.z > closestRecipient.transform.position.z)
 				{

@@ -39,7 +39,7 @@ public class PressableSwitchParticleSystem : PressableObject
 
     public void Play()
     {
-        if (!isEmitting)
+        if (!isEmitting && m_particleSystem != null)
         {
             var emission = m_particleSystem.emission;
             emission.enabled = true;

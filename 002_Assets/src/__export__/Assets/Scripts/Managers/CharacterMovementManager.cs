@@ -99,7 +99,7 @@ public class CharacterMovementManager : MonoBehaviour
         ClampZAxis();
         m_lastPoint = cam.ScreenToWorldPoint(new Vector3(position.x, position.y, Vector3.Distance(cam.transform.position, navigator.transform.position)));
         m_lastPoint.z = navigator.transform.position.z;
-        m_lastPoint.z = Mathf.Clamp(m_lastPoint.z, m_environment.Midground.z, m_environment.Foreground.z);
+        ClampZAxis();
 
         //Movement outisde the bounds of the environment
         if (navigator.transform.position.x <= m_environment.BorderLimitRight.x

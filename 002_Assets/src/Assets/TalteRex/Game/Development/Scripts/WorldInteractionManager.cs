@@ -241,7 +241,7 @@ public class WorldInteractionManager : MonoBehaviour
 
     public void UnrestrictInput()
     {
-        m_restrictedObjects.Clear();
+        m_restrictedObjects = null;
     }    
 
     private bool ValidateRestriction(PressableObject pressableObject)

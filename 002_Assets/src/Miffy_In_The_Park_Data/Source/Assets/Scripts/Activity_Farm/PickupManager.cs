@@ -13,6 +13,10 @@ public class PickupManager : MonoBehaviour {
         m_characterBehaviour.OnArrivedAtPosition += ArrivedAtPickupObject;
         m_characterBehaviour.OnMoveToPosition += delegate(Transform navigator, Vector3 destination, bool userInput){
             CancelInvoke();
+            CancelPickup();
+        };
+        m_characterBehaviour.OnChangedPath += delegate(Transform navigator, Vector3 destination, bool userInput){
+            CancelPickup();
         };
 	}
 

@@ -89,6 +89,10 @@ public class InputHandler : MonoBehaviour
                 {
                     if (OnHold != null) OnHold (tempTouches[0].position);
                 }
+                else if (tempTouches[0].phase == TouchPhase.Canceled) 
+                {
+                    m_touches.Remove (tempTouches[0].fingerId);
+                }
 
             } 
             else //Multi Touch Handling
@@ -105,7 +109,7 @@ public class InputHandler : MonoBehaviour
                         m_touches.Add (tempTouches[i].fingerId, tempTouches[i]);
                         startTriggered = true;
                     }
-                    else if (tempTouches[i].phase == TouchPhase.Ended) 
+                    else if (tempTouches[i].phase == TouchPhase.Ended || tempTouches[i].phase == TouchPhase.Canceled) 
                     {
                         m_touches.Remove (tempTouches[i].fingerId);
                         endTriggered = true;
