@@ -527,7 +527,7 @@ public class DragManager : MonoBehaviour {
 				// pass on collider on self
 				GameObject draggableGameObject = draggable.gameObject;
 				GameObject recipientGameObject = recipient.gameObject;
-				if (recipientGameObject == draggableGameObject || !draggable.FitOnRecipient(recipient)) continue;
+				if (recipientGameObject == draggableGameObject) continue;
 
 				if (closestRecipient == null || recipient.transform.position.z > closestRecipient.transform.position.z)
 				{
