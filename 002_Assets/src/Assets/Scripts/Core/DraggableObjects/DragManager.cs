@@ -156,7 +156,10 @@ public class DragManager : MonoBehaviour {
 				int state = character.GetState();
 				
 				if (state != (int) State.IS_CARRIED)
+				{
+					m_currentDraggableObject = null;
 					return;
+				}
 
 				m_draggingCharacter = character;
 			}
