@@ -16,7 +16,7 @@ public class PickupManager : MonoBehaviour {
             CancelPickup();
         };
         m_characterBehaviour.OnChangedPath += delegate(Transform navigator, Vector3 destination, bool userInput){
-            CancelPickup();
+            if (userInput) CancelPickup();
         };
 	}
 
