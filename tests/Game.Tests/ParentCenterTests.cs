@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Common;
 using RENNOTIA;
@@ -104,6 +105,7 @@ namespace Game.Tests
         {
             StartSdk();
             GameObject.Find("(sgutil_callback)").SendMessage("OnMessage", "{\"Code\":2401}");
+            GameObject.Find("(sgutil_callback)").SendMessage("OnMessage", "{\"Code\":2401}");
             var lockView = UnityEngine.Object.FindObjectOfType<UIParentalLockComponent>();
             int[] asked = Asked(lockView);
             Assert.Equal(3, asked.Length);
@@ -116,12 +118,16 @@ namespace Game.Tests
             Assert.True(wrong.enabled);
             Assert.False(UIUserCenter.Visible);
 
-            Answer(lockView);
+            // the three digits tapped within 0.2 s
+            foreach (int digit in Asked(lockView))
+                lockView.ButtonNumbers[digit].onClick.Invoke();
+            Engine.Run(0.3f);
             Assert.False(UIParentalLock.Visible);
             Assert.True(UIUserCenter.Visible);
             Settle();
             Assert.Equal(m_Sdk.Token, Sent("loginbytoken").Single().Fields["token"]);
             Assert.Equal("en", Sent("").Single().Fields["clang"]);
+            NoErrors();
         }
 
         // K4: account
@@ -239,6 +245,7 @@ namespace Game.Tests
             // a boy after the girl: the sex toggles exclude each other
             account.ButtonKids[1].onClick.Invoke();
             account.TextKidName.text = "Ben";
+            account.ButtonFaces[0].onClick.Invoke();
             EventSystem.Tap(account.ToggleSex[0].gameObject);
             account.ButtonSelectBirthday.onClick.Invoke();
             account.ButtonDatePicker.onClick.Invoke();
@@ -351,6 +358,7 @@ namespace Game.Tests
             Assert.Equal(("60分钟", "不限"), (rules.SliderPlayTime.TextTime[3].text, rules.SliderPlayTime.TextTime[4].text));
             rules.ToggleSleepingEnable.isOn = true;
             Choose(rules.DropdownSleepStart, "20:30");
+            CultureInfo.CurrentCulture = new CultureInfo("zh-TW");
             Close(view);
 
             Assert.Equal((0, 60, 15, 1), (PlayerPrefs.GetInt("RestTime_IsEveryDay"), PlayerPrefs.GetInt("RestTime_TC" + (day + 1) + "_PlayTime"), PlayerPrefs.GetInt("RestTime_TC" + (day + 1) + "_RestTime"), PlayerPrefs.GetInt("RestTime_BR_SleepingReminder")));
@@ -359,6 +367,8 @@ namespace Game.Tests
             Application.Quit();
             Relaunch();
             m_Sdk.Install();
+            // the device language changed between the two launches
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
             StartSdk();
             view = OpenParentCenter();
             rules = view.PanelProtected.GetComponent<UIUserCenterComponentProtected>();
@@ -367,6 +377,7 @@ namespace Game.Tests
             Assert.Equal((3f, 2f), (rules.SliderPlayTime.PointSlider.value, rules.SliderRestTime.PointSlider.value));
             Assert.True(rules.ToggleSleepingEnable.isOn);
             Assert.Equal("20:30", rules.DropdownSleepStart.options[rules.DropdownSleepStart.value].text);
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         }
 
         // K5

@@ -14,7 +14,7 @@ namespace RENNOTIA
         /// <param name="flag"></param>
         public TRestTime(bool flag)
         {
-            this.IsEveryday = true;
+            this.IsEveryday = flag;
             TimeControl = new TTimeControl[8];
             for (int i = 0; i < TimeControl.Length; i++)
                 TimeControl[i] = new TTimeControl();

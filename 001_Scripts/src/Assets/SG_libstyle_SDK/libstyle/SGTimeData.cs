@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -48,7 +49,7 @@ namespace RENNOTIA
 
                         case ESGSDKSave.RestTime_TC0_RestEnd:
                             {
-                                RestTime.TimeControl[0].RestEnd = DateTime.Now.Add(new TimeSpan(0, 3, 0));
+                                RestTime.TimeControl[0].RestEnd = DateTime.Now.Add(new TimeSpan(0, 18, 0));
                             }
                             break;
 
@@ -78,7 +79,7 @@ namespace RENNOTIA
 
                         case ESGSDKSave.RestTime_TC1_RestEnd:
                             {
-                                RestTime.TimeControl[1].RestEnd = DateTime.Now.Add(new TimeSpan(0, 3, 0));
+                                RestTime.TimeControl[1].RestEnd = DateTime.Now.Add(new TimeSpan(0, 18, 0));
                             }
                             break;
 
@@ -108,7 +109,7 @@ namespace RENNOTIA
 
                         case ESGSDKSave.RestTime_TC2_RestEnd:
                             {
-                                RestTime.TimeControl[2].RestEnd = DateTime.Now.Add(new TimeSpan(0, 3, 0));
+                                RestTime.TimeControl[2].RestEnd = DateTime.Now.Add(new TimeSpan(0, 18, 0));
                             }
                             break;
 
@@ -138,7 +139,7 @@ namespace RENNOTIA
 
                         case ESGSDKSave.RestTime_TC3_RestEnd:
                             {
-                                RestTime.TimeControl[3].RestEnd = DateTime.Now.Add(new TimeSpan(0, 3, 0));
+                                RestTime.TimeControl[3].RestEnd = DateTime.Now.Add(new TimeSpan(0, 18, 0));
                             }
                             break;
                         case ESGSDKSave.RestTime_TC4_PlayTime:
@@ -167,7 +168,7 @@ namespace RENNOTIA
 
                         case ESGSDKSave.RestTime_TC4_RestEnd:
                             {
-                                RestTime.TimeControl[4].RestEnd = DateTime.Now.Add(new TimeSpan(0, 3, 0));
+                                RestTime.TimeControl[4].RestEnd = DateTime.Now.Add(new TimeSpan(0, 18, 0));
                             }
                             break;
                         case ESGSDKSave.RestTime_TC5_PlayTime:
@@ -196,7 +197,7 @@ namespace RENNOTIA
 
                         case ESGSDKSave.RestTime_TC5_RestEnd:
                             {
-                                RestTime.TimeControl[5].RestEnd = DateTime.Now.Add(new TimeSpan(0, 3, 0));
+                                RestTime.TimeControl[5].RestEnd = DateTime.Now.Add(new TimeSpan(0, 18, 0));
                             }
                             break;
                         case ESGSDKSave.RestTime_TC6_PlayTime:
@@ -225,7 +226,7 @@ namespace RENNOTIA
 
                         case ESGSDKSave.RestTime_TC6_RestEnd:
                             {
-                                RestTime.TimeControl[6].RestEnd = DateTime.Now.Add(new TimeSpan(0, 3, 0));
+                                RestTime.TimeControl[6].RestEnd = DateTime.Now.Add(new TimeSpan(0, 18, 0));
                             }
                             break;
                         case ESGSDKSave.RestTime_TC7_PlayTime:
@@ -254,7 +255,7 @@ namespace RENNOTIA
 
                         case ESGSDKSave.RestTime_TC7_RestEnd:
                             {
-                                RestTime.TimeControl[7].RestEnd = DateTime.Now.Add(new TimeSpan(0, 3, 0));
+                                RestTime.TimeControl[7].RestEnd = DateTime.Now.Add(new TimeSpan(0, 18, 0));
                             }
                             break;
 
@@ -334,14 +335,14 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_TC0_RestStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[0].RestStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[0].RestStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_TC0_RestEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[0].RestEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[0].RestEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
@@ -366,14 +367,14 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_TC1_RestStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[1].RestStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[1].RestStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_TC1_RestEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[1].RestEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[1].RestEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
@@ -398,14 +399,14 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_TC2_RestStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[2].RestStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[2].RestStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_TC2_RestEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[2].RestEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[2].RestEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
@@ -430,14 +431,14 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_TC3_RestStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[3].RestStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[3].RestStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_TC3_RestEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[3].RestEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[3].RestEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
                         case ESGSDKSave.RestTime_TC4_PlayTime:
@@ -461,14 +462,14 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_TC4_RestStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[4].RestStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[4].RestStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_TC4_RestEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[4].RestEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[4].RestEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
                         case ESGSDKSave.RestTime_TC5_PlayTime:
@@ -492,14 +493,14 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_TC5_RestStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[5].RestStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[5].RestStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_TC5_RestEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[5].RestEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[5].RestEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
                         case ESGSDKSave.RestTime_TC6_PlayTime:
@@ -523,14 +524,14 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_TC6_RestStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[6].RestStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[6].RestStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_TC6_RestEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[6].RestEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[6].RestEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
@@ -555,14 +556,14 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_TC7_RestStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[7].RestStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[7].RestStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_TC7_RestEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.TimeControl[7].RestEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.TimeControl[7].RestEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
@@ -581,35 +582,35 @@ namespace RENNOTIA
                         case ESGSDKSave.RestTime_BR_SleepStart:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.BreakReminder.SleepStart = Convert.ToDateTime(SaveValueStr);
+                                RestTime.BreakReminder.SleepStart = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_BR_SleepEnd:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.BreakReminder.SleepEnd = Convert.ToDateTime(SaveValueStr);
+                                RestTime.BreakReminder.SleepEnd = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_BR_BurshTeeth:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.BreakReminder.BrushTeeth = Convert.ToDateTime(SaveValueStr);
+                                RestTime.BreakReminder.BrushTeeth = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_BR_Lunch:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.BreakReminder.Lunch = Convert.ToDateTime(SaveValueStr);
+                                RestTime.BreakReminder.Lunch = ParseSavedTime(SaveValueStr);
                             }
                             break;
 
                         case ESGSDKSave.RestTime_BR_LunchBreak:
                             {
                                 SaveValueStr = PlayerPrefs.GetString(save.ToString());
-                                RestTime.BreakReminder.LunchBreak = Convert.ToDateTime(SaveValueStr);
+                                RestTime.BreakReminder.LunchBreak = ParseSavedTime(SaveValueStr);
                             }
                             break;
                     }
@@ -625,59 +626,69 @@ namespace RENNOTIA
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC0_PlayTime.ToString(), (int)RestTime.TimeControl[0].PlayTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC0_RestTime.ToString(), (int)RestTime.TimeControl[0].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC0_RemainPlayTime.ToString(), (int)RestTime.TimeControl[0].RemainPlayTime.TotalSeconds);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC0_RestStart.ToString(), RestTime.TimeControl[0].RestStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC0_RestEnd.ToString(), RestTime.TimeControl[0].RestEnd.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC0_RestStart.ToString(), RestTime.TimeControl[0].RestStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC0_RestEnd.ToString(), RestTime.TimeControl[0].RestEnd.ToString("o", CultureInfo.InvariantCulture));
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC1_PlayTime.ToString(), (int)RestTime.TimeControl[1].PlayTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC1_RestTime.ToString(), (int)RestTime.TimeControl[1].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC1_RemainPlayTime.ToString(), (int)RestTime.TimeControl[1].RemainPlayTime.TotalSeconds);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC1_RestStart.ToString(), RestTime.TimeControl[1].RestStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC1_RestEnd.ToString(), RestTime.TimeControl[1].RestEnd.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC1_RestStart.ToString(), RestTime.TimeControl[1].RestStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC1_RestEnd.ToString(), RestTime.TimeControl[1].RestEnd.ToString("o", CultureInfo.InvariantCulture));
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC2_PlayTime.ToString(), (int)RestTime.TimeControl[2].PlayTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC2_RestTime.ToString(), (int)RestTime.TimeControl[2].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC2_RemainPlayTime.ToString(), (int)RestTime.TimeControl[2].RemainPlayTime.TotalSeconds);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC2_RestStart.ToString(), RestTime.TimeControl[2].RestStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC2_RestEnd.ToString(), RestTime.TimeControl[2].RestEnd.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC2_RestStart.ToString(), RestTime.TimeControl[2].RestStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC2_RestEnd.ToString(), RestTime.TimeControl[2].RestEnd.ToString("o", CultureInfo.InvariantCulture));
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC3_PlayTime.ToString(), (int)RestTime.TimeControl[3].PlayTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC3_RestTime.ToString(), (int)RestTime.TimeControl[3].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC3_RemainPlayTime.ToString(), (int)RestTime.TimeControl[3].RemainPlayTime.TotalSeconds);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC3_RestStart.ToString(), RestTime.TimeControl[3].RestStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC3_RestEnd.ToString(), RestTime.TimeControl[3].RestEnd.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC3_RestStart.ToString(), RestTime.TimeControl[3].RestStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC3_RestEnd.ToString(), RestTime.TimeControl[3].RestEnd.ToString("o", CultureInfo.InvariantCulture));
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC4_PlayTime.ToString(), (int)RestTime.TimeControl[4].PlayTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC4_RestTime.ToString(), (int)RestTime.TimeControl[4].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC4_RemainPlayTime.ToString(), (int)RestTime.TimeControl[4].RemainPlayTime.TotalSeconds);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC4_RestStart.ToString(), RestTime.TimeControl[4].RestStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC4_RestEnd.ToString(), RestTime.TimeControl[4].RestEnd.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC4_RestStart.ToString(), RestTime.TimeControl[4].RestStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC4_RestEnd.ToString(), RestTime.TimeControl[4].RestEnd.ToString("o", CultureInfo.InvariantCulture));
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC5_PlayTime.ToString(), (int)RestTime.TimeControl[5].PlayTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC5_RestTime.ToString(), (int)RestTime.TimeControl[5].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC5_RemainPlayTime.ToString(), (int)RestTime.TimeControl[5].RemainPlayTime.TotalSeconds);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC5_RestStart.ToString(), RestTime.TimeControl[5].RestStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC5_RestEnd.ToString(), RestTime.TimeControl[5].RestEnd.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC5_RestStart.ToString(), RestTime.TimeControl[5].RestStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC5_RestEnd.ToString(), RestTime.TimeControl[5].RestEnd.ToString("o", CultureInfo.InvariantCulture));
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC6_PlayTime.ToString(), (int)RestTime.TimeControl[6].PlayTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC6_RestTime.ToString(), (int)RestTime.TimeControl[6].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC6_RemainPlayTime.ToString(), (int)RestTime.TimeControl[6].RemainPlayTime.TotalSeconds);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC6_RestStart.ToString(), RestTime.TimeControl[6].RestStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC6_RestEnd.ToString(), RestTime.TimeControl[6].RestEnd.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC6_RestStart.ToString(), RestTime.TimeControl[6].RestStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC6_RestEnd.ToString(), RestTime.TimeControl[6].RestEnd.ToString("o", CultureInfo.InvariantCulture));
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC7_PlayTime.ToString(), (int)RestTime.TimeControl[7].PlayTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC7_RestTime.ToString(), (int)RestTime.TimeControl[7].RestTime.TotalMinutes);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_TC7_RemainPlayTime.ToString(), (int)RestTime.TimeControl[7].RemainPlayTime.TotalSeconds);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC7_RestStart.ToString(), RestTime.TimeControl[7].RestStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC7_RestEnd.ToString(), RestTime.TimeControl[7].RestEnd.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC7_RestStart.ToString(), RestTime.TimeControl[7].RestStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_TC7_RestEnd.ToString(), RestTime.TimeControl[7].RestEnd.ToString("o", CultureInfo.InvariantCulture));
 
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_BR_SleepingReminder.ToString(), RestTime.BreakReminder.SleepingReminder ? 1 : 0);
             PlayerPrefs.SetInt(ESGSDKSave.RestTime_BR_BabyAlarmReminder.ToString(), RestTime.BreakReminder.BabyAlarmReminder ? 1 : 0);
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_SleepStart.ToString(), RestTime.BreakReminder.SleepStart.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_SleepEnd.ToString(), RestTime.BreakReminder.SleepEnd.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_BurshTeeth.ToString(), RestTime.BreakReminder.BrushTeeth.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_Lunch.ToString(), RestTime.BreakReminder.Lunch.ToString());
-            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_LunchBreak.ToString(), RestTime.BreakReminder.LunchBreak.ToString());
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_SleepStart.ToString(), RestTime.BreakReminder.SleepStart.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_SleepEnd.ToString(), RestTime.BreakReminder.SleepEnd.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_BurshTeeth.ToString(), RestTime.BreakReminder.BrushTeeth.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_Lunch.ToString(), RestTime.BreakReminder.Lunch.ToString("o", CultureInfo.InvariantCulture));
+            PlayerPrefs.SetString(ESGSDKSave.RestTime_BR_LunchBreak.ToString(), RestTime.BreakReminder.LunchBreak.ToString("o", CultureInfo.InvariantCulture));
 
+        }
+
+        // Times are saved in the invariant round-trip format, so that a new device language or region reads them
+        // alike; a time saved before in the device's own format is read as it was then.
+        private static DateTime ParseSavedTime(string value)
+        {
+            DateTime time;
+            if (DateTime.TryParseExact(value, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out time))
+                return time;
+            return Convert.ToDateTime(value);
         }
 
         [DllImport("__Internal")]

@@ -70,11 +70,11 @@ namespace RENNOTIA
             mComponent.TextQuestion.text = string.Format("{0}, {1} {3} {2}", SGTextConst.S(2120 + randomNumbers[0]), SGTextConst.S(2120 + randomNumbers[1]), SGTextConst.S(2120 + randomNumbers[2]), SGTextConst.S(2113));
         }
 
-        IEnumerator waitCheckResult()
+        IEnumerator waitCheckResult(int index)
         {
             yield return new WaitForSeconds(0.2f);
 
-            if (randomNumbers[numIndex] == selectedIndex)
+            if (randomNumbers[numIndex] == index)
             {
                 numIndex++;
                 if (numIndex >= 3)
@@ -129,7 +129,7 @@ namespace RENNOTIA
             selectedIndex = index;
             mComponent.ButtonNumbers[index].enabled = false;
             SetButtonColor(mComponent.ButtonNumbers[index], colorNumberSelect);
-            StartCoroutine(waitCheckResult());
+            StartCoroutine(waitCheckResult(index));
         }
     }
 }

@@ -215,7 +215,7 @@ namespace RENNOTIA
 
                             if (OnKidChange != null)
                             {
-                                OnKidChange(mMember.Children[mMember.KidIndex].Name, mMember.KidFace);
+                                OnKidChange(mMember.Children[mMember.KidIndex].Name, SGData.KidFace);
                             }
                         }
                         catch

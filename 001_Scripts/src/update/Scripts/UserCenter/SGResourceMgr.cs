@@ -48,7 +48,7 @@ namespace RENNOTIA
             ResourceRequest request = Resources.LoadAsync(PREFAB_PATH + name);
             yield return request;
             GameObject obj = request.asset as GameObject;
-            DUIPrefab.Add(name, obj);
+            DUIPrefab[name] = obj;
 
             if(callback != null)
             {

@@ -40,7 +40,7 @@ namespace RENNOTIA
 		private bool mCanSumbit;
 
 		// Area Code
-		private string[] AreaCode = new string[] { "+886", "+852", "+853", "+60", "+64", "+65", "+81", "+82", "+86", "+1" };
+		private string[] AreaCode = new string[] { "+886", "+852", "+853", "+60", "+61", "+65", "+81", "+82", "+86", "+1" };
 
 		protected override void InitComponent ()
 		{
@@ -342,7 +342,7 @@ namespace RENNOTIA
 					}
 					break;
 				case "+60":
-				case "+64":
+				case "+61":
 				case "+65":
 					return true;
 				case "+81":
@@ -498,6 +498,7 @@ namespace RENNOTIA
 			mKid.Birthday = string.Empty;
 			mKid.Face = string.Empty;
 			mSex = 0;
+			mSelectFaceIndex = 0;
 			if (mChildren != null && mSelectKidIndex >= 0 && mSelectKidIndex < mChildren.Count) {
 				var kid = mChildren[mSelectKidIndex];
 				mKid.Name = kid.Name;
