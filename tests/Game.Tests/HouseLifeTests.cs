@@ -408,9 +408,13 @@ namespace Game.Tests
         public void TheJackInTheBoxIsWoundThenPopsOrFails()
         {
             JackInTheBox box = null;
+            ToyChest chest = null;
             AudioSource winding = null, pop = null;
             House(() =>
             {
+                chest = Pressable<ToyChest>("ToyChest", new Vector3(-3, 0.5f, -1), 3);
+                chest.lidPivot = chest.toyPivot = chest.transform;
+                With(chest, "audioSource", new[] { Source("Chest") }, "openAudio", Clip("ChestOpen"));
                 box = Pressable<JackInTheBox>("JackInTheBox", new Vector3(5.5f, 0.5f, -0.5f));
                 box.m_pivot = At("Pivot", new Vector3(4.5f, 0, 0.5f));
                 winding = Source("Winding", null, "Winding");
@@ -441,6 +445,12 @@ namespace Game.Tests
                 InputIsBack();
             }
             Assert.Equal(2, outcomes.Count);
+
+            Tap(chest.transform.position + new Vector3(-1.2f, 0, 0)); // the next walk keeps its own input suspension
+            Engine.Step();
+            Assert.True(wim.SuspendInput);
+            Wait(2f);
+            InputIsBack();
         }
 
         [Fact]
@@ -615,11 +625,12 @@ namespace Game.Tests
 
             // The yes/no dialog answers its callback.
             var dialog = Make<YesNoDialog>("YesNoDialog");
+            dialog.text = Make<Text>("Question", dialog.transform);
             var answers = new List<YesNoDialog.DialogResult>();
             foreach (int button in new[] { 1, 0 })
             {
                 YesNoDialog.Instance.ShowDialog("Are you sure?", answers.Add);
-                Assert.True(dialog.gameObject.activeSelf && !input.enabled);
+                Assert.True(dialog.gameObject.activeSelf && !input.enabled && dialog.text.text == "Are you sure?");
                 dialog.Trigger(button);
                 Assert.True(!dialog.gameObject.activeSelf && input.enabled);
             }
@@ -685,6 +696,12 @@ namespace Game.Tests
             Wait(2.5f);
             Assert.Equal("Environment_02", musicA.clip.name);
             Assert.True(musicA.isPlaying && !musicB.isPlaying);
+
+            audio.FadeOutBackgroundSound(0.5f); // as the easel does; then the same track again
+            Wait(0.6f);
+            audio.PlayBackgroundSound("Audio/Music/Environment_02", 0.5f);
+            Wait(1f);
+            Assert.Contains(new[] { musicA, musicB }, s => s.isPlaying && s.clip.name == "Environment_02");
             NoErrors();
         }
 

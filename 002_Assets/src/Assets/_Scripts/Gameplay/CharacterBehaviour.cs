@@ -1400,6 +1400,8 @@ public class CharacterBehaviour : NavigatorBehaviour
 
     private void ArrivedAtJackInTheBox(Transform navigator, Vector3 position)
     {
+        CancelJackInTheBox(navigator, position, true);
+        WorldInteractionManager.GetInstance().SuspendInput = true;
         StartCoroutine(JackInTheBox());
     }
 

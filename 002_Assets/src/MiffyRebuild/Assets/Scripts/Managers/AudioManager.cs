@@ -549,6 +549,7 @@ public class AudioManager : MonoBehaviour
   public void FadeOutBackgroundSound(float fadeTime = 2.0f)
   {
     TransitionBuffer.Clear();
+    m_currentBackgroundTrack = string.Empty;
 
     Tweens.TweenValue(m_backgroundSoundA.volume, 0f, 0f, fadeTime, Tweens.EasingMode.outQuad, ja, m_backgroundSoundA.Stop);
     Tweens.TweenValue(m_backgroundSoundB.volume, 0f, 0f, fadeTime, Tweens.EasingMode.outQuad, jb, m_backgroundSoundB.Stop);

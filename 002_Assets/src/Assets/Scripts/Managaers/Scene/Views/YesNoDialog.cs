@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 using System;
 
 public class YesNoDialog : MonoBehaviour
@@ -10,6 +11,8 @@ public class YesNoDialog : MonoBehaviour
         No,
         Yes
     }
+
+    public Text text;
 
     private Action<DialogResult> callback;
 
@@ -26,6 +29,7 @@ public class YesNoDialog : MonoBehaviour
             action = (result) => { };
         }
         this.callback = action;
+        text.text = contents;
         gameObject.SetActive(true);
     }
 
