@@ -128,7 +128,7 @@ public class Environment : MonoBehaviour
         }
         if (!m_ambientAudioSource.isPlaying)
         {
-            Tweens.PlayTweenVolume(m_ambientAudioSource, 1, 2, Tweens.EasingMode.inQuad);
+            Tweens.PlayTweenVolume(m_ambientAudioSource, 1, fadeTimeIn, Tweens.EasingMode.inQuad);
             m_ambientAudioSource.Play();
         }
     }

@@ -11,6 +11,7 @@ public class LagRotation : MonoBehaviour
     void Start()
     {
         m_origin = transform.localRotation;
+        m_lastRotation = transform.rotation;
     }
 
     void Update()

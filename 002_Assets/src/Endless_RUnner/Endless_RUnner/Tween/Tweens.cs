@@ -28,7 +28,7 @@ public static class Tweens
 				GetCouroutineMonobehaviour().StopCoroutine(m_runningCoroutines[target][i]);
 			}
 
-			m_runningCoroutines[target].Clear();
+			m_runningCoroutines.Remove(target);
 		}
 	}
 	
@@ -76,6 +76,10 @@ public static class Tweens
 		if( m_runningCoroutines.ContainsKey(target) == true )
 		{
 			m_runningCoroutines[target].Remove(tween);
+			if( m_runningCoroutines[target].Count == 0 )
+			{
+				m_runningCoroutines.Remove(target);
+			}
 		}
 	}
 
@@ -169,7 +173,10 @@ public static class Tweens
 			yield return null;
 		}
 
-		target.position = tweenPosition;
+		if( TargetAvailable(target) == true )
+		{
+			target.position = tweenPosition;
+		}
 
 		if( finishedAction != null )
 		{
@@ -268,7 +275,10 @@ public static class Tweens
 			yield return null;
 		}
 		
-		target.position = tweenPosition.position;
+		if( TargetAvailable(target) == true )
+		{
+			target.position = tweenPosition.position;
+		}
 		
 		if( finishedAction != null )
 		{
@@ -375,7 +385,10 @@ public static class Tweens
 			yield return null;
 		}
 		
-		target.localPosition = tweenPosition;
+		if( TargetAvailable(target) == true )
+		{
+			target.localPosition = tweenPosition;
+		}
 
 		if( finishedAction != null )
 		{
@@ -442,7 +455,10 @@ public static class Tweens
 			yield return null;
 		}
 
-		target.rotation = desiredRotation;
+		if( TargetAvailable(target) == true )
+		{
+			target.rotation = desiredRotation;
+		}
 
 		if( finishedAction != null )
 		{
@@ -504,7 +520,10 @@ public static class Tweens
 			yield return null;
 		}
 		
-		target.localRotation = desiredRotation;
+		if( TargetAvailable(target) == true )
+		{
+			target.localRotation = desiredRotation;
+		}
 		
 		if( finishedAction != null )
 		{
@@ -701,7 +720,10 @@ public static class Tweens
 			yield return null;
 		}
 		
-		target.position = tweenPosition;
+		if( TargetAvailable(target) == true )
+		{
+			target.position = tweenPosition;
+		}
 		
 		if( finishedAction != null )
 		{

@@ -187,7 +187,7 @@ public class ToyChest : PressableObject
 				Tweens.PlayTweenPosition(toyTransform, toyPivot.position + new Vector3(0, 2, 0.5f), 0f, 0.3f, Tweens.EasingMode.outQuad, null);
 				Tweens.PlayTweenPosition(toyTransform, toyPivot.position, 0.3f, 0.3f, Tweens.EasingMode.inQuad);
 			
-				m_toysOut[i] = true;
+				m_toysOut[i] = false;
 			
 				yield return new WaitForSeconds(0.1f);
 			}

@@ -176,8 +176,8 @@ public class AudioManager : MonoBehaviour
       State = BackgroundTranisionState.Cancelling;
 
       float fac = cancelElapsed / CancellationTime;
-      primary.volume = props.MasterVolume * props.BackgroundVolume * Mathf.Lerp(cancelPrimary, 0, fac);
-      secondary.volume = props.MasterVolume * props.BackgroundVolume * Mathf.Lerp(cancelSecondary, 0, fac);
+      primary.volume = Mathf.Lerp(cancelPrimary, 0, fac);
+      secondary.volume = Mathf.Lerp(cancelSecondary, 0, fac);
 
       cancelElapsed += dt;
       if (cancelElapsed >= CancellationTime)

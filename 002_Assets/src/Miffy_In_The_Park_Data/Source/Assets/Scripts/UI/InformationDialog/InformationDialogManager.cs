@@ -29,6 +29,7 @@ public class InformationDialogManager : MonoBehaviour
     private void OnDestroy()
     {
         Singleton<FontManager>.Instance.FontChanged -= FontManager_FontChanged;
+        Singleton<UIGlobalInteractions>.Instance.OnPressedEscape -= CloseDialog;
     }
 
     private void FontManager_FontChanged(Font value)
