@@ -29,7 +29,8 @@ public class YesNoDialog : MonoBehaviour
             action = (result) => { };
         }
         this.callback = action;
-        text.text = contents;
+        if (text != null)
+            text.text = contents;
         gameObject.SetActive(true);
     }
 
