@@ -176,8 +176,8 @@ public class AudioManager : MonoBehaviour
       State = BackgroundTranisionState.Cancelling;
 
       float fac = cancelElapsed / CancellationTime;
-      primary.volume = props.MasterVolume * props.BackgroundVolume * Mathf.Lerp(cancelPrimary, 0, fac);
-      secondary.volume = props.MasterVolume * props.BackgroundVolume * Mathf.Lerp(cancelSecondary, 0, fac);
+      primary.volume = Mathf.Lerp(cancelPrimary, 0, fac);
+      secondary.volume = Mathf.Lerp(cancelSecondary, 0, fac);
 
       cancelElapsed += dt;
       if (cancelElapsed >= CancellationTime)
@@ -549,6 +549,7 @@ public class AudioManager : MonoBehaviour
   public void FadeOutBackgroundSound(float fadeTime = 2.0f)
   {
     TransitionBuffer.Clear();
+    m_currentBackgroundTrack = string.Empty;
 
     Tweens.TweenValue(m_backgroundSoundA.volume, 0f, 0f, fadeTime, Tweens.EasingMode.outQuad, ja, m_backgroundSoundA.Stop);
     Tweens.TweenValue(m_backgroundSoundB.volume, 0f, 0f, fadeTime, Tweens.EasingMode.outQuad, jb, m_backgroundSoundB.Stop);
