@@ -146,8 +146,8 @@ namespace Game.Tests
             Engine.Step();
         }
 
-        /// <summary>A finger picks up what is at from, drags it to to and lets go there; then the dressing's pause passes.</summary>
-        static void Drag(Vector3 from, Vector3 to)
+        /// <summary>A finger picks up what is at from, drags it to to and lets go there; then the dressing's pause (or the given one) passes.</summary>
+        static void Drag(Vector3 from, Vector3 to, float pause = 1.5f)
         {
             Vector2 a = ScreenOf(from), b = ScreenOf(to);
             Input.QueueTouch(a, TouchPhase.Began);
@@ -159,7 +159,7 @@ namespace Game.Tests
             }
             Input.QueueTouch(b, TouchPhase.Ended);
             Engine.Step();
-            Engine.Run(1.5f);
+            Engine.Run(pause);
         }
 
         void OpenWardrobe()
@@ -229,6 +229,19 @@ namespace Game.Tests
             Assert.Equal(new[] { "WardrobeOpen", "WardrobeClose" }, m_wardrobeModel.statesPlayed);
             Assert.Empty(Shown(m_torso));
             Assert.True(m_wardrobe.gameObject.activeSelf);
+
+            // Closed right after a dress is put on and opened again as soon as a tap is taken: the wardrobe's camera stays,
+            // and only the move that was not cut short reports its end.
+            OpenWardrobe();
+            int moves = 0;
+            m_wardrobeCamera.GetComponent<LerpCamera>().OnFinished += () => moves++;
+            Drag(Focused(m_torso).transform.position, m_miffy.transform.position + Vector3.up, 0f);
+            m_cancel.onClick.Invoke();
+            Engine.Run(1.25f);
+            Tap(m_wardrobe.transform.position + new Vector3(-0.5f, -0.7f, 0f)); // below the clothes still hanging in front
+            Assert.True(Engine.RunUntil(() => m_cancel.gameObject.activeSelf, 5f));
+            Assert.Same(m_wardrobeCamera, CameraManager.GetInstance().GetActiveCamera());
+            Assert.Equal(1, moves);
             NoErrors();
         }
 

@@ -86,6 +86,7 @@ public class PressableDressingActivity : PressableObject
             character.Move(m_characterActivitySpot.position, false);
 
             character.BlockInteractions(true);
+            m_activityCamera.GetComponent<LerpCamera>().OnFinished -= BackToMainCamera;
             m_activityCamera.GetComponent<LerpCamera>().FromMainToMyPosition();
             CameraManager.GetInstance().SetCamera(m_activityCamera);
             this.gameObject.SetActive(false);

@@ -10,6 +10,7 @@ public class PaintingBrushStroke : MonoBehaviour
     public Color Color { get { return this.GetComponent<MeshRenderer>().material.color; } set { this.GetComponent<MeshRenderer>().material.color = value; } }
 
     private Mesh mesh;
+    private Material spriteMat;
 
     private readonly List<Vector3> vertexBuffer = new List<Vector3>(512);
     private readonly List<Vector2> uvBuffer = new List<Vector2>(512);
@@ -22,8 +23,14 @@ public class PaintingBrushStroke : MonoBehaviour
         mesh.name = "ProceduralMesh";
         gameObject.GetComponent<MeshFilter>().mesh = mesh;
 
-        var spriteMat = Instantiate(Resources.Load<Material>("Materials/PaintStrokeMaterial"));
+        spriteMat = Instantiate(Resources.Load<Material>("Materials/PaintStrokeMaterial"));
         gameObject.GetComponent<MeshRenderer>().material = spriteMat;
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(mesh);
+        Destroy(spriteMat);
     }
 
     private void CreateQuad(Vector3 origin)

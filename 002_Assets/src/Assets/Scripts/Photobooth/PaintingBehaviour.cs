@@ -192,6 +192,7 @@ public class PaintingBehaviour : MonoBehaviour, IPointerClickHandler, IPointerDo
     public void ClearImage()
     {
         meshRoot.transform.Clear();
+        brushStrokes.Clear();
         PlaySFX(eraseAudio);
     }
 
@@ -326,6 +327,7 @@ public class PaintingBehaviour : MonoBehaviour, IPointerClickHandler, IPointerDo
         Renderer rend = overlayImageMaterial.GetComponent<MeshRenderer>();
         rend.material.mainTexture = source;
         meshRoot.transform.Clear();
+        brushStrokes.Clear();
         PlaySFX(selectPaperAudio.Next());
     }
 

@@ -49,6 +49,9 @@ public class Carrousel : PressableObject
 
 	void DisableColliders (ViewModel model)
 	{
+		if (model.ViewObjects.Count == 0) {
+			return;
+		}
 		model.ViewObjects [m_index].GetComponent<Collider> ().enabled = false;
 	}
 
@@ -92,7 +95,7 @@ public class Carrousel : PressableObject
 
 	public void Next ()
 	{
-		if (m_viewModel == null) {
+		if (m_viewModel == null || GetValidObjects ().Count == 0) {
 			return;
 		}
 		m_index ++;
@@ -108,7 +111,7 @@ public class Carrousel : PressableObject
 
 	public void UpdatePositions ()
 	{
-		if (m_viewModel == null) {
+		if (m_viewModel == null || m_viewModel.ViewObjects.Count == 0) {
 			return;
 		}
 		var validViewObjects = m_viewModel.ViewObjects;

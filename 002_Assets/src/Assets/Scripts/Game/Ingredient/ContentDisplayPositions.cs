@@ -15,6 +15,7 @@ public class ContentDisplayPositions : MonoBehaviour
 
 	public void SetPosition (int index)
 	{
+		StopAllCoroutines ();
 		if (index < m_positions.Length) {
 			StartCoroutine (MoveToTarget (m_positions [index]));
 		} else {

@@ -71,6 +71,9 @@ public class LerpCamera : MonoBehaviour
             yield return 0;
         }
 
+        if (index != m_routineIndex)
+            yield break;
+
         transform.position = mainCamera.position;
         transform.rotation = mainCamera.rotation;
 
@@ -101,6 +104,9 @@ public class LerpCamera : MonoBehaviour
             transform.rotation = Quaternion.Lerp(initialRotation, m_myRotation, progress);
             yield return 0;
         }
+
+        if (index != m_routineIndex)
+            yield break;
 
         transform.position = m_myPosition;
         transform.rotation = m_myRotation;
