@@ -201,6 +201,12 @@ namespace Game.Tests
             Assert.True(kite.GetComponent<Collider>().enabled && !cancel.gameObject.activeSelf);
             Assert.False(WorldInteractionManager.GetInstance().SuspendInput);
             Assert.True((float)Get(TimeController.Instance, "m_elapsedPeriodTime") - before > 120);
+
+            // lifted again and let go low during the lift, it stays down
+            DropKiteOnMiffy();
+            Touch(new Vector2(600, 860), new Vector2(600, 200), 2);
+            Wait(9f);
+            Assert.True(kite.kiteJoint.position.y < 2, "kite at " + kite.kiteJoint.position);
             NoErrors();
         }
 

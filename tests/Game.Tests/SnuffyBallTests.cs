@@ -157,6 +157,19 @@ namespace Game.Tests
             Assert.Same(m_bedroom, m_rooms.CurrentEnvirontment);
             Assert.False(m_rooms.Locked);
             Assert.False(m_exit.gameObject.activeSelf);
+
+            // Bought at night in his room: Snuffy plays all the same, and the exit clears the toys away.
+            Assert.True(Engine.RunUntil(() => !m_rooms.Transitioning, 20f));
+            for (int i = 0; i < 3; i++)
+            {
+                Input.QueueKey(KeyCode.Space);
+                Engine.Step();
+            }
+            EnterSnuffysRoom();
+            Buy();
+            Assert.True(Engine.RunUntil(() => (bool)Get(m_ball, "m_startedActivity"), 20f));
+            Exit();
+            Assert.True(Engine.RunUntil(() => Snuffy == null && Toy("Ball") == null, 20f));
             NoErrors();
         }
 
@@ -177,6 +190,15 @@ namespace Game.Tests
 
             // The treat comes first: thrown, fetched to Snuffy's spot and eaten; it leaves the saved inventory.
             Throw(Toy("Treat"), new Vector2(-150f, 100f));
+            // A stroke over Snuffy while he eats does not stop him.
+            Assert.True(Engine.RunUntil(() => (bool)Get(snuffy, "m_eatingTreat"), 20f));
+            Vector2 dog = ScreenOf(snuffy.transform.position + Vector3.up * 0.5f);
+            Input.QueueTouch(dog, TouchPhase.Began);
+            Engine.Step();
+            Input.QueueTouch(dog + Vector2.right * 5f, TouchPhase.Moved);
+            Engine.Step();
+            Input.QueueTouch(dog + Vector2.right * 5f, TouchPhase.Ended);
+            Engine.Step();
             Assert.True(Engine.RunUntil(() => Toy("Treat") == null, 20f));
             Assert.Contains(snuffy.GetComponent<AudioSource>().playedClips, c => c.name == "Eating");
             Assert.Null(inventory.First<SnuffyToyItem>(t => t.SnuffyToyType == SnuffyToyType.Treat));
@@ -208,6 +230,14 @@ namespace Game.Tests
             Assert.Null(Snuffy);
             Assert.Null(Toy("Ball"));
             Assert.Contains(AudioSource.playLog, p => p.clipName == "Environment_01" || p.clipName == "Environment_02");
+
+            // The next day a visit left before any throw spends no time.
+            Assert.True(Engine.RunUntil(() => !m_rooms.Transitioning, 20f));
+            Singleton<TimeController>.Instance.StartDay();
+            EnterSnuffysRoom();
+            elapsed = (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime");
+            Exit();
+            Assert.Equal(elapsed, (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime"));
             NoErrors();
         }
 

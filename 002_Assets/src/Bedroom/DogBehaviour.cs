@@ -126,6 +126,10 @@ public class DogBehaviour : PressableObject
     }
     void RollEnd()
     {
+        if (m_eatingTreat || m_sleeping)
+        {
+            return;
+        }
         StopAllCoroutines();
         m_routineIndex++;
         StopSounds();
@@ -268,6 +272,7 @@ public class DogBehaviour : PressableObject
                     if (continueChasing)
                     {
                         yield return null;
+                        continue;
                     }
 
                 }
@@ -370,6 +375,7 @@ public class DogBehaviour : PressableObject
         AudioSource source = this.GetComponent<AudioSource>();
         AudioManager.GetInstance().PlaySound(source, m_eating, false, true);
         yield return new WaitForSeconds(1f);
+        m_eatingTreat = false;
         if (OnEatenTreat != null)
         {
             OnEatenTreat();

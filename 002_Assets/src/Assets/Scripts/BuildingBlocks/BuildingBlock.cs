@@ -113,7 +113,7 @@ public class BuildingBlock : MonoBehaviour, IInteractable
 				}
 			}
 		}
-		else if (IsPosBehindBuildingPlane(transform.position))
+		else if (interactable && IsPosBehindBuildingPlane(transform.position))
 		{
 			FadeOut();
 			if (transform.position.y < 1.6f)

@@ -147,6 +147,7 @@ public class KiteView : DraggableObject
 
         Debug.Log("Stop()");
 
+        CancelInvoke("StopButton");
         finishing = true;
 
         kiteMissileBehaviour.Stop();
@@ -255,6 +256,15 @@ public class KiteView : DraggableObject
         kiteMissileBehaviour.transform.eulerAngles = Vector3.zero;
 
         yield return new WaitForSeconds(5.6f);
+
+        // Stopped during the lift: Stop() sets finishing, Down() enables the movement collider again.
+        if (finishing || movementCollider.enabled)
+        {
+            inputHandler.OnPressed -= PlayingPress;
+            inputHandler.OnReleased -= PlayingRelease;
+            inputHandler.OnDragged -= PlayingDrag;
+            yield break;
+        }
 
         AudioManager.GetInstance().PlaySound(AudioSource, TakeOffClip, false);
         AudioManager.GetInstance().PlayBackgroundSound(Singleton<GameConfigurationManager>.Instance.Audio.Kite.Next(), 2f);

@@ -465,7 +465,10 @@ public class BallActivityManager: MonoBehaviour {
         m_dogBehaviour.userBallSpot = m_userBallSpot;
         m_dogBehaviour.Idle();
 
-        m_periodOnEntry = Singleton<TimeController>.Instance.CurrentTimePeriod;
+        // A purchase (ignoreNightTime) plays as by day even at night.
+        m_periodOnEntry = ignoreNightTime ? TimeController.TimePeriod.Evening : Singleton<TimeController>.Instance.CurrentTimePeriod;
+        m_userThrowCount = 0;
+        m_miffyThrowCount = 0;
 
         if (m_periodOnEntry == TimeController.TimePeriod.Night && !ignoreNightTime) {
             m_dogBehaviour.transform.position = m_snuffySleepTransform.position;
