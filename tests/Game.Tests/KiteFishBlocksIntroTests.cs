@@ -207,6 +207,8 @@ namespace Game.Tests
             Touch(new Vector2(600, 860), new Vector2(600, 200), 2);
             Wait(9f);
             Assert.True(kite.kiteJoint.position.y < 2, "kite at " + kite.kiteJoint.position);
+            Assert.Equal("KiteDown", anim.triggersSet.Last(t => t.StartsWith("Kite")));
+            Assert.Null(miffy.GetComponent<Holder>().HeldObject);
             NoErrors();
         }
 

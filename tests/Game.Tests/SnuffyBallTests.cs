@@ -190,15 +190,6 @@ namespace Game.Tests
 
             // The treat comes first: thrown, fetched to Snuffy's spot and eaten; it leaves the saved inventory.
             Throw(Toy("Treat"), new Vector2(-150f, 100f));
-            // A stroke over Snuffy while he eats does not stop him.
-            Assert.True(Engine.RunUntil(() => (bool)Get(snuffy, "m_eatingTreat"), 20f));
-            Vector2 dog = ScreenOf(snuffy.transform.position + Vector3.up * 0.5f);
-            Input.QueueTouch(dog, TouchPhase.Began);
-            Engine.Step();
-            Input.QueueTouch(dog + Vector2.right * 5f, TouchPhase.Moved);
-            Engine.Step();
-            Input.QueueTouch(dog + Vector2.right * 5f, TouchPhase.Ended);
-            Engine.Step();
             Assert.True(Engine.RunUntil(() => Toy("Treat") == null, 20f));
             Assert.Contains(snuffy.GetComponent<AudioSource>().playedClips, c => c.name == "Eating");
             Assert.Null(inventory.First<SnuffyToyItem>(t => t.SnuffyToyType == SnuffyToyType.Treat));
@@ -262,6 +253,17 @@ namespace Game.Tests
             Assert.Equal(m_sleepSpot.position, snuffy.transform.position);
             Assert.DoesNotContain("Run", snuffy.GetComponent<Animator>().triggersSet);
             Assert.Null(Toy("Ball"));
+
+            // A finger stroking him, refused while he sleeps, does not rouse him either.
+            int idles = snuffy.GetComponent<Animator>().triggersSet.Count(t => t == "Idle");
+            Vector2 dog = ScreenOf(snuffy.transform.position + Vector3.up * 0.5f);
+            Input.QueueTouch(dog, TouchPhase.Began);
+            Engine.Step();
+            Input.QueueTouch(dog + Vector2.right * 5f, TouchPhase.Moved);
+            Engine.Step();
+            Input.QueueTouch(dog + Vector2.right * 5f, TouchPhase.Ended);
+            Engine.Step();
+            Assert.Equal(idles, snuffy.GetComponent<Animator>().triggersSet.Count(t => t == "Idle"));
 
             float elapsed = (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime");
             Exit();

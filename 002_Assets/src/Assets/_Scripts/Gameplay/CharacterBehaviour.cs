@@ -1738,6 +1738,7 @@ public class CharacterBehaviour : NavigatorBehaviour
     public void StopPlayingWithKite()
     {
         GetComponent<PressableObject>().OnClicked -= StopPlayingWithKite;
+        StopCoroutine("StartPlayingWithKite");
         StartCoroutine(StopPlayingWithKiteRoutine());
     }
 

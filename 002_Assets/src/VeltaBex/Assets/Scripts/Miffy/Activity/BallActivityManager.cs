@@ -465,7 +465,7 @@ public class BallActivityManager: MonoBehaviour {
         m_dogBehaviour.userBallSpot = m_userBallSpot;
         m_dogBehaviour.Idle();
 
-        // A purchase (ignoreNightTime) plays as by day even at night.
+        // A purchase (ignoreNightTime) plays as by day even at night; only Night is ever compared.
         m_periodOnEntry = ignoreNightTime ? TimeController.TimePeriod.Evening : Singleton<TimeController>.Instance.CurrentTimePeriod;
         m_userThrowCount = 0;
         m_miffyThrowCount = 0;
