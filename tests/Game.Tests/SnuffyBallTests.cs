@@ -157,6 +157,19 @@ namespace Game.Tests
             Assert.Same(m_bedroom, m_rooms.CurrentEnvirontment);
             Assert.False(m_rooms.Locked);
             Assert.False(m_exit.gameObject.activeSelf);
+
+            // Bought at night in his room: Snuffy plays all the same, and the exit clears the toys away.
+            Assert.True(Engine.RunUntil(() => !m_rooms.Transitioning, 20f));
+            for (int i = 0; i < 3; i++)
+            {
+                Input.QueueKey(KeyCode.Space);
+                Engine.Step();
+            }
+            EnterSnuffysRoom();
+            Buy();
+            Assert.True(Engine.RunUntil(() => (bool)Get(m_ball, "m_startedActivity"), 20f));
+            Exit();
+            Assert.True(Engine.RunUntil(() => Snuffy == null && Toy("Ball") == null, 20f));
             NoErrors();
         }
 
@@ -208,6 +221,14 @@ namespace Game.Tests
             Assert.Null(Snuffy);
             Assert.Null(Toy("Ball"));
             Assert.Contains(AudioSource.playLog, p => p.clipName == "Environment_01" || p.clipName == "Environment_02");
+
+            // The next day a visit left before any throw spends no time.
+            Assert.True(Engine.RunUntil(() => !m_rooms.Transitioning, 20f));
+            Singleton<TimeController>.Instance.StartDay();
+            EnterSnuffysRoom();
+            elapsed = (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime");
+            Exit();
+            Assert.Equal(elapsed, (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime"));
             NoErrors();
         }
 
@@ -232,6 +253,17 @@ namespace Game.Tests
             Assert.Equal(m_sleepSpot.position, snuffy.transform.position);
             Assert.DoesNotContain("Run", snuffy.GetComponent<Animator>().triggersSet);
             Assert.Null(Toy("Ball"));
+
+            // A finger stroking him, refused while he sleeps, does not rouse him either.
+            int idles = snuffy.GetComponent<Animator>().triggersSet.Count(t => t == "Idle");
+            Vector2 dog = ScreenOf(snuffy.transform.position + Vector3.up * 0.5f);
+            Input.QueueTouch(dog, TouchPhase.Began);
+            Engine.Step();
+            Input.QueueTouch(dog + Vector2.right * 5f, TouchPhase.Moved);
+            Engine.Step();
+            Input.QueueTouch(dog + Vector2.right * 5f, TouchPhase.Ended);
+            Engine.Step();
+            Assert.Equal(idles, snuffy.GetComponent<Animator>().triggersSet.Count(t => t == "Idle"));
 
             float elapsed = (float)Get(Singleton<TimeController>.Instance, "m_elapsedPeriodTime");
             Exit();

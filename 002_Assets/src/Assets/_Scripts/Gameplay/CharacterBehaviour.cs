@@ -1740,6 +1740,7 @@ public class CharacterBehaviour : NavigatorBehaviour
     public void StopPlayingWithKite()
     {
         GetComponent<PressableObject>().OnClicked -= StopPlayingWithKite;
+        StopCoroutine("StartPlayingWithKite");
         StartCoroutine(StopPlayingWithKiteRoutine());
     }
 
