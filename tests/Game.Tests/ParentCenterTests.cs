@@ -358,6 +358,7 @@ namespace Game.Tests
             Assert.Equal(("60分钟", "不限"), (rules.SliderPlayTime.TextTime[3].text, rules.SliderPlayTime.TextTime[4].text));
             rules.ToggleSleepingEnable.isOn = true;
             Choose(rules.DropdownSleepStart, "20:30");
+            CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("zh-TW");
             Close(view);
 
@@ -377,7 +378,7 @@ namespace Game.Tests
             Assert.Equal((3f, 2f), (rules.SliderPlayTime.PointSlider.value, rules.SliderRestTime.PointSlider.value));
             Assert.True(rules.ToggleSleepingEnable.isOn);
             Assert.Equal("20:30", rules.DropdownSleepStart.options[rules.DropdownSleepStart.value].text);
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = culture;
         }
 
         // K5
