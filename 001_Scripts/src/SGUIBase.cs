@@ -45,7 +45,7 @@ namespace RENNOTIA
                                 SGTextConst.InitText();
                             }
 
-                            GameObject go = GameObject.Instantiate(prefab) as GameObject;
+                            GameObject go = GameObject.Instantiate(prefab);
                             go.transform.SetParent(eventSys.transform);
                             go.transform.localPosition = Vector3.zero;
                             go.transform.localScale = Vector3.one;

@@ -446,8 +446,7 @@ namespace RENNOTIA
 
 		public void OnWeChatAuthResp(string resp)
 		{
-            char[] sss = { ',' };
-            string[] s = resp.Split(sss);
+			string[] s = resp.Split(',');
 			if(s.Length == 0) {
 				return;
 			}

@@ -238,41 +238,40 @@ namespace RENNOTIA
     }
     public static string AfterTime(DateTime time)
     {
-      var minUtcTimeSpan = new TimeSpan(DateTime.Now.Ticks - time.Ticks);
-      var minUtc = (int)(minUtcTimeSpan.TotalSeconds / 60);
-      if (minUtc <= 0)
-        minUtc = 1;
+      var elapsed = new TimeSpan(DateTime.Now.Ticks - time.Ticks);
+      var elapsedMinutes = (int)(elapsed.TotalSeconds / 60);
+      if (elapsedMinutes <= 0)
+        elapsedMinutes = 1;
       int n = 0;
-      if (minUtc < 60) // 少於一小時
+      if (elapsedMinutes < 60) // 少於一小時
       {
-        return minUtc.ToString() + S(2106) + S(2111);
+        return elapsedMinutes.ToString() + S(2106) + S(2111);
       }
       else
-      if (minUtc < 24 * 60) // 少於一天
+      if (elapsedMinutes < 24 * 60) // 少於一天
       {
-        n = minUtc / 60;
+        n = elapsedMinutes / 60;
         return n.ToString() + S(2107) + S(2111);
       }
       else
-      if (minUtc < 30 * 24 * 60) // 少於一月
+      if (elapsedMinutes < 30 * 24 * 60) // 少於一月
       {
-        n = minUtc / 24 / 60;
+        n = elapsedMinutes / 24 / 60;
         return n.ToString() + S(2108) + S(2111);
       }
       else
-      if (minUtc < 365 * 24 * 60) // 少於一年
+      if (elapsedMinutes < 365 * 24 * 60) // 少於一年
       {
-        n = minUtc / 30 / 24 / 60;
+        n = elapsedMinutes / 30 / 24 / 60;
         return n.ToString() + S(2109) + S(2111);
       }
-      n = minUtc / 365 / 24 / 60;
+      n = elapsedMinutes / 365 / 24 / 60;
       return n.ToString() + S(2110) + S(2111);
     }
     #region GetSystemLanguage
     public static SystemLanguage GetSystemLanguage()
     {
-      var lang = Application.systemLanguage;
-      return lang;
+      return Application.systemLanguage;
     }
     #endregion
     public static bool HasText(int id)

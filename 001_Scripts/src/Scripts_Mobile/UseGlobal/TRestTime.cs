@@ -11,10 +11,10 @@ namespace RENNOTIA
         /// <summary>
         /// 設定 IsEveryday
         /// </summary>
-        /// <param name="flag"></param>
-        public TRestTime(bool flag)
+        /// <param name="isEveryday"></param>
+        public TRestTime(bool isEveryday)
         {
-            this.IsEveryday = flag;
+            this.IsEveryday = isEveryday;
             TimeControl = new TTimeControl[8];
             for (int i = 0; i < TimeControl.Length; i++)
                 TimeControl[i] = new TTimeControl();
@@ -27,8 +27,7 @@ namespace RENNOTIA
             {
                 if (IsEveryday == true)
                     return TimeControl[0];
-                var dow = DateTime.Now.DayOfWeek;
-                switch (dow)
+                switch (DateTime.Now.DayOfWeek)
                 {
                     case DayOfWeek.Monday: return TimeControl[1];
                     case DayOfWeek.Tuesday: return TimeControl[2];
@@ -44,8 +43,7 @@ namespace RENNOTIA
                     TimeControl[0] = value;
                 else
                 {
-                    var dow = DateTime.Now.DayOfWeek;
-                    switch (dow)
+                    switch (DateTime.Now.DayOfWeek)
                     {
                         case DayOfWeek.Monday: TimeControl[1] = value; break;
                         case DayOfWeek.Tuesday: TimeControl[2] = value; break;

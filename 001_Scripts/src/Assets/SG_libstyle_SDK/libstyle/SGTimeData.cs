@@ -696,8 +696,7 @@ namespace RENNOTIA
 
         public static SystemLanguage GetSystemLanguage()
         {
-            SystemLanguage systemLng = Application.systemLanguage;
-            return (systemLng);
+            return Application.systemLanguage;
         }
 
         private static ELanguage GetSystemLanguageToELanguage()

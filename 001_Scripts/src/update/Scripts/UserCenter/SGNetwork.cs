@@ -130,7 +130,7 @@ namespace RENNOTIA
             {
                 mMember = JsonUtility.FromJson<SGMember>(www.text);
 
-                if (mMember.Code == 1001)
+                if (mMember.Code == ESDKErrorCode.LoginByTokenOK)
                 {
                     if (www.responseHeaders.ContainsKey("SET-COOKIE"))
                     {
@@ -160,7 +160,7 @@ namespace RENNOTIA
             var form = new WWWForm();
             form.AddField("token", token);
 
-            Command("loginbytoken", form, waitLoginByToken);
+            Command(SGURL.LoginByToken, form, waitLoginByToken);
         }
 
         /// <summary>
@@ -176,18 +176,18 @@ namespace RENNOTIA
 
         public void SendSyncLanguage(ESGLanguage lang)
         {
-            string command = "en";
+            string langCode = "en";
 
             if (lang == ESGLanguage.TW)
             {
-                command = "zh-tw";
+                langCode = "zh-tw";
             }
             else if (lang == ESGLanguage.CN)
             {
-                command = "zh-cn";
+                langCode = "zh-cn";
             }
 
-            Command("/?clang=" + command, null, waitSyncLanguage);
+            Command("/?clang=" + langCode, null, waitSyncLanguage);
         }
 
         // Send kid info
@@ -197,7 +197,7 @@ namespace RENNOTIA
             {
                 mMember = JsonUtility.FromJson<SGMember>(www.text);
 
-                if (mMember.Code == 801)
+                if (mMember.Code == ESDKErrorCode.MyKidOK)
                 {
                     if (UIUserCenter.Visible)
                     {
@@ -243,7 +243,7 @@ namespace RENNOTIA
                 form.AddField("index", index);
             }
 
-            Command("my-kid", form, waitMyKid);
+            Command(SGURL.MyKid, form, waitMyKid);
         }
 
         // Receive Confirm code
@@ -253,7 +253,7 @@ namespace RENNOTIA
             {
                 mMember = JsonUtility.FromJson<SGMember>(www.text);
 
-                if (mMember.Code == 310)
+                if (mMember.Code == ESDKErrorCode.ConfirmCodeOK)
                 {
                     if (UIUserCenter.Visible)
                     {
@@ -273,7 +273,7 @@ namespace RENNOTIA
             form.AddField("phone", phone);
             form.AddField("area", area);
 
-            Command("confirm-code", form, waitConfirmCode);
+            Command(SGURL.ConfirmCode, form, waitConfirmCode);
         }
 
         //Receive Phone Password Binding Information
@@ -283,7 +283,7 @@ namespace RENNOTIA
             {
                 mMember = JsonUtility.FromJson<SGMember>(www.text);
 
-                if (mMember.Code == 1801)
+                if (mMember.Code == ESDKErrorCode.MyAccontOK)
                 {
                     SGHint.Get.ShowHint(1333, 0f);
 
@@ -312,7 +312,7 @@ namespace RENNOTIA
             form.AddField("phonecode", phoneCode);
             form.AddField("password", password);
 
-            Command("my-account", form, waitMyAccount);
+            Command(SGURL.MyAccount, form, waitMyAccount);
         }
 
         //Receive Change Password OK
@@ -322,7 +322,7 @@ namespace RENNOTIA
             {
                 mMember = JsonUtility.FromJson<SGMember>(www.text);
 
-                if (mMember.Code == 601)
+                if (mMember.Code == ESDKErrorCode.ChangePasswordOK)
                 {
                     SGHint.Get.ShowHint(1335, 0f);
 
@@ -345,7 +345,7 @@ namespace RENNOTIA
             form.AddField("newpw", newPassword);
             form.AddField("verifypw", confirmPassword);
 
-            Command("change-password", form, waitChangePassword);
+            Command(SGURL.ChangePassword, form, waitChangePassword);
         }
 
         // Send Help Feedback
@@ -369,7 +369,7 @@ namespace RENNOTIA
             if (!string.IsNullOrEmpty(contact))
                 form.AddField("contact", contact);
 
-            Command("feedback", form, waitFeedback);
+            Command(SGURL.Feedback, form, waitFeedback);
         }
 
         // Lookup news
@@ -393,7 +393,7 @@ namespace RENNOTIA
                 var form = new WWWForm();
                 form.AddField("gamekey", gameKey);
 
-                Command("news", form, waitNews);
+                Command(SGURL.News, form, waitNews);
             }
         }
 

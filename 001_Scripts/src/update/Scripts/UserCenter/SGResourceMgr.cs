@@ -12,7 +12,7 @@ namespace RENNOTIA
 
         public Dictionary<string, GameObject> DUIPrefab = new Dictionary<string, GameObject>();
 
-        private Coroutine mTempCoroutine;
+        private Coroutine mLoadCoroutine;
 
         private void Awake()
         {
@@ -24,7 +24,7 @@ namespace RENNOTIA
             if (!DUIPrefab.ContainsKey(name))
             {
                 // Lockup the UI name, when not exit create it
-                mTempCoroutine = StartCoroutine(asyncLoadUI(name, callback));
+                mLoadCoroutine = StartCoroutine(asyncLoadUI(name, callback));
             }
             else
             {
@@ -37,9 +37,9 @@ namespace RENNOTIA
 
         public void StopLoadUI()
         {
-            if (mTempCoroutine != null)
+            if (mLoadCoroutine != null)
             {
-                StopCoroutine(mTempCoroutine);
+                StopCoroutine(mLoadCoroutine);
             }
         }
 
@@ -47,8 +47,7 @@ namespace RENNOTIA
         {
             ResourceRequest request = Resources.LoadAsync(PREFAB_PATH + name);
             yield return request;
-            GameObject obj = request.asset as GameObject;
-            DUIPrefab[name] = obj;
+            DUIPrefab[name] = request.asset as GameObject;
 
             if(callback != null)
             {

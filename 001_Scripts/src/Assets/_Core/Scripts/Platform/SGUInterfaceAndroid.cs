@@ -153,7 +153,7 @@ namespace RENNOTIA
                 if (resultJSON != null)
                 {
                     Dictionary<string, object> resultObj = resultJSON as Dictionary<string, object>;
-                    if (resultObj.ContainsKey("Code") && int.Parse(resultObj["Code"].ToString()) == 0)
+                    if (resultObj.ContainsKey("Code") && int.Parse(resultObj["Code"].ToString()) == (int)SGUResult.RESULT_OK)
                     {
                         if (resultObj.ContainsKey("Data"))
                         {

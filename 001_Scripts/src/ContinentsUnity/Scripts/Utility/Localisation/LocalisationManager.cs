@@ -54,8 +54,7 @@ public class LocalisationManager : Singleton<LocalisationManager>
     protected override void OnInitialize()
     {
         string saved = PlayerPrefs.GetString(PlayerPrefKeys.CurrentLocaleSettings, string.Empty);
-        LocaleSetting locale = Array.Find(Locales, l => l.LocaleString == saved) ?? FromSystemLanguage(Application.systemLanguage);
-        CurrentLocale = locale;
+        CurrentLocale = Array.Find(Locales, l => l.LocaleString == saved) ?? FromSystemLanguage(Application.systemLanguage);
 
         base.OnInitialize();
     }

@@ -198,30 +198,29 @@ namespace RENNOTIA
 		
 		void initAreaCode() {
 			mComAccount.DropdownArea.ClearOptions ();
-			List<string> files = new List<string> ();
+			List<string> options = new List<string> ();
 			if (SGData.IsChinaVersion) {
 				System.Array.Resize(ref AreaCode, 1);
 				AreaCode [0] = "+86";
-				files.Add(SGTextConst.S (2009));
-				mComAccount.DropdownArea.AddOptions (files);
+				options.Add(SGTextConst.S (2009));
+				mComAccount.DropdownArea.AddOptions (options);
 				return;
 			}
 
-			files.Add (SGTextConst.S (2001));
-			files.Add (SGTextConst.S (2002));
-			files.Add (SGTextConst.S (2003));
-			files.Add (SGTextConst.S (2004));
-			files.Add (SGTextConst.S (2005));
-			files.Add (SGTextConst.S (2006));
-			files.Add (SGTextConst.S (2007));
-			files.Add (SGTextConst.S (2008));
-			files.Add (SGTextConst.S (2009));
-			files.Add (SGTextConst.S (2010));
-			mComAccount.DropdownArea.AddOptions (files);
+			options.Add (SGTextConst.S (2001));
+			options.Add (SGTextConst.S (2002));
+			options.Add (SGTextConst.S (2003));
+			options.Add (SGTextConst.S (2004));
+			options.Add (SGTextConst.S (2005));
+			options.Add (SGTextConst.S (2006));
+			options.Add (SGTextConst.S (2007));
+			options.Add (SGTextConst.S (2008));
+			options.Add (SGTextConst.S (2009));
+			options.Add (SGTextConst.S (2010));
+			mComAccount.DropdownArea.AddOptions (options);
 
 			int index = 0;
-			SGUExtMethodReturn ret = SGU.RunExtMethod ("countryCode", string.Empty);
-			string countryCode = ret.Text;
+			string countryCode = SGU.RunExtMethod ("countryCode", string.Empty).Text;
 			switch (countryCode) {
 			case "hk":
 				index = 1;
@@ -398,8 +397,7 @@ namespace RENNOTIA
 			}
 
 			if (code > 1801 && code < 1900 && !string.IsNullOrEmpty (msg)) {
-				char mychar = msg [msg.Length - 2];
-				if (mychar == '\"') {
+				if (msg [msg.Length - 2] == '\"') {
 					msg = msg.Substring (0, msg.Length - 2);
 				}
 				SGUIBase<SGHint>.Get.ShowHint(msg);
@@ -408,9 +406,9 @@ namespace RENNOTIA
 
 		public void OnCode() {
 			string number = mComAccount.TextPhoneNumber.text;
-			int dropdown = mComAccount.DropdownArea.value;
-			if (dropdown < AreaCode.Length && checkPhone (AreaCode [dropdown], number)) {
-				UISingleton<SGNetwork>.Get.SendConfirmCode (number, AreaCode [dropdown]);
+			int areaIndex = mComAccount.DropdownArea.value;
+			if (areaIndex < AreaCode.Length && checkPhone (AreaCode [areaIndex], number)) {
+				UISingleton<SGNetwork>.Get.SendConfirmCode (number, AreaCode [areaIndex]);
 			}
 		}
 
@@ -418,9 +416,9 @@ namespace RENNOTIA
 			if (!string.IsNullOrEmpty(mComAccount.TextCode.text)) {
 				if (!string.IsNullOrEmpty(mComAccount.TextPhonePassword.text)) {
 					string number = mComAccount.TextPhoneNumber.text;
-					int dropdown = mComAccount.DropdownArea.value;
-					if (dropdown < AreaCode.Length && checkPhone (AreaCode [dropdown], number)) {
-						UISingleton<SGNetwork>.Get.SendMyAccount (number,mComAccount.TextCode.text,AreaCode [dropdown], mComAccount.TextPhonePassword.text);
+					int areaIndex = mComAccount.DropdownArea.value;
+					if (areaIndex < AreaCode.Length && checkPhone (AreaCode [areaIndex], number)) {
+						UISingleton<SGNetwork>.Get.SendMyAccount (number,mComAccount.TextCode.text,AreaCode [areaIndex], mComAccount.TextPhonePassword.text);
 					}
 				} else {
 					SGUIBase<SGHint>.Get.ShowHint(1307);
@@ -548,7 +546,7 @@ namespace RENNOTIA
 		}
 
 		private void setKidUI() {
-			Sprite sprite = (Sprite)Resources.Load<Sprite>("Textures/Kid" + mKid.Face);
+			Sprite sprite = Resources.Load<Sprite>("Textures/Kid" + mKid.Face);
 			if (sprite != null) {
 				mComAccount.ImageSelectFace.sprite = sprite;
 			} else {
@@ -589,7 +587,7 @@ namespace RENNOTIA
 
 		public void OnSelectFace(int i) {
 			mSelectFaceIndex = i;
-			Sprite sprite = (Sprite)Resources.Load<Sprite>("Textures/Kid" + i.ToString());
+			Sprite sprite = Resources.Load<Sprite>("Textures/Kid" + i.ToString());
 			mComAccount.ImageSelectFace.sprite = sprite;
 			mComAccount.UIOpenFace.SetActive (true);
 			mComAccount.UISelectFace.SetActive (false);
