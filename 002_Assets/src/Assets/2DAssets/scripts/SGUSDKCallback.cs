@@ -65,14 +65,14 @@ public class SGUSDKCallback : Singleton<SGUSDKCallback>, SGUCallbackEntity
 
 	public void DoScreenShot()
 	{
-		string vIDPath = string.Empty;
+		string screenshotPath = string.Empty;
 		#if UNITY_EDITOR
-		vIDPath = SCREENSHOT_FILENAME;
+		screenshotPath = SCREENSHOT_FILENAME;
 		#else	
-		vIDPath = SCREENSHOT_FILENAME;
+		screenshotPath = SCREENSHOT_FILENAME;
 		#endif
-        Debug.Log(vIDPath);
-		ScreenCapture.CaptureScreenshot(vIDPath);
+        Debug.Log(screenshotPath);
+		ScreenCapture.CaptureScreenshot(screenshotPath);
 	}
 
     IEnumerator setImage()

@@ -336,7 +336,7 @@ public class DreamSequenceManager : MonoBehaviour
 
     private void LateUpdate()
     {
-        var pointerScreenPosition = activityCamera.WorldToScreenPoint(characterPivot.position);
+        var characterScreenPosition = activityCamera.WorldToScreenPoint(characterPivot.position);
         var touchVertical = false;
 
         if (touching)
@@ -401,7 +401,7 @@ public class DreamSequenceManager : MonoBehaviour
 
         cameraPosition.z += CameraExtraDepth();
 
-        var dif = (Screen.height / 2f - pointerScreenPosition.y) / Screen.height;
+        var dif = (Screen.height / 2f - characterScreenPosition.y) / Screen.height;
 
         var t = activityCamera.transform;
 
@@ -445,19 +445,19 @@ public class DreamSequenceManager : MonoBehaviour
         }
 
         // Oscillate the shooting star up and down on y position.
-        Vector3 newScreenPos = characterPivot.position;
+        Vector3 shootingStarTargetPosition = characterPivot.position;
         Vector3 shootingStarLookAtPos = GetWorldPointerPosition(new Vector2(Screen.width * 0.9f, Screen.height * 0.5f));
 
-        newScreenPos.y = minFloatPosition.position.y + middleFloat + Mathf.Sin(Time.time * shootingStarBounceFrequency) * shootingStarBounceRange;
-        newScreenPos.x = shootingStarLookAtPos.x + (speedFactor > 2f ? 0 : 8f);
-        newScreenPos.z = 1.5f;
+        shootingStarTargetPosition.y = minFloatPosition.position.y + middleFloat + Mathf.Sin(Time.time * shootingStarBounceFrequency) * shootingStarBounceRange;
+        shootingStarTargetPosition.x = shootingStarLookAtPos.x + (speedFactor > 2f ? 0 : 8f);
+        shootingStarTargetPosition.z = 1.5f;
 
-        Debug.DrawLine(newScreenPos, newScreenPos + (Vector3.up * 10));
+        Debug.DrawLine(shootingStarTargetPosition, shootingStarTargetPosition + (Vector3.up * 10));
 
         if (shootingStar != null)
         {
-            shootingStar.LookAt(newScreenPos);
-            shootingStar.position = Vector3.Lerp(shootingStar.position, newScreenPos, Time.deltaTime * 8);
+            shootingStar.LookAt(shootingStarTargetPosition);
+            shootingStar.position = Vector3.Lerp(shootingStar.position, shootingStarTargetPosition, Time.deltaTime * 8);
         }
 
         if (Input.GetKeyDown(KeyCode.Space))
@@ -814,9 +814,6 @@ public class DreamSequenceManager : MonoBehaviour
 
     private void SpawnShootingStar(List<Transform> stars)
     {
-        var circleFormationRadius = this.circleFormationRadius;
-        var easing = starEasing;
-
         for (var i = 0; i < stars.Count; i++)
         {
             var star = stars[i];
@@ -872,7 +869,7 @@ public class DreamSequenceManager : MonoBehaviour
             characterAnimator.ResetTrigger("Point");
             characterAnimator.SetTrigger("Sit");
 
-            if (totalShootingStars < 5)
+            if (totalShootingStars < maxShootingStars)
             {
                 SpawnRandomCharacter();
             }

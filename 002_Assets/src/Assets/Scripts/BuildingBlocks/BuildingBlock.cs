@@ -413,7 +413,7 @@ public class BuildingBlock : MonoBehaviour, IInteractable
 		{
 			Vector3 vec = collisionTestPoints[(i + 1) % collisionTestPoints.Length] - collisionTestPoints[i];
 
-			if (Physics.Raycast(collisionTestPoints[i], vec, collisionTestVectorMagnitudes[i], (int)BuildingBlocksController.Instance.buldingBlocksLayerMask))
+			if (Physics.Raycast(collisionTestPoints[i], vec, collisionTestVectorMagnitudes[i], BuildingBlocksController.Instance.buldingBlocksLayerMask))
 			{
 				return true;
 			}

@@ -301,8 +301,7 @@ public class KiteView : DraggableObject
             m_moveExcitementTimer -= Time.deltaTime;
             if (m_moving && m_moveExcitementTimer <= 0)
             {
-                bool answer = Random.Range(0f, 1f) > 0.65f ? true : false;
-                if (answer)
+                if (Random.Range(0f, 1f) > 0.65f)
                 {
                     NarratorManager.GetInstance().StartDialog(clips.KiteFlying.Pick());
                 }

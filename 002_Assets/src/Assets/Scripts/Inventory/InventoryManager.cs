@@ -113,9 +113,7 @@ public class InventoryManager : Singleton<InventoryManager>
 
     public bool Remove(InventoryItem item)
     {
-        var result = items.Remove(item);
-
-        return result;
+        return items.Remove(item);
     }
 
     public void RemoveAll<T>(Predicate<T> predicate) where T : InventoryItem

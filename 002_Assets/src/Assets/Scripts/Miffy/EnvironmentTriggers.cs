@@ -100,8 +100,7 @@ public class EnvironmentTriggers : MonoBehaviour
 		m_environmentManager.EndTransition += delegate
 		{
 			m_introduceLivingRoom = false;
-			string name = m_nextEnvironment.name;
-			switch (name)
+			switch (m_nextEnvironment.name)
 			{
 			case "MiffyBakingActivity":
 				m_wasBaking = true;

@@ -217,8 +217,7 @@ public class FishTankManager : MonoBehaviour
 
 	public void ArrivedAtFishTank(Transform nav, Vector3 position)
 	{
-		CharacterBehaviour instance = CharacterBehaviour.GetInstance();
-		instance.FeedFish(m_fishTanks[m_fishTankLevel - 1].characterFeedingPivot);
+		CharacterBehaviour.GetInstance().FeedFish(m_fishTanks[m_fishTankLevel - 1].characterFeedingPivot);
 		for (int i = 0; i < m_fishes.Length; i++)
 		{
 			m_fishes[i].Invoke("Eat", 2f);
@@ -247,11 +246,11 @@ public class FishTankManager : MonoBehaviour
 		{
 			for (int i = 0; i < m_fishTanks[m_fishTankLevel - 1].dirtySpots.Length; i++)
 			{
-				Transform transform = UnityEngine.Object.Instantiate(m_dirtyPrefab);
-				transform.position = m_fishTanks[m_fishTankLevel - 1].dirtySpots[i].position;
-				transform.rotation = m_fishTanks[m_fishTankLevel - 1].dirtySpots[i].rotation;
-				transform.Rotate(Vector3.forward, 45f * UnityEngine.Random.Range(0, 8), Space.Self);
-				transform.GetComponentInChildren<Renderer>().material.color = new Color(1f, 1f, 1f, UnityEngine.Random.Range(0.2f, 0.7f));
+				Transform dirt = UnityEngine.Object.Instantiate(m_dirtyPrefab);
+				dirt.position = m_fishTanks[m_fishTankLevel - 1].dirtySpots[i].position;
+				dirt.rotation = m_fishTanks[m_fishTankLevel - 1].dirtySpots[i].rotation;
+				dirt.Rotate(Vector3.forward, 45f * UnityEngine.Random.Range(0, 8), Space.Self);
+				dirt.GetComponentInChildren<Renderer>().material.color = new Color(1f, 1f, 1f, UnityEngine.Random.Range(0.2f, 0.7f));
 				m_dirtCount++;
 			}
 		}

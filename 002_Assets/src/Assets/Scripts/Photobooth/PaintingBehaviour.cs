@@ -57,9 +57,7 @@ public class PaintingBehaviour : MonoBehaviour, IPointerClickHandler, IPointerDo
 
     private void Start()
     {
-        RectTransform rectTx = imageCanvas.GetComponent<RectTransform>();
-
-        meshCamera.rect = rectTx.GetViewport(mainCamera);
+        meshCamera.rect = imageCanvas.GetComponent<RectTransform>().GetViewport(mainCamera);
 
         infoBox.Open += DialogOpened;
         infoBox.Close += DialogClosed;
@@ -125,8 +123,7 @@ public class PaintingBehaviour : MonoBehaviour, IPointerClickHandler, IPointerDo
     public void PlaySong()
     {
         musicLoop.PlayDelayed(TransitionTime);
-        float fromFader = AudioProperties.Instance.MusicVolume;
-        Tweens.TweenValue(0f, fromFader, TransitionTime, 2f, Tweens.EasingMode.inQuad,
+        Tweens.TweenValue(0f, AudioProperties.Instance.MusicVolume, TransitionTime, 2f, Tweens.EasingMode.inQuad,
             (value) =>
           {
               musicLoop.volume = value;
@@ -210,8 +207,7 @@ public class PaintingBehaviour : MonoBehaviour, IPointerClickHandler, IPointerDo
         yield return new WaitForEndOfFrame();
         StopSong();
 
-        RectTransform rectTx = imageCanvas.GetComponent<RectTransform>();
-        Vector3[] coords = rectTx.GetScreenCorners(mainCamera);
+        Vector3[] coords = imageCanvas.GetComponent<RectTransform>().GetScreenCorners(mainCamera);
         float x = coords[0].x + 1;
         float y = coords[0].y + 1;
         float w = coords[2].x - coords[0].x;
@@ -224,9 +220,7 @@ public class PaintingBehaviour : MonoBehaviour, IPointerClickHandler, IPointerDo
 
         brushStrokes.Clear();
 
-        ScreenTransitionManager transitionManager = ScreenTransitionManager.Instance;
-
-        transitionManager.Transition(0f, 0.25f,
+        ScreenTransitionManager.Instance.Transition(0f, 0.25f,
             () =>
             {
                 SceneManager.LoadScene("MiffysDay");
@@ -237,8 +231,7 @@ public class PaintingBehaviour : MonoBehaviour, IPointerClickHandler, IPointerDo
     private IEnumerator TakeScreenshot()
     {
         yield return new WaitForEndOfFrame();
-        RectTransform rectTx = imageCanvas.GetComponent<RectTransform>();
-        Vector3[] coords = rectTx.GetScreenCorners(mainCamera);
+        Vector3[] coords = imageCanvas.GetComponent<RectTransform>().GetScreenCorners(mainCamera);
         float x = coords[0].x + 1;
         float y = coords[0].y + 1;
         float w = coords[2].x - coords[0].x;
@@ -324,8 +317,7 @@ public class PaintingBehaviour : MonoBehaviour, IPointerClickHandler, IPointerDo
     {
         ZDepth = 250f;
         isImageDirty = false;
-        Renderer rend = overlayImageMaterial.GetComponent<MeshRenderer>();
-        rend.material.mainTexture = source;
+        overlayImageMaterial.GetComponent<MeshRenderer>().material.mainTexture = source;
         meshRoot.transform.Clear();
         brushStrokes.Clear();
         PlaySFX(selectPaperAudio.Next());

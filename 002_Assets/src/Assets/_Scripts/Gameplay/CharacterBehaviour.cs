@@ -288,7 +288,7 @@ public class CharacterBehaviour : NavigatorBehaviour
         {
             if (!m_scooter && !m_kite && !m_sitting && !EnvironmentManager.GetInstance().Transitioning)
             {
-                if (Time.time - m_lastClickTime > 2f && GetState() == 2)
+                if (Time.time - m_lastClickTime > 2f && GetState() == CharacterStates.Idle)
                 {
                     Stop();
                     if (!SuppressYawn)
@@ -320,7 +320,7 @@ public class CharacterBehaviour : NavigatorBehaviour
             m_sleepy = true;
 
             //HACK
-            if (GetState() == 2)
+            if (GetState() == CharacterStates.Idle)
             {
                 Yawn();
             }
@@ -917,11 +917,11 @@ public class CharacterBehaviour : NavigatorBehaviour
 
     public void ChangeState(int state)
     {
-        int action = m_animator.GetInteger("State");
+        int currentState = m_animator.GetInteger("State");
 
-        if (action != state)
+        if (currentState != state)
         {
-            if (action == 2)  // if changing from Idle state, prevent waking up voice interrupting narration.
+            if (currentState == CharacterStates.Idle)  // if changing from Idle state, prevent waking up voice interrupting narration.
             {
                 CancelInvoke("Yawn");
                 CancelInvoke("IdleVariation");

@@ -58,9 +58,9 @@ public class Bubble : PressableObject
     {
         CancelInvoke("SelfDestroy");
 
-        Vector3 originalScale = new Vector3(m_transform.localScale.x * 0.2f, m_transform.localScale.y * 0.2f, m_transform.localScale.z);
+        Vector3 poppedScale = new Vector3(m_transform.localScale.x * 0.2f, m_transform.localScale.y * 0.2f, m_transform.localScale.z);
 
-        Tweens.PlayTweenLocalScale(m_transform, originalScale, 0.15f, Tweens.EasingMode.inQuad, delegate 
+        Tweens.PlayTweenLocalScale(m_transform, poppedScale, 0.15f, Tweens.EasingMode.inQuad, delegate 
         {
             var collider = GetComponent<Collider>();
 

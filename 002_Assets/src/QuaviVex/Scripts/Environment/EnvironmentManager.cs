@@ -87,7 +87,7 @@ public class EnvironmentManager : MonoBehaviour
         var state = m_character.GetState();
 
         return m_canDrag && //Simple conditional to prevent the player from dragging things around while switching environments
-               (state == 2 || state == 4 || state == 5); //Extra check not to mix exploring and carrying items
+               (state == CharacterStates.Idle || state == 4 || state == 5); //Extra check not to mix exploring and carrying items
     }
 
     // Use this for initialization

@@ -44,7 +44,6 @@ public class UnlockManager : Singleton<UnlockManager>
         }
 
         var scriptCount = m_scriptItems.Count;
-        var cacheCount = m_cacheItems.Count;
 
         for (int i = 0; i < scriptCount; i++)
         {
@@ -212,9 +211,9 @@ public class UnlockManager : Singleton<UnlockManager>
             }
             else
             {
-                using (StringReader temp = new StringReader(cacheString))
+                using (StringReader cacheReader = new StringReader(cacheString))
                 {
-                    m_cacheItems = UnlockCacheDeserializer.Deserialize(temp);
+                    m_cacheItems = UnlockCacheDeserializer.Deserialize(cacheReader);
                 }
             }
         }

@@ -22,7 +22,7 @@ public class WateringCan : DraggableObject {
 	public override bool FitOnRecipient (Recipient recipient)
 	{
 		if(base.FitOnRecipient(recipient)) {
-			var gardenSlot = ((Component)recipient).GetComponent<GardenSlotView>();
+			var gardenSlot = recipient.GetComponent<GardenSlotView>();
 
 			if(gardenSlot != null && gardenSlot.Model.Plant != null && !gardenSlot.Model.Watered && gardenSlot.Model.Plant.Level < gardenSlot.Model.Plant.LevelLimit-1) {
 				return true;

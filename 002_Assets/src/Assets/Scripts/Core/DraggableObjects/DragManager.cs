@@ -474,9 +474,7 @@ public class DragManager : MonoBehaviour {
 		
 		if (Physics.Raycast(ray, out hit, 100, LayerMasksDefinitions.GetInstance().environmentLayerMask))
 		{
-			Vector3 updatedPosition = currentPosition;
-			updatedPosition.y = Mathf.Clamp(updatedPosition.y, hit.point.y + 0.25f - (m_currentDraggableObject.position.y - m_dragPivot.position.y) - colliderOffset.y, 100);
-			currentPosition = updatedPosition;
+			currentPosition.y = Mathf.Clamp(currentPosition.y, hit.point.y + 0.25f - (m_currentDraggableObject.position.y - m_dragPivot.position.y) - colliderOffset.y, 100);
 		}
 	}
 
@@ -514,7 +512,7 @@ public class DragManager : MonoBehaviour {
 		// check for recipient using raycast
 		Ray ray = CameraManager.GetInstance().GetActiveCamera().ScreenPointToRay(m_dragPointerPosition);
 
-		RaycastHit[] hits = Physics.RaycastAll(ray, 100, (int) LayerMasksDefinitions.GetInstance().GetInteractionMask());
+		RaycastHit[] hits = Physics.RaycastAll(ray, 100, LayerMasksDefinitions.GetInstance().GetInteractionMask());
 
 		Recipient closestRecipient = null;
 

@@ -21,8 +21,8 @@ public class CameraBoundsColliders : MonoBehaviour
 
         float middlePlaneDistance = m_nearPlaneDistance / 2 + m_farPlaneDistance / 2;
 
-        float hFOVInRads = camera.fieldOfView * Mathf.Deg2Rad;
-        float hFOV = 2f * Mathf.Atan(Mathf.Tan(hFOVInRads / 2f) * camera.aspect);
+        float vFOVInRads = camera.fieldOfView * Mathf.Deg2Rad;
+        float hFOV = 2f * Mathf.Atan(Mathf.Tan(vFOVInRads / 2f) * camera.aspect);
         float horizontalFieldOfViewInAngles = (hFOV) * Mathf.Rad2Deg;
         float hFOVhalf = horizontalFieldOfViewInAngles / 2f;
 
@@ -78,8 +78,8 @@ public class CameraBoundsColliders : MonoBehaviour
             Camera camera = CameraManager.GetInstance().GetActiveCamera();
             float cameraDistanceToMiffy = camera.GetComponent<CameraBehaviour>().Offset.z;
 
-            float hFOVInRads = camera.fieldOfView * Mathf.Deg2Rad;
-            float hFOV = 2 * Mathf.Atan(Mathf.Tan(hFOVInRads / 2f) * camera.aspect);
+            float vFOVInRads = camera.fieldOfView * Mathf.Deg2Rad;
+            float hFOV = 2 * Mathf.Atan(Mathf.Tan(vFOVInRads / 2f) * camera.aspect);
             float horizontalFieldOfViewInAngles = (hFOV) * Mathf.Rad2Deg;
             float hFOVhalf = horizontalFieldOfViewInAngles / 2;
 

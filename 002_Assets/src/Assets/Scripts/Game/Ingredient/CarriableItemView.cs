@@ -41,8 +41,7 @@ public class CarriableItemView<T> : DraggableObject, ICarriableView, IViewBase<T
     public static CarriableItemView<T> Create(T model)
     {
         var prefab = Resources.Load<CarriableItemView<T>>(model.ItemPrefabPath);
-        var instance = Instantiate<CarriableItemView<T>>(prefab);
-        return instance;
+        return Instantiate<CarriableItemView<T>>(prefab);
     }
 
     public static CarriableItemView<T> Create(T model, Vector3 position, Quaternion rotation)

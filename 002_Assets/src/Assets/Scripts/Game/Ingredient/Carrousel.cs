@@ -242,16 +242,14 @@ public class Carrousel : PressableObject
 					var dragAmount = draggable.GetDragAmount();
 					dragAmount.z = 0;
 					if (dragAmount.magnitude > 0.4f) {
-						var pool1 = pool;
-						var index = pool1.Index;
-						ViewObjects[index] = pool1.Acquire();
+						ViewObjects[pool.Index] = pool.Acquire();
                         m_owner.Next();
 						gObj.gameObject.SetActive(true);
 						gObj.GetComponent<Collider>().enabled = false;
 
 						gObj.transform.PlayTweenPositionWithGravity(gObj.transform.position + (draggable.GetDelta() * 50.0f) + new Vector3(0,0,2), 1, EasingMode.outQuad, EasingMode.outQuad, EasingMode.outQuad, () => {
 							gObj.gameObject.SetActive(false);
-							pool1.Release(gObj);
+							pool.Release(gObj);
 						});
 					} else {
 						gObj.transform.PlayTweenPosition(m_initialPosition.position, 0.0f, 0.3f, EasingMode.outQuad, EasingMode.outQuad, EasingMode.outQuad, null);

@@ -132,13 +132,12 @@ public class ToyChest : PressableObject
 		{
 			if (toys[i].activeInHierarchy)
 			{
-				var index = i;
 				var toyTransform = toys[i].transform;
 				toyTransform.position = toyPivot.position;
 				toyTransform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
 				Tweens.PlayTweenLocalScale(toyTransform, m_toyScales[i], 0.6f, Tweens.EasingMode.inQuad);
 				Tweens.PlayTweenPosition(toyTransform, toyPivot.position + new Vector3(0, 2, 0.5f), 0f, 0.3f, Tweens.EasingMode.outQuad, null);
-				Tweens.PlayTweenPosition(toyTransform, m_toyPositions[index], 0.3f, 0.3f, Tweens.EasingMode.inQuad);
+				Tweens.PlayTweenPosition(toyTransform, m_toyPositions[i], 0.3f, 0.3f, Tweens.EasingMode.inQuad);
 
 				m_toysOut[i] = true;
 				PlaySound(toyEmergeAudio[i]);
@@ -181,7 +180,6 @@ public class ToyChest : PressableObject
 		{
 			if (toys[i].activeInHierarchy)
 			{
-				var index = i;
 				var toyTransform = toys[i].transform;
 				Tweens.PlayTweenLocalScale(toyTransform, m_toyScales[i] * 0.5f, 0.6f, Tweens.EasingMode.inQuad);
 				Tweens.PlayTweenPosition(toyTransform, toyPivot.position + new Vector3(0, 2, 0.5f), 0f, 0.3f, Tweens.EasingMode.outQuad, null);

@@ -32,7 +32,7 @@ public class FruitTree : MonoBehaviour {
         {
             if (m_fruitSpots[i].childCount == 0)
             {
-                IngredientView fruit = Instantiate(m_fruitPrefab) as IngredientView;
+                IngredientView fruit = Instantiate(m_fruitPrefab);
                 fruit.transform.parent = m_fruitSpots[i];
                 fruit.transform.localPosition = Vector3.zero;
                 fruit.transform.localRotation = Quaternion.identity;

@@ -105,8 +105,7 @@ public class GardenPlantView : CarriableItemView<GardenPlant>
 					Destroy(m_viewGraphics);
 				}
 				GameObject prefab = Resources.Load<GameObject>(m_model.ItemPrefabPath);
-				GameObject go = Instantiate(prefab) as GameObject;
-				m_viewGraphics = go;
+				m_viewGraphics = Instantiate(prefab);
 				m_viewGraphics.transform.parent = this.transform;
 				
 				DraggableObject draggable = m_viewGraphics.GetComponent<DraggableObject>();
@@ -153,7 +152,7 @@ public class GardenPlantView : CarriableItemView<GardenPlant>
 		if (m_model != null && !m_harvested)
 		{
 			GameObject prefab = Resources.Load<GameObject>("Items/Plants/"+m_model.PrefabName[m_model.Level]);
-			GameObject go = Instantiate(prefab) as GameObject;
+			GameObject go = Instantiate(prefab);
 			if (m_viewGraphics != null)
 			{
 				Destroy(m_viewGraphics);

@@ -59,7 +59,7 @@ public class GardenSlotView : Recipient
 
         if (m_gardenPlantView == null)
         {
-            m_gardenPlantView = Instantiate(m_gardenPlantViewPrefab) as GardenPlantView;
+            m_gardenPlantView = Instantiate(m_gardenPlantViewPrefab);
             m_gardenPlantView.transform.parent = this.transform;
             m_gardenPlantView.transform.localPosition = Vector3.zero;
             m_gardenPlantView.SetModel(plant);
@@ -90,7 +90,7 @@ public class GardenSlotView : Recipient
 		}
         if (m_model.Plant != null)
         {
-			m_viewGraphics =  Instantiate(m_emptySlotPrefab) as GameObject;
+			m_viewGraphics = Instantiate(m_emptySlotPrefab);
             m_viewGraphics.transform.parent = this.transform;
             m_viewGraphics.transform.localPosition = Vector3.zero;
 
@@ -108,13 +108,13 @@ public class GardenSlotView : Recipient
         {
             if (m_model.Dug)
             {
-				m_viewGraphics = Instantiate(m_digSoilPrefab) as GameObject;
+				m_viewGraphics = Instantiate(m_digSoilPrefab);
 				m_viewGraphics.transform.parent = this.transform;
 				m_viewGraphics.transform.localPosition = Vector3.zero;
             }
             else
 			{
-				m_viewGraphics = Instantiate(m_emptySlotPrefab) as GameObject;
+				m_viewGraphics = Instantiate(m_emptySlotPrefab);
 				m_viewGraphics.transform.parent = this.transform;
 				m_viewGraphics.transform.localPosition = Vector3.zero;
             }

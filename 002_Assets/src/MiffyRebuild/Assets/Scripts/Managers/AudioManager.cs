@@ -379,9 +379,7 @@ public class AudioManager : MonoBehaviour
       return 0;
     }
 
-    float delay = PlayVoice(refs);
-
-    return delay;
+    return PlayVoice(refs);
   }
 
   public float PlayVoice(VoiceOverItemReference iRef)
@@ -551,8 +549,8 @@ public class AudioManager : MonoBehaviour
     TransitionBuffer.Clear();
     m_currentBackgroundTrack = string.Empty;
 
-    Tweens.TweenValue(m_backgroundSoundA.volume, 0f, 0f, fadeTime, Tweens.EasingMode.outQuad, ja, m_backgroundSoundA.Stop);
-    Tweens.TweenValue(m_backgroundSoundB.volume, 0f, 0f, fadeTime, Tweens.EasingMode.outQuad, jb, m_backgroundSoundB.Stop);
+    Tweens.TweenValue(m_backgroundSoundA.volume, 0f, 0f, fadeTime, Tweens.EasingMode.outQuad, SetBackgroundSoundAVolume, m_backgroundSoundA.Stop);
+    Tweens.TweenValue(m_backgroundSoundB.volume, 0f, 0f, fadeTime, Tweens.EasingMode.outQuad, SetBackgroundSoundBVolume, m_backgroundSoundB.Stop);
   }
 
   public void PlayBackgroundSound(string path, float crossFadeTime = 2.0f)
@@ -631,7 +629,7 @@ public class AudioManager : MonoBehaviour
         return "file://" + Path.Combine(Application.streamingAssetsPath, path);
     }
   }
-  private void ja(float volume) { m_backgroundSoundA.volume = volume; }
-  private void jb(float volume) { m_backgroundSoundB.volume = volume; }
+  private void SetBackgroundSoundAVolume(float volume) { m_backgroundSoundA.volume = volume; }
+  private void SetBackgroundSoundBVolume(float volume) { m_backgroundSoundB.volume = volume; }
   #endregion
 }

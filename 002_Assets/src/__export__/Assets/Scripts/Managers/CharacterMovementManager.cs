@@ -95,7 +95,6 @@ public class CharacterMovementManager : MonoBehaviour
         if (!m_canMove || m_pressedObject || navigator.currentObstacle != null) return;
 
         Camera cam = CameraManager.GetInstance().GetActiveCamera();
-        Vector3 characterScreenPos = cam.WorldToScreenPoint(navigator.transform.position);
         ClampZAxis();
         m_lastPoint = cam.ScreenToWorldPoint(new Vector3(position.x, position.y, Vector3.Distance(cam.transform.position, navigator.transform.position)));
         m_lastPoint.z = navigator.transform.position.z;
@@ -194,9 +193,9 @@ public class CharacterMovementManager : MonoBehaviour
 
     public bool AvoidObstacles(NavigatorBehaviour n)
     {
-        float distance = Vector3.Distance((n).transform.position + new Vector3(0,0.5f,0), (n).waypoints[(n).currentWaypoint]) * ObstacleAvoidanceDistanceTweak;
-        Ray ray = new Ray((n).transform.position + new Vector3(0,0.5f,0), ((n).waypoints[(n).currentWaypoint] - (n).transform.position).normalized);
-        Debug.DrawRay(n.transform.position + new Vector3(0, 0.5f, 0), ((n).waypoints[(n).currentWaypoint] - (n).transform.position).normalized * distance);
+        float distance = Vector3.Distance(n.transform.position + new Vector3(0,0.5f,0), n.waypoints[n.currentWaypoint]) * ObstacleAvoidanceDistanceTweak;
+        Ray ray = new Ray(n.transform.position + new Vector3(0,0.5f,0), (n.waypoints[n.currentWaypoint] - n.transform.position).normalized);
+        Debug.DrawRay(n.transform.position + new Vector3(0, 0.5f, 0), (n.waypoints[n.currentWaypoint] - n.transform.position).normalized * distance);
         RaycastHit hit;
         bool hitCollider = false;
         if (Physics.Raycast(ray, out hit, distance, LayerMasksDefinitions.GetInstance().furnitureLayerMask.value))

@@ -945,7 +945,6 @@ public class BakingActivityManager : MonoBehaviour {
         StopCoroutine("StopMixingBehaviour");
         Debug.Log("Continue Mixing");
         CancelInvoke("StopMixing");
-        Animator animator = m_character.GetComponentInChildren<Animator>();
         m_character.HeadLookAt.Stop();
         Mixing();
     }
@@ -1358,12 +1357,12 @@ public class BakingActivityManager : MonoBehaviour {
         }
     }
 
-    private IEnumerator IceCake(int icing, bool character) {
-        Vector3 icingAngles = m_icings[icing].Target.eulerAngles;
+    private IEnumerator IceCake(int icingIndex, bool character) {
+        Vector3 icingAngles = m_icings[icingIndex].Target.eulerAngles;
 
         if (!m_icingCake) {
             m_icingCake = true;
-            Color color = m_icingColors[icing];
+            Color color = m_icingColors[icingIndex];
             Holder holder = m_character.GetComponentInChildren<Holder>();
 
             if (character) {
@@ -1374,12 +1373,12 @@ public class BakingActivityManager : MonoBehaviour {
                 }
 
                 m_character.BakingIcing();
-                holder.Hold(m_icings[icing].Target);
+                holder.Hold(m_icings[icingIndex].Target);
                 yield return new WaitForSeconds(2.0f);
             } else {
                 m_character.BakingGiggle();
-                Tweens.PlayTweenPosition(m_icings[icing].Target, m_cakeRecipient.GetPivotPosition(m_icings[icing]), 0.5f, Tweens.EasingMode.outQuad);
-                m_icings[icing].GetComponent<Animator>().SetTrigger("Play");
+                Tweens.PlayTweenPosition(m_icings[icingIndex].Target, m_cakeRecipient.GetPivotPosition(m_icings[icingIndex]), 0.5f, Tweens.EasingMode.outQuad);
+                m_icings[icingIndex].GetComponent<Animator>().SetTrigger("Play");
             }
 
             m_wholeCakeIcingRenderers[m_icedCake % 2].material.color = color;
@@ -1423,8 +1422,8 @@ public class BakingActivityManager : MonoBehaviour {
             yield return null;
         }
 
-        Tweens.PlayTweenLocalPosition(m_icings[icing].Target, m_icingPositions[icing], 0.0f, 0.5f, Tweens.EasingMode.outQuad, Tweens.EasingMode.inQuad, Tweens.EasingMode.outQuad);
-        Tweens.PlayTweenRotation(m_icings[icing].Target, icingAngles, 0.0f, 0.5f, Tweens.EasingMode.outQuad);
+        Tweens.PlayTweenLocalPosition(m_icings[icingIndex].Target, m_icingPositions[icingIndex], 0.0f, 0.5f, Tweens.EasingMode.outQuad, Tweens.EasingMode.inQuad, Tweens.EasingMode.outQuad);
+        Tweens.PlayTweenRotation(m_icings[icingIndex].Target, icingAngles, 0.0f, 0.5f, Tweens.EasingMode.outQuad);
 
         FinishCakeButton();
     }
@@ -1714,6 +1713,6 @@ public class BakingActivityManager : MonoBehaviour {
     }
 
     private int PlaySound(AudioClip[] clips, int sourceIdx, bool loop = false) {
-        return this.PlaySound(ListExtensions.Pick<AudioClip>(clips), sourceIdx, loop);
+        return PlaySound(clips.Pick(), sourceIdx, loop);
     }
 }

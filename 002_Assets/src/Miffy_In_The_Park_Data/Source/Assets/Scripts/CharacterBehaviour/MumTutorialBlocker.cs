@@ -30,7 +30,7 @@ public class MumTutorialBlocker : MonoBehaviour {
 			m_momPrefab = Resources.Load<GameObject>("Prefabs/Characters/TutorialMum");
 			if (m_tutorialManager.TutorialActive && !m_tutorialManager.KitchenUnlocked)
 			{
-                m_instance = (GameObject)Instantiate(m_momPrefab);
+                m_instance = Instantiate(m_momPrefab);
                 m_instance.transform.parent = transform;
                 m_instance.transform.position = transform.position;
                 m_instance.transform.rotation = transform.rotation;

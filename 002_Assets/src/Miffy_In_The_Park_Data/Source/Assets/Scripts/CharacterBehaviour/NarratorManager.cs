@@ -73,19 +73,19 @@ public class NarratorManager : MonoBehaviour
         AudioManager.GetInstance().StopVoice(VoiceOverCharacterSource.Narrator);
     }
 
-    public void StartDialog(VoiceOverItemReference arg0) { StartDialogRoutine(-1, arg0, null, null); }
-    public void StartDialog(VoiceOverItemReference arg0, VoiceOverItemReference arg1) { StartDialogRoutine(-1, arg0, arg1, null); }
-    public void StartDialog(VoiceOverItemReference arg0, VoiceOverItemReference arg1, VoiceOverItemReference arg2) { StartDialogRoutine(-1, arg0, arg1, arg2); }
-    public void StartDialog(float delay, VoiceOverItemReference arg0) { StartDialogRoutine(delay, arg0, null, null); }
-    public void StartDialog(float delay, VoiceOverItemReference arg0, VoiceOverItemReference arg1) { StartDialogRoutine(delay, arg0, arg1, null); }
-    public void StartDialog(float delay, VoiceOverItemReference arg0, VoiceOverItemReference arg1, VoiceOverItemReference arg2) { StartDialogRoutine(delay, arg0, arg1, arg2); }
+    public void StartDialog(VoiceOverItemReference firstVoiceOver) { StartDialogRoutine(-1, firstVoiceOver, null, null); }
+    public void StartDialog(VoiceOverItemReference firstVoiceOver, VoiceOverItemReference secondVoiceOver) { StartDialogRoutine(-1, firstVoiceOver, secondVoiceOver, null); }
+    public void StartDialog(VoiceOverItemReference firstVoiceOver, VoiceOverItemReference secondVoiceOver, VoiceOverItemReference thirdVoiceOver) { StartDialogRoutine(-1, firstVoiceOver, secondVoiceOver, thirdVoiceOver); }
+    public void StartDialog(float delay, VoiceOverItemReference firstVoiceOver) { StartDialogRoutine(delay, firstVoiceOver, null, null); }
+    public void StartDialog(float delay, VoiceOverItemReference firstVoiceOver, VoiceOverItemReference secondVoiceOver) { StartDialogRoutine(delay, firstVoiceOver, secondVoiceOver, null); }
+    public void StartDialog(float delay, VoiceOverItemReference firstVoiceOver, VoiceOverItemReference secondVoiceOver, VoiceOverItemReference thirdVoiceOver) { StartDialogRoutine(delay, firstVoiceOver, secondVoiceOver, thirdVoiceOver); }
 
-    void StartDialogRoutine(float delay, VoiceOverItemReference arg0, VoiceOverItemReference arg1, VoiceOverItemReference arg2)
+    void StartDialogRoutine(float delay, VoiceOverItemReference firstVoiceOver, VoiceOverItemReference secondVoiceOver, VoiceOverItemReference thirdVoiceOver)
     {
-        StartCoroutine(DialogRoutine(delay, arg0, arg1, arg2));
+        StartCoroutine(DialogRoutine(delay, firstVoiceOver, secondVoiceOver, thirdVoiceOver));
     }
 
-    IEnumerator DialogRoutine(float delay, VoiceOverItemReference arg0, VoiceOverItemReference arg1, VoiceOverItemReference arg2)
+    IEnumerator DialogRoutine(float delay, VoiceOverItemReference firstVoiceOver, VoiceOverItemReference secondVoiceOver, VoiceOverItemReference thirdVoiceOver)
     {
         // possibly interrupted with another StartDialog
         if (delay > 0f)
@@ -96,22 +96,22 @@ public class NarratorManager : MonoBehaviour
         m_dialogIndex++;
         int index = m_dialogIndex;
         
-        if(arg0 != null && index == m_dialogIndex)
-            yield return StartCoroutine(PlayVoiceRoutine(arg0));
+        if(firstVoiceOver != null && index == m_dialogIndex)
+            yield return StartCoroutine(PlayVoiceRoutine(firstVoiceOver));
 
-        if(arg1 != null && index == m_dialogIndex)
-            yield return StartCoroutine(PlayVoiceRoutine(arg1));
+        if(secondVoiceOver != null && index == m_dialogIndex)
+            yield return StartCoroutine(PlayVoiceRoutine(secondVoiceOver));
         
-        if(arg2 != null && index == m_dialogIndex)
-            yield return StartCoroutine(PlayVoiceRoutine(arg2));
+        if(thirdVoiceOver != null && index == m_dialogIndex)
+            yield return StartCoroutine(PlayVoiceRoutine(thirdVoiceOver));
     }
 
-    IEnumerator PlayVoiceRoutine(VoiceOverItemReference arg)
+    IEnumerator PlayVoiceRoutine(VoiceOverItemReference voiceOver)
     {
         
-        if(arg != null)
+        if(voiceOver != null)
         {
-            float delay = AudioManager.GetInstance().PlayVoice(arg);
+            float delay = AudioManager.GetInstance().PlayVoice(voiceOver);
 
             if (delay > 0f)
             {

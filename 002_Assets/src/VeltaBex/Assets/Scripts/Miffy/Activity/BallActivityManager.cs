@@ -209,9 +209,7 @@ public class BallActivityManager: MonoBehaviour {
             destinationCollection.Shuffle();
         }
 
-        CompositionNode nextItem = CurrentToy;
-
-        return nextItem;
+        return CurrentToy;
     }
 
     private void SetupToy(CompositionNode node, List<CompositionNode> destination, Recipient recipient) {
@@ -252,8 +250,7 @@ public class BallActivityManager: MonoBehaviour {
                         m_userThrewBall = false;
                     }
 
-                    float x = UnityEngine.Random.Range(0.0f, 1.0f);
-                    if (x < m_switchToyProbability) {
+                    if (UnityEngine.Random.Range(0.0f, 1.0f) < m_switchToyProbability) {
                         StopToy(currentToyNode);
                         StartToy(NextToy());
                     }
@@ -306,21 +303,21 @@ public class BallActivityManager: MonoBehaviour {
 
             switch (toy.SnuffyToyType) {
                 case SnuffyToyType.Ball:
-                    compositioningInstance = (GameObject)Instantiate(m_ballPrefab.gameObject);
+                    compositioningInstance = Instantiate(m_ballPrefab.gameObject);
                     if (!string.IsNullOrEmpty(toy.SnuffyToyMaterial) && toy.SnuffyToyMaterial != "NONE") {
                         Material material = Resources.Load<Material>(toy.SnuffyToyMaterial);
                         compositioningInstance.GetComponent<MeshRenderer>().material = material;
                     }
                     break;
                 case SnuffyToyType.Bone:
-                    compositioningInstance = (GameObject)Instantiate(m_bonePrefab.gameObject);
+                    compositioningInstance = Instantiate(m_bonePrefab.gameObject);
                     break;
                 case SnuffyToyType.Stick:
-                    compositioningInstance = (GameObject)Instantiate(m_stickPrefab.gameObject);
+                    compositioningInstance = Instantiate(m_stickPrefab.gameObject);
                     break;
                 case SnuffyToyType.Treat:
                     if (optionalTreat == null) {
-                        compositioningInstance = (GameObject)Instantiate(m_treatPrefab.gameObject);
+                        compositioningInstance = Instantiate(m_treatPrefab.gameObject);
                         optionalTreat = new CompositionNode(compositioningInstance, toy);
                     }
                     continue;
@@ -459,7 +456,7 @@ public class BallActivityManager: MonoBehaviour {
         m_character.Stop();
 
         DogBehaviour dogPrefab = Resources.Load<DogBehaviour>("Prefabs/Characters/Snuffy");
-        m_dogBehaviour = (DogBehaviour)GameObject.Instantiate(dogPrefab);
+        m_dogBehaviour = GameObject.Instantiate(dogPrefab);
         m_dogBehaviour.waitingSpot = m_snuffyAwakeTransform;
         m_dogBehaviour.master = m_character.transform;
         m_dogBehaviour.userBallSpot = m_userBallSpot;
@@ -506,8 +503,7 @@ public class BallActivityManager: MonoBehaviour {
 
             m_dogBehaviour.OnDroppedBall += () => {
                 bool randomVoiceLine = false;
-                float x = Random.Range(0.0f, 100.0f);
-                if (x > 60.0f) {
+                if (Random.Range(0.0f, 100.0f) > 60.0f) {
                     m_character.PlayingThrowBall(3);
 
                     MiffyVoiceGiggles();
@@ -536,8 +532,8 @@ public class BallActivityManager: MonoBehaviour {
             };
 
             m_dogBehaviour.OnPickedBall += () => {
-                float distB = Vector3.Distance(m_character.transform.position, m_dogBehaviour.transform.position);
-                if (distB < 16.0f) {
+                float distanceToSnuffy = Vector3.Distance(m_character.transform.position, m_dogBehaviour.transform.position);
+                if (distanceToSnuffy < 16.0f) {
                     int rand = Random.Range(0, 100);
                     if (rand >= 50) {
                         m_character.PlayingThrowBall(2);
@@ -949,13 +945,11 @@ public class BallActivityManager: MonoBehaviour {
 
     private IEnumerator LookAtPosition(Vector3 eulerAngles) {
         Quaternion target = Quaternion.Euler(eulerAngles);
-        int i = 0;
 
         float startTime = Time.time;
 
         while ((Time.time - startTime) < 1.0f && m_startedActivity) {
             m_character.transform.rotation = Quaternion.Lerp(m_character.transform.rotation, target, Time.deltaTime * 2);
-            i++;
 
             yield return null;
         }
@@ -995,12 +989,12 @@ public class BallActivityManager: MonoBehaviour {
     /// </summary>
     private void UpdatePersistenceCounter() {
         if (!m_counterSetThisInstance) {
-            int x = PlayerPrefs.GetInt("SnuffyPlayCount");
-            x++;
+            int playCount = PlayerPrefs.GetInt("SnuffyPlayCount");
+            playCount++;
 
-            UnityEngine.Debug.Log(string.Format("BallActivityManager::UpdatePersistenceCounter - Setting Snuffy play count to: {0}", x));
+            UnityEngine.Debug.Log(string.Format("BallActivityManager::UpdatePersistenceCounter - Setting Snuffy play count to: {0}", playCount));
 
-            PlayerPrefs.SetInt("SnuffyPlayCount", x);
+            PlayerPrefs.SetInt("SnuffyPlayCount", playCount);
 
             m_counterSetThisInstance = true;
         }

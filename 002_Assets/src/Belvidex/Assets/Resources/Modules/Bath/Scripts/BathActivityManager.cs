@@ -83,8 +83,8 @@ public class BathActivityManager : ActivityManager
 	private float m_lastPressTime;
 	private bool m_rubbing;
     private bool m_rubbingSoap;
-    private bool m_rubbingHitBelvidex;
-    private bool m_rubbingBelvidex;
+    private bool m_rubbingHitCharacter;
+    private bool m_rubbingCharacter;
     private bool m_removingBubble;
     private bool m_playingToy;
     private bool m_pickingToy;
@@ -210,8 +210,8 @@ public class BathActivityManager : ActivityManager
                               {
                                   m_rubbing = true;
                                   m_rubbingSoap = true;
-                                  m_rubbingHitBelvidex = false;
-                                  m_rubbingBelvidex = false;                                  
+                                  m_rubbingHitCharacter = false;
+                                  m_rubbingCharacter = false;                                  
                               };
         soap.OnReleased += () =>
         {            
@@ -219,8 +219,8 @@ public class BathActivityManager : ActivityManager
                                {
                                    m_rubbing = false;
                                    m_rubbingSoap = false;
-                                   m_rubbingHitBelvidex = false;
-                                   m_rubbingBelvidex = false;
+                                   m_rubbingHitCharacter = false;
+                                   m_rubbingCharacter = false;
                                    
                                  
                                    Tweens.PlayTweenPosition(m_soapTransform, m_soapPosition, 0.3f, Tweens.EasingMode.outQuad);
@@ -228,7 +228,7 @@ public class BathActivityManager : ActivityManager
 
                                    if (!TryAction(0f, StopRubbing))
                                    {                                        
-                                       m_rubbingBelvidex = false;
+                                       m_rubbingCharacter = false;
                                        m_bubblesAudioSource.Stop();
                                        m_bubblesParticleSystem.Stop();
                                        m_character.Expressions.SetExpression(CharacterExpressions.Expressions.PokerFace);
@@ -304,13 +304,13 @@ public class BathActivityManager : ActivityManager
                         continue;
                     }
 
-                    GameObject tGo = Instantiate(res as GameObject) as GameObject;
+                    GameObject toyObject = Instantiate(res as GameObject);
 
-                    tGo.SetActive(false);
+                    toyObject.SetActive(false);
 
-                    m_toyPrefabs.Add(tGo);
+                    m_toyPrefabs.Add(toyObject);
 
-                    SetupToy(tGo.transform);
+                    SetupToy(toyObject.transform);
                 }
 
 
@@ -332,25 +332,25 @@ public class BathActivityManager : ActivityManager
 
                 if (TryGetBubbles(out bubbleBath))
                 {
-                    Color material = Color.white;
+                    Color color = Color.white;
 
                     switch (bubbleBath.Color)
                     {
                         case BubbleBathColor.Green:
-                            material = BrandColors.Green;
+                            color = BrandColors.Green;
                             break;
                         case BubbleBathColor.Red:
-                            material = BrandColors.Red;
+                            color = BrandColors.Red;
                             break;
                         case BubbleBathColor.White:
                         default:
-                            material = BrandColors.White;
+                            color = BrandColors.White;
                             break;
                     }
 
-                    m_bubbleColor = material;
+                    m_bubbleColor = color;
 
-                    m_bubbleBathObject.GetComponentInChildren<Renderer>().materials[0].color = material;
+                    m_bubbleBathObject.GetComponentInChildren<Renderer>().materials[0].color = color;
 
                     m_bubbleBathObject.GetComponent<PressableObject>().OnClicked -= m_useFoam;
                     m_useFoam = () =>
@@ -628,20 +628,20 @@ public class BathActivityManager : ActivityManager
         Vector3 euler = m_bubbleBathObject.transform.eulerAngles;
 
         Color fluidColor = new Color(0.7f, 0.7f, 0.7f, 0.6f);
-        Color material = Color.white;
+        Color color = Color.white;
 
         switch (bubbleBath.Color)
         {
             case BubbleBathColor.Red:
-                material = Color.red;
+                color = Color.red;
                 break;
             case BubbleBathColor.Green:
-                material = Color.green;
+                color = Color.green;
                 break;
 
         }
 
-        fluidColor += material * 0.3f;
+        fluidColor += color * 0.3f;
 
         Animator fluid = m_bubbleBathObject.GetComponentInChildren<Animator>(true);
         fluid.GetComponentInChildren<Renderer>().material.color = fluidColor;
@@ -942,7 +942,7 @@ public class BathActivityManager : ActivityManager
 				TryAction(1f, () =>
 				{
 					m_rubbing = true;   
-                    m_rubbingHitBelvidex = false;
+                    m_rubbingHitCharacter = false;
 				});
 			}
 		
@@ -964,8 +964,8 @@ public class BathActivityManager : ActivityManager
             m_lastActionTime = Time.time;
             m_character.Bath();
             m_rubbing = false;
-            m_rubbingHitBelvidex = false;
-            m_rubbingBelvidex = false;
+            m_rubbingHitCharacter = false;
+            m_rubbingCharacter = false;
 
             CancelInvoke("ContinuousLaugh");            
 
@@ -1039,14 +1039,14 @@ public class BathActivityManager : ActivityManager
                     m_soapTransform.up = Vector3.Lerp(m_soapTransform.up, normal, Time.deltaTime*10f);
                 }
 
-                if (m_rubbingBelvidex == false)
+                if (m_rubbingCharacter == false)
                 {
                     m_character.Expressions.SetExpression(CharacterExpressions.Expressions.Smiling_EyesClosed);
                     Tweens.PlayTweenVolume(m_bubblesAudioSource, 1, 0.25f, Tweens.EasingMode.outQuad, null);
                     
                     m_bubblesAudioSource.Play();
                     m_bubblesParticleSystem.Play();
-                    m_rubbingBelvidex = true;
+                    m_rubbingCharacter = true;
                     InvokeRepeating("ContinuousLaugh", 0f, 4f);
 
                     if (m_playingToy)
@@ -1057,17 +1057,17 @@ public class BathActivityManager : ActivityManager
 
                 }
 
-                if (m_rubbingHitBelvidex == false)
+                if (m_rubbingHitCharacter == false)
                 {
                     CancelInvoke("StopRubbing");
-                    m_rubbingHitBelvidex = true;
+                    m_rubbingHitCharacter = true;
                 }
             }
             else
             {
-                if (m_rubbingHitBelvidex == true)
+                if (m_rubbingHitCharacter == true)
                 {
-                    m_rubbingHitBelvidex = false;
+                    m_rubbingHitCharacter = false;
                     Invoke("StopRubbing", 1f);
                 }
             }
@@ -1097,7 +1097,7 @@ public class BathActivityManager : ActivityManager
     private void StopRubbing()
     {
         m_character.Bath();                    
-        m_rubbingBelvidex = false;
+        m_rubbingCharacter = false;
         m_bubblesAudioSource.Stop();
         m_bubblesParticleSystem.Stop();
         m_character.Expressions.SetExpression(CharacterExpressions.Expressions.PokerFace);        

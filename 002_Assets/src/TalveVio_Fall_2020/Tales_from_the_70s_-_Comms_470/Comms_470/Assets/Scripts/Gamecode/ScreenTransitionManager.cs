@@ -45,7 +45,7 @@ public class ScreenTransitionManager : MonoBehaviour{
 		DontDestroyOnLoad(this.gameObject);
 		ScreenCover.color = defaultFadeColor;
 		Invoke(nameof(FadeOut),0.5f);
-		Invoke(nameof(DisableContent), m_fadeInDuration*(2));
+		Invoke(nameof(DisableContent), m_fadeInDuration*2);
 	}
 
 	public void ScreenFadeOut(Color targetColor, float duration,string content){

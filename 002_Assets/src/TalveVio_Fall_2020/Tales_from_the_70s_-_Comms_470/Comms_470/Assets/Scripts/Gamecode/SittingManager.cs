@@ -192,7 +192,7 @@ public class SittingManager : MonoBehaviour
                 NarratorManager.GetInstance().StartDialog(m_character.AudioClips.LivingRoom.BeginStory.Pick());
             }
             
-            if (Vector3.Distance(m_character.transform.position, book.transform.position) < TurnPageDuration)
+            if (Vector3.Distance(m_character.transform.position, book.transform.position) < 2.5f)
             {
                 m_character.ReadBook();
                 if (sitting)

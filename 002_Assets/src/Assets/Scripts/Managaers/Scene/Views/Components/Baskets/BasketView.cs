@@ -80,7 +80,7 @@ public class BasketView : Recipient
 	public void RemoveItem (CarriableItemView<Ingredient> item)
 	{
 		item.transform.parent = null;
-		RemoveItem ((CarriableItem)item.Model);
+		RemoveItem (item.Model);
 	}
 
 	public void RemoveItem (CarriableItem item)

@@ -54,7 +54,6 @@ public class DressingManager : MonoBehaviour
         m_selectionManager.OnDeselectedObject += DeselectDress;
 
         m_character = CharacterBehaviour.GetInstance();
-        var cosmeticHolder = m_character.GetComponent<CosmeticEquipmentHolder>();
         m_character.GetComponent<CosmeticEquipmentHolder>().OnUnequippedCosmetic += delegate (CosmeticEquipment cosmetic)
         {
             foreach (var carrousel in m_carrousels.Carrousels)

@@ -67,8 +67,8 @@ public class Inventory : MonoBehaviour
         settings.TypeNameHandling = TypeNameHandling.All;
         settings.Formatting = Formatting.Indented;
 
-        string savedScoresJsonString = JsonConvert.SerializeObject(ingredients, settings);
-        PlayerPrefs.SetString("InventoryIngredients", savedScoresJsonString);
+        string ingredientsJsonString = JsonConvert.SerializeObject(ingredients, settings);
+        PlayerPrefs.SetString("InventoryIngredients", ingredientsJsonString);
         PlayerPrefs.Save();
     }
 }
